@@ -1,0 +1,17 @@
+using System.Web;
+using System.Runtime.Serialization;
+
+namespace ServerLogic
+{
+    [DataContract]
+    public enum PanelHWType : byte
+    {
+        [EnumMember]
+        Copper,
+        /// <summary>
+        /// The wire name is "Fiber Optics", but ToString gives "FiberOptics", which filters store.
+        /// </summary>
+        [EnumMember(Value = "Fiber Optics")]
+        FiberOptics
+    }
+}

@@ -1,0 +1,37 @@
+using System.Collections.Generic;
+using System.Linq.Expressions;
+
+namespace ServerLogic.Utility
+{
+    /// <summary>
+    /// Swaps parameters in an expression tree by reference. Parameters not in the map are left as
+    /// they are.
+    /// </summary>
+    public class ParameterRebinder : ExpressionVisitor
+    {
+        private readonly Dictionary<ParameterExpression, ParameterExpression> map;
+
+        public ParameterRebinder(Dictionary<ParameterExpression, ParameterExpression> map)
+        {
+            // A null map becomes empty, so Visit returns an equivalent tree.
+            this.map = map ?? new Dictionary<ParameterExpression, ParameterExpression>();
+        }
+
+        public static Expression ReplaceParameters(Dictionary<ParameterExpression, ParameterExpression> map, Expression exp)
+        {
+            return new ParameterRebinder(map).Visit(exp);
+        }
+
+        protected override Expression VisitParameter(ParameterExpression p)
+        {
+            ParameterExpression replacement;
+
+            if (map.TryGetValue(p, out replacement))
+            {
+                p = replacement;
+            }
+
+            return base.VisitParameter(p);
+        }
+    }
+}
