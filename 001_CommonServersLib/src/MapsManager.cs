@@ -6,8 +6,8 @@ using System.IO.Compression;
 using System.Linq;
 using CommonServersLib.Translations;
 using Ionic.Zip;
+using ZipFile = Ionic.Zip.ZipFile;
 using System.Web.Hosting;
-using LogsLib;
 using System.Drawing;
 using System.Drawing.Imaging;
 

@@ -6,7 +6,6 @@ using System.Diagnostics;
 using System.IO;
 using System.Data.SqlClient;
 using Microsoft.SqlServer.Management.Smo;
-using Microsoft.SqlServer.Management.Common;
 using System.Reflection;
 using System.Xml.Linq;
 using System.Collections.Generic;
