@@ -344,6 +344,19 @@ namespace CommonServersLib
         }
 
         /// <summary>
+        /// Gets the file path of a stored map tile, or null when the tile is not stored.
+        /// </summary>
+        public static string GetTilePath(int zoomLevel, int tilePositionX, int tilePositionY)
+        {
+            string strFilePath = TILE_FILE_NAME_FORMAT.Replace("{zoom}", zoomLevel.ToString(CultureInfo.InvariantCulture));
+            strFilePath = strFilePath.Replace("{x}", tilePositionX.ToString(CultureInfo.InvariantCulture));
+            strFilePath = strFilePath.Replace("{y}", tilePositionY.ToString(CultureInfo.InvariantCulture));
+
+            string tilePath = Path.Combine(HostingEnvironment.ApplicationPhysicalPath, TILE_RELATIVE_DIR.Replace('\\', Path.DirectorySeparatorChar), strFilePath);
+            return File.Exists(tilePath) ? tilePath : null;
+        }
+
+        /// <summary>
         /// Uploads a compressed map-tiles file and prepares its tiles for publishing.
         /// </summary>
         public string UploadFile(string fileName, byte[] binaryBuffer)
