@@ -4,7 +4,6 @@ using System.Net.Http;
 using System.Web.Http;
 using System.Web.Http.Description;
 using CommonServersLib;
-using ObnoLix.Filters;
 using ServerLogic;
 using ServerLogic.Models;
 using Newtonsoft.Json.Linq;
