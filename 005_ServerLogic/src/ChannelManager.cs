@@ -272,6 +272,7 @@ namespace ServerLogic
                 // stands alone.
                 if (!oneOfSmartPortMissing)
                     channel.ChannelState = channelData.ServerStatus;
+                channel.OnlineChannel = oneOfSmartPortMissing;
 
                 // Each smart port runs its own handler, in the order the ports appear in the
                 // channel. A later handler sees the errors and states set by an earlier one.
@@ -2674,7 +2675,7 @@ namespace ServerLogic
             foreach (var port in channel.Ports)
             {
                 //only if no error yet
-                if (port.Error == ErrorCode.NoError && port.Port.PortId != 0
+                if (port.Error == ErrorCode.OK && port.Port.PortId != 0
                     && (!(port.Port is BasePanelPort) || ((port.Port as BasePanelPort).GetPanel() != null
                     && (port.Port as BasePanelPort).GetPanel().ScannerPortReference.EntityKey != null)))
                 {
@@ -2710,7 +2711,7 @@ namespace ServerLogic
                 // Ports with their rack equipment and locations are loaded once, so the traversals
                 // below resolve from memory.
                 context.Ports.Include("RackEquipment").Include("Location").ToList();
-                foreach (var pcon in context.PortConnections.Where(con => con.Status != (int)PortConnection.ConnectionStatus.Disconnected).ToList())
+                foreach (var pcon in context.PortConnections.Where(con => con.Status != (int)PortConnection.ConnectionStatus.Detached).ToList())
                 {
                     // Reads the Port1 id from the entity key, which needs no load of the
                     // referenced port.

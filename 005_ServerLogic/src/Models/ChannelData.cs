@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Runtime.Serialization;
 using CommonServersLib.Translations;
-using ServerLogic.Extensions;
 
 namespace ServerLogic.Models
 {
@@ -380,46 +379,46 @@ namespace ServerLogic.Models
             {
                 case ChannelType.A:
                     res.Add(new List<ChannelPortType> 
-                    { new ChannelPortType(typeof(SwitchPort)), new ChannelPortType(typeof(BasePanelPort),ConnectType.Back), new ChannelPortType(typeof(ServerPort)) });
+                    { new ChannelPortType(typeof(SwitchPort)), new ChannelPortType(typeof(BasePanelPort),ConnectType.InterConnect), new ChannelPortType(typeof(ServerPort)) });
 
                     break;
                 case ChannelType.B:
                     res.Add(new List<ChannelPortType>
-                    { new ChannelPortType(typeof(SwitchPort)), new ChannelPortType(typeof(SmartPanelPort),ConnectType.Back), new ChannelPortType(typeof(ServerPort)) });
+                    { new ChannelPortType(typeof(SwitchPort)), new ChannelPortType(typeof(SmartPanelPort),ConnectType.InterConnect), new ChannelPortType(typeof(ServerPort)) });
                     break;
                 case ChannelType.C:
                     res.Add(new List<ChannelPortType>
-                    { new ChannelPortType(typeof(SwitchPort)), new ChannelPortType(typeof(SmartPanelPort),ConnectType.Back),new ChannelPortType(typeof(OutletPort)), new ChannelPortType(typeof(DevicePort)) });
+                    { new ChannelPortType(typeof(SwitchPort)), new ChannelPortType(typeof(SmartPanelPort),ConnectType.InterConnect),new ChannelPortType(typeof(OutletPort)), new ChannelPortType(typeof(DevicePort)) });
 
                     res.Add(new List<ChannelPortType>
-                    { new ChannelPortType(typeof(SwitchPort)), new ChannelPortType(typeof(SmartPanelPort),ConnectType.Back), new ChannelPortType(typeof(BasePanelPort),ConnectType.Back),new ChannelPortType(typeof(ServerPort)), });
+                    { new ChannelPortType(typeof(SwitchPort)), new ChannelPortType(typeof(SmartPanelPort),ConnectType.InterConnect), new ChannelPortType(typeof(BasePanelPort),ConnectType.InterConnect),new ChannelPortType(typeof(ServerPort)), });
                     break;
                 case ChannelType.D:
                     res.Add(new List<ChannelPortType>
-                    { new ChannelPortType(typeof(SwitchPort)),new ChannelPortType(typeof(SmartPanelPort),ConnectType.Front), new ChannelPortType(typeof(SmartPanelPort),ConnectType.Front), new ChannelPortType(typeof(ServerPort)) });
+                    { new ChannelPortType(typeof(SwitchPort)),new ChannelPortType(typeof(SmartPanelPort),ConnectType.CrossConnect), new ChannelPortType(typeof(SmartPanelPort),ConnectType.CrossConnect), new ChannelPortType(typeof(ServerPort)) });
 
                     break;
                 case ChannelType.D1:
                     res.Add(new List<ChannelPortType>
-                    { new ChannelPortType(typeof(SwitchPort)),new ChannelPortType(typeof(BasePanelPort),ConnectType.Front), new ChannelPortType(typeof(BasePanelPort),ConnectType.Front), new ChannelPortType(typeof(ServerPort)) });
+                    { new ChannelPortType(typeof(SwitchPort)),new ChannelPortType(typeof(BasePanelPort),ConnectType.CrossConnect), new ChannelPortType(typeof(BasePanelPort),ConnectType.CrossConnect), new ChannelPortType(typeof(ServerPort)) });
 
                     break;
                 case ChannelType.E:
                     res.Add(new List<ChannelPortType>
-                    { new ChannelPortType(typeof(SwitchPort)), new ChannelPortType(typeof(BasePanelPort),ConnectType.Back),new ChannelPortType(typeof(OutletPort)), new ChannelPortType(typeof(DevicePort)) });
+                    { new ChannelPortType(typeof(SwitchPort)), new ChannelPortType(typeof(BasePanelPort),ConnectType.InterConnect),new ChannelPortType(typeof(OutletPort)), new ChannelPortType(typeof(DevicePort)) });
 
                     res.Add(new List<ChannelPortType>
-                    { new ChannelPortType(typeof(SwitchPort)), new ChannelPortType(typeof(BasePanelPort),ConnectType.Back), new ChannelPortType(typeof(BasePanelPort),ConnectType.Back),new ChannelPortType(typeof(ServerPort)) });
+                    { new ChannelPortType(typeof(SwitchPort)), new ChannelPortType(typeof(BasePanelPort),ConnectType.InterConnect), new ChannelPortType(typeof(BasePanelPort),ConnectType.InterConnect),new ChannelPortType(typeof(ServerPort)) });
                     break;
 
                 case ChannelType.H:
                     List<ChannelPortType> H = new List<ChannelPortType>();
                     H.Add(new ChannelPortType(typeof(SwitchPort)));
-                    H.Add(new ChannelPortType(typeof(SmartPanelPort), ConnectType.Back));
+                    H.Add(new ChannelPortType(typeof(SmartPanelPort), ConnectType.InterConnect));
                     for (int i = 0; i < panelsCount; i++)
                     {
-                        H.Add(new ChannelPortType(typeof(BasePanelPort), ConnectType.Front));
-                        H.Add(new ChannelPortType(typeof(BasePanelPort), ConnectType.Front));
+                        H.Add(new ChannelPortType(typeof(BasePanelPort), ConnectType.CrossConnect));
+                        H.Add(new ChannelPortType(typeof(BasePanelPort), ConnectType.CrossConnect));
                     }
                     H.Add(new ChannelPortType(typeof(ServerPort)));
                     res.Add(H);
@@ -428,12 +427,12 @@ namespace ServerLogic.Models
                 case ChannelType.F:
                     res.Add(new List<ChannelPortType>
                     {   new ChannelPortType(typeof(SwitchPort)),
-                        new ChannelPortType(typeof(SmartPanelPort),ConnectType.Front),
-                        new ChannelPortType(typeof(SmartPanelPort),ConnectType.Front),
+                        new ChannelPortType(typeof(SmartPanelPort),ConnectType.CrossConnect),
+                        new ChannelPortType(typeof(SmartPanelPort),ConnectType.CrossConnect),
                         new ChannelPortType(typeof(OutletPort)),
                         new ChannelPortType(typeof(DevicePort))
                     });
-                    res.Add(new List<ChannelPortType> { new ChannelPortType(typeof(SwitchPort)), new ChannelPortType(typeof(SmartPanelPort),ConnectType.Front), new ChannelPortType(typeof(SmartPanelPort),ConnectType.Front),new ChannelPortType(typeof(BasePanelPort),ConnectType.Back), new ChannelPortType(typeof(ServerPort)) });
+                    res.Add(new List<ChannelPortType> { new ChannelPortType(typeof(SwitchPort)), new ChannelPortType(typeof(SmartPanelPort),ConnectType.CrossConnect), new ChannelPortType(typeof(SmartPanelPort),ConnectType.CrossConnect),new ChannelPortType(typeof(BasePanelPort),ConnectType.InterConnect), new ChannelPortType(typeof(ServerPort)) });
                     break;
 
                 case ChannelType.F1:
@@ -441,8 +440,8 @@ namespace ServerLogic.Models
                     F1Front.Add(new ChannelPortType(typeof(SwitchPort)));
                     for (int i = 0; i < panelsCount ; i++)
                     {
-                        F1Front.Add(new ChannelPortType(typeof(BasePanelPort),ConnectType.Front));
-                        F1Front.Add(new ChannelPortType(typeof(BasePanelPort),ConnectType.Front));
+                        F1Front.Add(new ChannelPortType(typeof(BasePanelPort),ConnectType.CrossConnect));
+                        F1Front.Add(new ChannelPortType(typeof(BasePanelPort),ConnectType.CrossConnect));
                         
                     }
                     F1Front.Add(new ChannelPortType(typeof(OutletPort)));
@@ -452,11 +451,11 @@ namespace ServerLogic.Models
                     F1Back.Add(new ChannelPortType(typeof(SwitchPort)));
                     for (int j = 0; j < panelsCount;j++ )
                     {
-                        F1Back.Add(new ChannelPortType(typeof(BasePanelPort), ConnectType.Front));
-                        F1Back.Add(new ChannelPortType(typeof(BasePanelPort), ConnectType.Front));
+                        F1Back.Add(new ChannelPortType(typeof(BasePanelPort), ConnectType.CrossConnect));
+                        F1Back.Add(new ChannelPortType(typeof(BasePanelPort), ConnectType.CrossConnect));
                     }
 
-                    F1Back.Add(new ChannelPortType(typeof(BasePanelPort),ConnectType.Back));
+                    F1Back.Add(new ChannelPortType(typeof(BasePanelPort),ConnectType.InterConnect));
                     F1Back.Add(new ChannelPortType(typeof(ServerPort)));
                     res.Add(F1Back);
                     break;
@@ -464,24 +463,24 @@ namespace ServerLogic.Models
                 case ChannelType.L:
                     List<ChannelPortType> Lfront = new List<ChannelPortType>();
                     Lfront.Add(new ChannelPortType(typeof(SwitchPort)));
-                    Lfront.Add(new ChannelPortType(typeof(SmartPanelPort), ConnectType.Back));
+                    Lfront.Add(new ChannelPortType(typeof(SmartPanelPort), ConnectType.InterConnect));
                     for (int i = 0; i < panelsCount; i++)
                     {
-                        Lfront.Add(new ChannelPortType(typeof(BasePanelPort), ConnectType.Front));
-                        Lfront.Add(new ChannelPortType(typeof(BasePanelPort), ConnectType.Front));
+                        Lfront.Add(new ChannelPortType(typeof(BasePanelPort), ConnectType.CrossConnect));
+                        Lfront.Add(new ChannelPortType(typeof(BasePanelPort), ConnectType.CrossConnect));
                     }
                     Lfront.Add(new ChannelPortType(typeof(OutletPort)));
                     Lfront.Add(new ChannelPortType(typeof(DevicePort)));
                     res.Add(Lfront);
                     List<ChannelPortType> LBack = new List<ChannelPortType>();
                     LBack.Add(new ChannelPortType(typeof(SwitchPort)));
-                    LBack.Add(new ChannelPortType(typeof(SmartPanelPort), ConnectType.Back));
+                    LBack.Add(new ChannelPortType(typeof(SmartPanelPort), ConnectType.InterConnect));
                     for (int i = 0; i < panelsCount; i++)
                     {
-                        LBack.Add(new ChannelPortType(typeof(BasePanelPort), ConnectType.Front));
-                        LBack.Add(new ChannelPortType(typeof(BasePanelPort), ConnectType.Front));
+                        LBack.Add(new ChannelPortType(typeof(BasePanelPort), ConnectType.CrossConnect));
+                        LBack.Add(new ChannelPortType(typeof(BasePanelPort), ConnectType.CrossConnect));
                     }
-                    LBack.Add(new ChannelPortType(typeof(BasePanelPort), ConnectType.Back));
+                    LBack.Add(new ChannelPortType(typeof(BasePanelPort), ConnectType.InterConnect));
                     LBack.Add(new ChannelPortType(typeof(ServerPort)));
                     res.Add(LBack);
                     break;
@@ -491,8 +490,8 @@ namespace ServerLogic.Models
                     K1.Add(new ChannelPortType(typeof(SwitchPort)));
                     for (int i = 0; i < panelsCount ; i++)
                     {
-                        K1.Add(new ChannelPortType(typeof(BasePanelPort),ConnectType.Front));
-                        K1.Add(new ChannelPortType(typeof(BasePanelPort),ConnectType.Front));
+                        K1.Add(new ChannelPortType(typeof(BasePanelPort),ConnectType.CrossConnect));
+                        K1.Add(new ChannelPortType(typeof(BasePanelPort),ConnectType.CrossConnect));
                     }
                     K1.Add(new ChannelPortType(typeof(ServerPort)));
                     res.Add(K1);
@@ -500,11 +499,11 @@ namespace ServerLogic.Models
                 case ChannelType.G1:
                     List<ChannelPortType> G1front = new List<ChannelPortType>();
                     G1front.Add(new ChannelPortType(typeof(SwitchPort)));
-                    G1front.Add(new ChannelPortType(typeof(BasePanelPort),ConnectType.Back));
+                    G1front.Add(new ChannelPortType(typeof(BasePanelPort),ConnectType.InterConnect));
                     for (int i = 0; i < panelsCount ; i++)
                     {
-                        G1front.Add(new ChannelPortType(typeof(BasePanelPort), ConnectType.Front));
-                        G1front.Add(new ChannelPortType(typeof(BasePanelPort), ConnectType.Front));
+                        G1front.Add(new ChannelPortType(typeof(BasePanelPort), ConnectType.CrossConnect));
+                        G1front.Add(new ChannelPortType(typeof(BasePanelPort), ConnectType.CrossConnect));
                     }
                     G1front.Add(new ChannelPortType(typeof(OutletPort)));
                     G1front.Add(new ChannelPortType(typeof(DevicePort)));
@@ -513,13 +512,13 @@ namespace ServerLogic.Models
 
                     List<ChannelPortType> G1back = new List<ChannelPortType>();
                     G1back.Add(new ChannelPortType(typeof(SwitchPort)));
-                    G1back.Add(new ChannelPortType(typeof(BasePanelPort),ConnectType.Back));
+                    G1back.Add(new ChannelPortType(typeof(BasePanelPort),ConnectType.InterConnect));
                     for (int i = 0; i < panelsCount; i++)
                     {
-                        G1back.Add(new ChannelPortType(typeof(BasePanelPort), ConnectType.Front));
-                        G1back.Add(new ChannelPortType(typeof(BasePanelPort), ConnectType.Front));
+                        G1back.Add(new ChannelPortType(typeof(BasePanelPort), ConnectType.CrossConnect));
+                        G1back.Add(new ChannelPortType(typeof(BasePanelPort), ConnectType.CrossConnect));
                     }
-                    G1back.Add(new ChannelPortType(typeof(BasePanelPort),ConnectType.Back));
+                    G1back.Add(new ChannelPortType(typeof(BasePanelPort),ConnectType.InterConnect));
                     G1back.Add(new ChannelPortType(typeof(ServerPort)));
                     res.Add(G1back);
                     break;
@@ -527,21 +526,21 @@ namespace ServerLogic.Models
                 case ChannelType.K:
                     List<ChannelPortType> K = new List<ChannelPortType>();
                     K.Add(new ChannelPortType(typeof(SwitchPort)));
-                    K.Add(new ChannelPortType(typeof(SmartPanelPort),ConnectType.Front));
-                    K.Add(new ChannelPortType(typeof(SmartPanelPort),ConnectType.Front));
+                    K.Add(new ChannelPortType(typeof(SmartPanelPort),ConnectType.CrossConnect));
+                    K.Add(new ChannelPortType(typeof(SmartPanelPort),ConnectType.CrossConnect));
                     for (int i = 0; i < panelsCount; i++)
                     {
-                        K.Add(new ChannelPortType(typeof(BasePanelPort),ConnectType.Front));
-                        K.Add(new ChannelPortType(typeof(BasePanelPort),ConnectType.Front));
+                        K.Add(new ChannelPortType(typeof(BasePanelPort),ConnectType.CrossConnect));
+                        K.Add(new ChannelPortType(typeof(BasePanelPort),ConnectType.CrossConnect));
                     }
                     K.Add(new ChannelPortType(typeof(ServerPort)));
                     res.Add(K);
                     break;
                 case ChannelType.G:
                     res.Add(new List<ChannelPortType>
-                    { new ChannelPortType(typeof(SwitchPort)),new ChannelPortType(typeof(BasePanelPort),ConnectType.Back), new ChannelPortType(typeof(SmartPanelPort),ConnectType.Front), new ChannelPortType(typeof(SmartPanelPort),ConnectType.Front),  new ChannelPortType(typeof(OutletPort)), new ChannelPortType(typeof(DevicePort)) });
+                    { new ChannelPortType(typeof(SwitchPort)),new ChannelPortType(typeof(BasePanelPort),ConnectType.InterConnect), new ChannelPortType(typeof(SmartPanelPort),ConnectType.CrossConnect), new ChannelPortType(typeof(SmartPanelPort),ConnectType.CrossConnect),  new ChannelPortType(typeof(OutletPort)), new ChannelPortType(typeof(DevicePort)) });
                     res.Add(new List<ChannelPortType>
-                    { new ChannelPortType(typeof(SwitchPort)),new ChannelPortType(typeof(BasePanelPort),ConnectType.Back), new ChannelPortType(typeof(SmartPanelPort),ConnectType.Front), new ChannelPortType(typeof(SmartPanelPort),ConnectType.Front),  new ChannelPortType(typeof(BasePanelPort),ConnectType.Back), new ChannelPortType(typeof(ServerPort)) });
+                    { new ChannelPortType(typeof(SwitchPort)),new ChannelPortType(typeof(BasePanelPort),ConnectType.InterConnect), new ChannelPortType(typeof(SmartPanelPort),ConnectType.CrossConnect), new ChannelPortType(typeof(SmartPanelPort),ConnectType.CrossConnect),  new ChannelPortType(typeof(BasePanelPort),ConnectType.InterConnect), new ChannelPortType(typeof(ServerPort)) });
                     break;
 
             }

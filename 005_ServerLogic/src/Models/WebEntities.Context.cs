@@ -14,6 +14,11 @@ namespace ServerLogic.Models
     public partial class WebEntities : ObjectContext
     {
         /// <summary>
+        /// Id of an entity not yet stored; channel dummy ports keep it.
+        /// </summary>
+        public const int DefaultEntityId = 0;
+
+        /// <summary>
         /// Moves an entity from one context to another under the write lock. An unchanged copy
         /// already tracked by the target is dropped first. A target copy with pending edits stops
         /// the move, so those edits are never silently replaced.
