@@ -474,6 +474,231 @@ namespace ServerLogic
     }
 
     /// <summary>
+    /// Outlet (channel) state the scanner measured on one panel port. Only copper ports keep it,
+    /// in ScannerStatus; the channel state, the alarm and outlet work orders follow from it.
+    /// </summary>
+    [Serializable]
+    public class OutletReport : PanelPortReport
+    {
+        public OutletStatus m_status;
+
+        public override void Execute(Models.Scanner scanner)
+        {
+            if (scanner == null)
+                return;
+
+            using (var webEntities = new Models.WebEntityWrapper())
+            {
+                var context = webEntities.Context;
+                byte type = (byte)m_scannerPortType;
+                int scannerID = scanner.EquipID;
+                Models.ScannerPort scannerPort = Models.ScannerPort.GetScannerPort(m_scannerPortNum, type, scannerID, context);
+                if (scannerPort == null)
+                    return;
+
+                // While the scanner is being installed the report is only stored, and sent back
+                // to the scanner by SyncToScanner.
+                if (scanner.State == ScannerState.NewInstallation || scanner.State == ScannerState.QuickNewInstallation)
+                {
+                    var tempReport = new Models.TempReport();
+                    tempReport.Report = Models.TempReport.SerializeReport(this);
+                    tempReport.ScannerPort = scannerPort;
+                    context.AddToTempReports(tempReport);
+                    context.SaveChanges();
+                    return;
+                }
+
+                Models.WebEntities.LoadReference(scannerPort.BasePanelReference);
+                if (scannerPort.BasePanel == null)
+                    return;
+
+                var port = Models.SmartPanelPort.GetPanelPort(scannerPort.BasePanel.EquipID, m_panelPortNum, type, context) as Models.CopperPort;
+                if (port == null)
+                    return;
+
+                bool stateChanged = port.ScannerStatus != (int)m_status;
+                port.ScannerStatus = (int)m_status;
+                ChangeMonitor.Instance.SetChange(context, port, Models.ChangeStatus.Update);
+                context.SaveChanges();
+
+                if (stateChanged)
+                    NotifyManager.Instance.RaisePortScannerStateAlarm(scannerID, port, context);
+
+                ChannelManager.Instance.SetOutletServerStatus(true, port);
+                context.SaveChanges();
+
+                // Unstable and undefined readings complete nothing.
+                if (m_status != OutletStatus.Unstable && m_status != OutletStatus.Undefined)
+                    WorkOrdersManager.Instance.FindWorkOrdersToComplete(port, m_status != OutletStatus.Open, m_status, false);
+            }
+        }
+
+        public override void SyncToScanner(DataSet ds, Models.WebEntities context)
+        {
+            try
+            {
+                DataTable dt = ds.Tables["outlet"];
+                // Port numbers are stored 0-based in the scanner table.
+                foreach (DataRow dr in dt.Rows)
+                {
+                    if (Convert.ToByte(dr["type"]) == (byte)m_scannerPortType &&
+                        Convert.ToByte(dr["scanner_port_num"]) == m_scannerPortNum - 1 &&
+                        Convert.ToByte(dr["panel_port_num"]) == m_panelPortNum - 1)
+                    {
+                        dr["outlet_status"] = (byte)m_status;
+                        return;
+                    }
+                }
+                var row = dt.NewRow();
+                row[0] = (byte)m_scannerPortType;
+                row[1] = m_scannerPortNum - 1;
+                row[2] = m_panelPortNum - 1;
+                row[3] = (byte)m_status;
+                row[4] = 1;
+                row[5] = 0;
+                dt.Rows.Add(row);
+            }
+            catch (Exception ex)
+            {
+                CommonServersLib.LogDebug.Write(ConfigurationManager.Instance.IsDebugLogEnabled, ex);
+            }
+        }
+    }
+
+    /// <summary>
+    /// LED state of one panel port as the scanner reports it.
+    /// </summary>
+    [Serializable]
+    public class LedStateReport : PanelPortReport
+    {
+        public bool m_ledState;
+
+        public override void Execute(Models.Scanner scanner)
+        {
+            if (scanner == null)
+                return;
+
+            using (var webEntities = new Models.WebEntityWrapper())
+            {
+                var context = webEntities.Context;
+                if (scanner.State == ScannerState.NewInstallation || scanner.State == ScannerState.QuickNewInstallation)
+                {
+                    Models.ScannerPort scannerPort = Models.ScannerPort.GetScannerPort(m_scannerPortNum, (byte)m_scannerPortType, scanner.EquipID, context);
+                    if (scannerPort == null)
+                        return;
+
+                    var tempReport = new Models.TempReport();
+                    tempReport.Report = Models.TempReport.SerializeReport(this);
+                    tempReport.ScannerPort = scannerPort;
+                    context.AddToTempReports(tempReport);
+                    context.SaveChanges();
+                    return;
+                }
+
+                SetPanelPortLed(scanner.EquipID, m_scannerPortType, m_scannerPortNum, m_panelPortNum, m_ledState, context);
+            }
+        }
+
+        /// <summary>
+        /// Stores the LED state of a smart or contact panel port, found by its number on the panel
+        /// behind the given scanner port. Other ports are left alone.
+        /// </summary>
+        internal static void SetPanelPortLed(int scannerEquipId, ScannerPortType scannerPortType, int scannerPortNum, int panelPortNum, bool ledState, Models.WebEntities context)
+        {
+            Models.ScannerPort scannerPort = Models.ScannerPort.GetScannerPort(scannerPortNum, (byte)scannerPortType, scannerEquipId, context);
+            if (scannerPort == null || scannerPort.BasePanel == null)
+                return;
+
+            int panelId = scannerPort.BasePanel.EquipID;
+            var port = context.Ports.OfType<Models.BasePanelPort>().Include("RackEquipment")
+                .FirstOrDefault(p => p.PortNum == panelPortNum && p.RackEquipment.EquipID == panelId);
+
+            if (port is Models.SmartPanelPort)
+                (port as Models.SmartPanelPort).LedStatus = ledState;
+            else if (port is Models.ContactPanelPort)
+                (port as Models.ContactPanelPort).LedStatus = ledState;
+            else
+                return;
+
+            ChangeMonitor.Instance.SetChange(context, port, Models.ChangeStatus.Update);
+            context.SaveChanges();
+        }
+
+        public override void SyncToScanner(DataSet ds, Models.WebEntities context)
+        {
+            try
+            {
+                // The table lists the panel ports whose LED is on, 0-based.
+                DataTable dt = ds.Tables["panel_port_led"];
+                DataRow found = null;
+                foreach (DataRow dr in dt.Rows)
+                {
+                    if (Convert.ToByte(dr["type"]) == (byte)m_scannerPortType &&
+                        Convert.ToByte(dr["scanner_port_num"]) == m_scannerPortNum - 1 &&
+                        Convert.ToByte(dr["panel_port_num"]) == m_panelPortNum - 1)
+                    {
+                        found = dr;
+                        break;
+                    }
+                }
+
+                if (m_ledState && found == null)
+                {
+                    var row = dt.NewRow();
+                    row[0] = (byte)m_scannerPortType;
+                    row[1] = m_scannerPortNum - 1;
+                    row[2] = m_panelPortNum - 1;
+                    dt.Rows.Add(row);
+                }
+                else if (!m_ledState && found != null)
+                {
+                    dt.Rows.Remove(found);
+                }
+            }
+            catch (Exception ex)
+            {
+                CommonServersLib.LogDebug.Write(ConfigurationManager.Instance.IsDebugLogEnabled, ex);
+            }
+        }
+    }
+
+    /// <summary>
+    /// LED state of one scanner port as the scanner reports it.
+    /// </summary>
+    [Serializable]
+    public class LedScannerPortReport : ScannerReport
+    {
+        public ScannerPortType m_type;
+        public byte m_number;
+        public bool m_ledState;
+
+        public override void Execute(Models.Scanner scanner)
+        {
+            if (scanner == null)
+                return;
+
+            using (var webEntities = new Models.WebEntityWrapper())
+            {
+                var context = webEntities.Context;
+                Models.ScannerPort port = Models.ScannerPort.GetScannerPort(m_number, (byte)m_type, scanner.EquipID, context);
+                if (port == null)
+                    return;
+
+                port.LedStatus = m_ledState;
+                ChangeMonitor.Instance.SetChange(context, port, Models.ChangeStatus.Update);
+                context.SaveChanges();
+            }
+        }
+
+        /// <summary>
+        /// Scanner port LEDs are not part of the data set sent back to the scanner.
+        /// </summary>
+        public override void SyncToScanner(DataSet ds, Models.WebEntities context)
+        {
+        }
+    }
+
+    /// <summary>
     /// Holds a ReaderWriterLock from construction until Dispose, so it is meant for a using block.
     /// A timeout of -1 waits without limit.
     /// </summary>

@@ -1363,7 +1363,7 @@ namespace ServerLogic.Models
             {
                 // Looks for another disconnected port of the same type that holds a panel with the
                 // same hardware ID, hardware version and firmware version. Such a match means the
-                // panel was moved, and a move is queued from portNum to the old port.
+                // panel was moved, and a move from the old port to portNum is queued.
                 ScannerPort port = entityWrapper.Context.ScannerPorts.FirstOrDefault(sp =>
                     sp.PortNum != portNum && sp.Type == portType && 
                     sp.PanelHWID == paneHwlId && sp.IsConnected == false && sp.BasePanel != null
