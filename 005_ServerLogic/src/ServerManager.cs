@@ -7,7 +7,6 @@ namespace ServerLogic
     using System.Data.Objects;
     using CommonServersLib.Translations;
     using ServerLogic.Managers;
-    using ServerLogic.Managers.NotificatioServices;
     using ServerLogic.Models;
 
     public class ServerManager

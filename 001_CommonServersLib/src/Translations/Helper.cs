@@ -35,7 +35,7 @@ namespace CommonServersLib.Translations
         /// The key is TypeName_MemberName, so Color.Red looks up "Color_Red". The member name is
         /// used when no translation is returned.
         /// </summary>
-        public static string GetEnumValueName(Enum enumValue)
+        public static string GetEnumValueName(this Enum enumValue)
         {
             string res = TranslationManager.GetProperty(enumValue.GetType().Name + "_" + enumValue.ToString());
             if (res != null)

@@ -437,7 +437,7 @@ namespace ServerLogic.ExportImport
                     exportFile.Worksheets[SERVER_PORTS_WS].Rows[r].Cells[1].Value =  serverPort.PortNum;
                     exportFile.Worksheets[SERVER_PORTS_WS].Rows[r].Cells[2].Value =  equipIDMap[serverPort.GetServer().EquipID];
                     exportFile.Worksheets[SERVER_PORTS_WS].Rows[r].Cells[3].Value =  ((PanelHWType)serverPort.HwType).ToString();
-                    exportFile.Worksheets[SERVER_PORTS_WS].Rows[r].Cells[4].Value =  ((ServerLogic.Models.ConnectorType)serverPort.ConnectorType).ToString();
+                    exportFile.Worksheets[SERVER_PORTS_WS].Rows[r].Cells[4].Value =  ((ServerLogic.ConnectorType)serverPort.ConnectorType).ToString();
                     exportFile.Worksheets[SERVER_PORTS_WS].Rows[r].Cells[5].Value =  serverPort.IsCompatible;
                     if (serverPort.CableColor != null)
                         exportFile.Worksheets[SERVER_PORTS_WS].Rows[r].Cells[6].Value = serverPort.CableColor.Value;
@@ -457,7 +457,7 @@ namespace ServerLogic.ExportImport
                     exportFile.Worksheets[PASSIVE_PANEL_WS].Rows[r].Cells[0].Value =  equipIDMap[passivePanel.EquipID];
                     exportFile.Worksheets[PASSIVE_PANEL_WS].Rows[r].Cells[1].Value =  passivePanel.NumOfPorts;
                     exportFile.Worksheets[PASSIVE_PANEL_WS].Rows[r].Cells[2].Value =  ((PanelHWType)passivePanel.HwType).ToString();
-                    exportFile.Worksheets[PASSIVE_PANEL_WS].Rows[r].Cells[3].Value =  ((ServerLogic.Models.ConnectorType)passivePanel.ConnectorType).ToString();
+                    exportFile.Worksheets[PASSIVE_PANEL_WS].Rows[r].Cells[3].Value =  ((ServerLogic.ConnectorType)passivePanel.ConnectorType).ToString();
                     exportFile.Worksheets[PASSIVE_PANEL_WS].Rows[r].Cells[4].Value =  passivePanel.ModelNumber;
                     r++;
                 }

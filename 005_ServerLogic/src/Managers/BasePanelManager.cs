@@ -1,10 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using ServerLogic.Dal;
-using Commons;
-using ServerLogic.DB;
-using ServerLogic.Exceptions;
 using ServerLogic.Models;
 using System.Data;
 using System.Data.Objects;

@@ -13,7 +13,6 @@ using System.Data.SqlClient;
 using System.Data.Objects;
 using System.Linq.Expressions;
 using CommonServersLib;
-using ServerLogic.UpdatesService;
 
 namespace ServerLogic.Managers
 {

@@ -5,11 +5,8 @@ using System.Linq.Expressions;
 using System.Runtime.Serialization;
 using System.Web;
 using System.Xml.Serialization;
-using CommonServersLib.SerializedClasses;
 using CommonServersLib.Translations;
 using Microsoft.Practices.EnterpriseLibrary.Logging;
-using ServerLogic.TaskMonitorSystem;
-using ServerLogic.ServiceApi;
 using System.Data.Objects.DataClasses;
 using System.Data.Objects;
 

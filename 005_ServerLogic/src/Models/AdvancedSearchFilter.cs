@@ -1,4 +1,3 @@
-using ServerLogic.Helper_Classes;
 using System.Collections.Generic;
 
 namespace ServerLogic.Models

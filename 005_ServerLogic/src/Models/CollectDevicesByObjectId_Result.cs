@@ -1,7 +1,6 @@
 using System;
 using System.Data.Common;
 using System.Data.SqlClient;
-using ILogManager = LogManager.ILogManager;
 using System.Data.Objects.DataClasses;
 using System.Runtime.Serialization;
 

@@ -787,7 +787,7 @@ namespace ServerLogic.Models
         /// </summary>
         public string GetDeviceTrapDetails()
         {
-            return Name + " " + Translations.Helper.GetEnumValueName((ServerLogic.Models.DeviceType)DeviceType);
+            return Name + " " + CommonServersLib.Translations.Helper.GetEnumValueName((ServerLogic.DeviceType)DeviceType);
         }
     }
     
@@ -1104,7 +1104,7 @@ namespace ServerLogic.Models
                 // A missing port is reported through an ArgumentNullException carrying a
                 // translated message, the same exception type the attach checks use.
                 if (dbPort == null)
-                    throw new ArgumentNullException(string.Format(Translations.TranslationManager.GetException("Device_NotExists"), Location.LocationID));
+                    throw new ArgumentNullException(string.Format(CommonServersLib.Translations.TranslationManager.GetException("Device_NotExists"), Location.LocationID));
     
                 dbPort.MAC = MAC;
                 dbPort.IP = IP;
@@ -1122,7 +1122,7 @@ namespace ServerLogic.Models
                 // always reflects stored data.
                 ChannelManager.Instance.SetOutletServerStatus(true, dbPort);
     
-                LogManager.AddLog(Category.User, LogCategory.Location, string.Format(Translations.TranslationManager.GetLog("Log_LocationUpdated"), LocationType.Device, dbPort.GetDevice().Name), UserManager.GetCurrentUser(objectContext));
+                LogManager.AddLog(Category.User, LogCategory.Location, string.Format(CommonServersLib.Translations.TranslationManager.GetLog("Log_LocationUpdated"), LocationType.Device, dbPort.GetDevice().Name), UserManager.GetCurrentUser(objectContext));
     
                 // The returned object is the stored copy with its state refreshed, not this
                 // instance.
@@ -1138,11 +1138,11 @@ namespace ServerLogic.Models
             // Both ends must be free on their front side. This port is checked first, so if both
             // are already attached the device error is the one reported.
             if(GetPortConnection(Port.Side.Front, isPreloaded) != null)
-                throw new ArgumentNullException(string.Format(Translations.TranslationManager.GetException("Device_AttachedAlready"), GetDevice().LocationID));
+                throw new ArgumentNullException(string.Format(CommonServersLib.Translations.TranslationManager.GetException("Device_AttachedAlready"), GetDevice().LocationID));
             // The message is built from GetOutletPort(), which reads this device port's front
             // attachment, not the attachment of outletPort.
             if (outletPort.GetPortConnection(Port.Side.Front, isPreloaded) != null)
-                throw new ArgumentNullException(string.Format(Translations.TranslationManager.GetException("Outlet_AttachedToDeviceAlready"), GetOutletPort().GetOutlet().LocationID));
+                throw new ArgumentNullException(string.Format(CommonServersLib.Translations.TranslationManager.GetException("Outlet_AttachedToDeviceAlready"), GetOutletPort().GetOutlet().LocationID));
     
             PortConnection portConnection = PortConnectionManager.AttachPorts(this, Port.Side.Front,
                 outletPort, Port.Side.Front, isWo, false);

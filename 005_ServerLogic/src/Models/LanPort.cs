@@ -1,5 +1,4 @@
 using System;
-using CommonServersLib.Validations;
 using CommonServersLib;
 using System.Data.Objects.DataClasses;
 using System.Data;
@@ -8,7 +7,6 @@ using System.Linq;
 using CommonServersLib.Translations;
 using System.Runtime.Serialization;
 using System.Xml.Serialization;
-using ServerLogic.Models.ExceptionHandle;
 
 
 namespace ServerLogic.Models

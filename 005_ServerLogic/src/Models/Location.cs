@@ -8,7 +8,6 @@ using System.Runtime.Serialization;
 using System.Xml.Linq;
 using System.Xml.Serialization;
 using CommonServersLib;
-using ServerLogic.Models.ExceptionHandle;
 
 namespace ServerLogic.Models
 {

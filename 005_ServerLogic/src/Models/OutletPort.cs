@@ -6,7 +6,6 @@ using System.Linq;
 using System.Runtime.Serialization;
 using CommonServersLib.Translations;
 using CommonServersLib;
-using ServerLogic.Schedulers;
 using ServerLogic.SiteLicenseService;
 
 namespace ServerLogic.Models

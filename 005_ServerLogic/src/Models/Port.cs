@@ -8,8 +8,6 @@ using System.Xml.Serialization;
 using CommonServersLib;
 using CommonServersLib.Translations;
 
-using ServerLogic.Configuration;
-
 namespace ServerLogic.Models
 {
     [EdmEntityType(NamespaceName = "ServerLogic", Name = "Port")]

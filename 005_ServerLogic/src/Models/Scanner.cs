@@ -9,7 +9,6 @@ namespace ServerLogic.Models
     using System.Data.Objects.DataClasses;
     using System.Xml.Serialization;
     using System.Runtime.Serialization;
-    using ServerLogic.Properties;
     using CommonServersLib;
     using ServerLogic.Managers;
     using CommonServersLib.Translations;

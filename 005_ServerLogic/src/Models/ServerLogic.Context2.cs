@@ -9,7 +9,6 @@ using System.Linq;
 using System.Linq.Expressions;
 using System.Runtime.Serialization;
 using System.Xml.Serialization;
-using CommonEnums;
 
 namespace ServerLogic.Models
 {

@@ -5,8 +5,6 @@ using System.Data.EntityClient;
 using System.Linq.Expressions;
 namespace ServerLogic.Models
 {
-    using ServerThreadingLib;
-
     public partial class WebEntities : ObjectContext
     {
         /// <summary>

@@ -8,7 +8,6 @@ using System.Collections.Generic;
 using System.Threading;
 namespace ServerLogic.Models
 {
-    using ServerThreadingLib;
     using System.Data;
 
     public partial class WebEntities : ObjectContext
@@ -135,10 +134,10 @@ namespace ServerLogic.Models
                 // The "AdGroup" and "ServerConfig" labels map to AdInfo and Configuration helpers,
                 // not to classes with those names.
                 case "AdGroup":
-                    o = ServerLogic.Models.AdInfo.GetAdGroupName(id, this);
+                    o = ServerLogic.AdInfo.GetAdGroupName(id, this);
                     break;
                 case "ServerConfig":
-                    o = ServerLogic.Models.Configuration.GetConfiguration(id, this);
+                    o = ServerLogic.Configuration.GetConfiguration(id, this);
                     break;
                 default:
                     // Fails loudly instead of returning null, so callers can tell "unsupported

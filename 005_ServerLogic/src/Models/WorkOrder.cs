@@ -1,11 +1,6 @@
 namespace ServerLogic.Models
 {
-    using ServerLogic.DataAccess;
-    using ServerLogic.DataAccess.Helpers;
-    using ServerLogic.Maps.Helpers;
     using ServerLogic.Security;
-    using ServerLogic.Tasks;
-    using ServerLogic.WebServices.Helpers;
     using System;
     using System.Collections.Generic;
     using System.ComponentModel;

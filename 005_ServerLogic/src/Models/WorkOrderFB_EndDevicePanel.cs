@@ -4,9 +4,7 @@ using System.Linq;
 using System.Runtime.Serialization;
 using CommonServersLib.Translations;
 using ServerLogic;
-using ServerLogic.InterfaceServices._9xxServices;
 using ServerLogic.SiteLicenseService;
-using ServerLogic.TriggersPersistanceServices;
 
 namespace ServerLogic.Models
 {

@@ -5,7 +5,6 @@ using System.Linq;
 using System.Runtime.Serialization;
 using CommonServersLib.Translations;
 using ServerLogic;
-using ServerLogic.InterfaceServices._9xxServices;
 using ServerLogic.SiteLicenseService;
 
 namespace ServerLogic.Models

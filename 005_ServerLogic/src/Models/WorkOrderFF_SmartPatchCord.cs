@@ -7,7 +7,6 @@ using System.Runtime.Serialization;
 using CommonServersLib.Constants.General;
 using CommonServersLib.Translations;
 using ServerLogic.SiteLicenseService;
-using ILogManager = LogManager.ILogManager;
 using LogManager.Constants;
 using LogManager;
 

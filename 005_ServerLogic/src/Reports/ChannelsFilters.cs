@@ -1,4 +1,3 @@
-using ServerLogic.DataAccess;
 using ServerLogic.Models;
 using System.Collections.Generic;
 

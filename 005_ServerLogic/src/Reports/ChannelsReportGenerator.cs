@@ -1,6 +1,5 @@
 using CrystalDecisions.CrystalReports.Engine;
 using CrystalDecisions.Shared;
-using ServerLogic.DataAccess;
 using ServerLogic.Models;
 using System;
 using System.Collections.Generic;

@@ -529,7 +529,7 @@ namespace ServerLogic.ScannerSync
                     var tempDatas = db.TempReports.Where(report => report.ScannerPort.Scanner.EquipID == scannerID);
                     foreach(var t in tempDatas)
                     {
-                        Report report = TempReport.DeserializeReport(t.Report);
+                        ScannerReport report = TempReport.DeserializeReport(t.Report);
                         report.SyncToScanner(dataToSync, db);
                     }
                 }
