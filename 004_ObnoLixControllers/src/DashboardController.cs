@@ -394,7 +394,7 @@ namespace ObnoLix.Controllers
             {
                 // The updated configuration is returned so the client picks up values set on the
                 // server.
-                var updatedGraph = DashboardGraphManager.UpdateGraphConfiguration(graphConfig);
+                var updatedGraph = DashboardGraphManager.UpdateGraphConfiguration(graphConfig, true);
                 return Ok(updatedGraph);
             }
             catch (Exception ex)

@@ -353,17 +353,17 @@ namespace ObnoLix.Controllers
                     // gives Outlet, Device and Rack entries their matching runtime type before the
                     // manager sees them. Only members of Location were bound, so subtype-only
                     // fields arrive at their defaults. Other types stay as Location.
-                    if (locations[i].Type == LocationType.Outlet)
+                    if (locations[i].Type == (int)LocationType.Outlet)
                     {
                         JObject jsonData = JObject.FromObject(locations[i]);
                         locations[i] = jsonData.ToObject<Outlet>();
                     }
-                    else if (locations[i].Type == LocationType.Device)
+                    else if (locations[i].Type == (int)LocationType.Device)
                     {
                         JObject jsonData = JObject.FromObject(locations[i]);
                         locations[i] = jsonData.ToObject<Device>();
                     }
-                    else if (locations[i].Type == LocationType.Rack)
+                    else if (locations[i].Type == (int)LocationType.Rack)
                     {
                         JObject jsonData = JObject.FromObject(locations[i]);
                         locations[i] = jsonData.ToObject<Rack>();
@@ -409,7 +409,7 @@ namespace ObnoLix.Controllers
                         // For Room, Floor and Zone, the direct children are appended right after
                         // their parent, so the response lists each moved container followed by its
                         // contents.
-                        if (l.Type == LocationType.Room || l.Type == LocationType.Floor || l.Type == LocationType.Zone)
+                        if (l.Type == (int)LocationType.Room || l.Type == (int)LocationType.Floor || l.Type == (int)LocationType.Zone)
                         {
                             for (int j = 0; j < l.Children.Count; j++)
                             {
@@ -494,7 +494,7 @@ namespace ObnoLix.Controllers
                     result.Add(updatedLocation);
                     // As in UpdateParent, a moved Room, Floor or Zone is followed by its direct
                     // children in the response.
-                    if (updatedLocation.Type == LocationType.Room || updatedLocation.Type == LocationType.Floor || updatedLocation.Type == LocationType.Zone)
+                    if (updatedLocation.Type == (int)LocationType.Room || updatedLocation.Type == (int)LocationType.Floor || updatedLocation.Type == (int)LocationType.Zone)
                     {
                         for (int i = 0; i < updatedLocation.Children.Count; i++)
                         {

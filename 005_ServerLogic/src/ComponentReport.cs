@@ -118,7 +118,7 @@ namespace ServerLogic
                     // disconnected. A designed cord keeps its ports.
                     if (!pc.IsDesigned && !pc.IsConnected)
                     {
-                        PortConnectionManager.DetachPorts(pc, context);
+                        PortConnectionManager.DetachPorts(pc, context, false);
                         //detach panel ports
                         panelPpPort.CompleteDataOnDetachFront(panelCcPort, Port.Side.Front, false, context);
                     }
@@ -271,11 +271,11 @@ namespace ServerLogic
                 // status. All other ports complete panel-to-panel work orders.
                 if (port.Architecture == (int)Architecture.InterConnect)
                 {
-                    Models.WorkOrderFF_EndDevicePanel.FindToComplete(port, m_isConnected);
+                    Models.WorkOrderFF_EndDevicePanel.FindToComplete(port, m_isConnected, null, false);
                     ChannelManager.Instance.SetOutletServerStatus(false, port);
                 }
                 else
-                    Models.WorkOrderFF_PanelPanel.FindToComplete(port, m_isConnected);
+                    Models.WorkOrderFF_PanelPanel.FindToComplete(port, m_isConnected, null, false);
                 context.SaveChanges();
 
                 // Auto-detection applies only to cross-connect contact ports. A port is added only

@@ -145,7 +145,7 @@ namespace ServerLogic
         {
             m_configuration = new Configuration();
 
-            List<KeyValuePair<string, string>> list = ConfigWrapper.Instance.Read(new string[] {"ServerIP", "DBName", "ServerName", "ServerVersion", "SiteLicenseIP", "ServerWanName", "DebugLog", "Culture"});
+            Dictionary<string, string> list = ConfigWrapper.Instance.Read(new string[] {"ServerIP", "DBName", "ServerName", "ServerVersion", "SiteLicenseIP", "ServerWanName", "DebugLog", "Culture"});
             foreach (KeyValuePair<string, string> pair in list)
             {
                 if (pair.Key == "ServerIP")

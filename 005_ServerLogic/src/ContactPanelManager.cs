@@ -85,7 +85,7 @@ namespace ServerLogic
       // command.
       if (contactPanelPort.LedStatus == isLedOn)
         throw new ArgumentNullException("Cannot set panel port " + contactPanelPortId + " led to " + ((isLedOn) ? "On" : "Off"));
-      contactPanelPort.SendLedCommand(isLedOn);
+      contactPanelPort.SendLedCommand(isLedOn, false);
     }
 
     #endregion

@@ -849,12 +849,12 @@ namespace ServerLogic
             if (source is BasePanelPort)
             {
                 
-                res = (source as BasePanelPort).GetOrTestAttachedScanner(out sc, false);
+                res = (source as BasePanelPort).GetOrTestAttachedScanner(ref sc, false);
                 
             }
             if (!res) 
             {
-                res = source.GetOrTestConnectedScannerFromChannel(out sc, false);
+                res = source.GetOrTestConnectedScannerFromChannel(ref sc, false);
             }
             return res;
         }
@@ -872,47 +872,47 @@ namespace ServerLogic
 
             if (source is BasePanelPort && target is BasePanelPort && sourcePortSide == Port.Side.Back)
             {
-                WorkOrderBB_PanelPanel.ValidateScannerConnection(source as BasePanelPort, target as BasePanelPort, out sc, false);
+                WorkOrderBB_PanelPanel.ValidateScannerConnection(source as BasePanelPort, target as BasePanelPort, ref sc, false);
             }
             else if (source is BasePanelPort && target is OutletPort)
             {
-                WorkOrderBB_PanelOutlet.ValidateScannerConnection(source as BasePanelPort, target as OutletPort, out sc, false);
+                WorkOrderBB_PanelOutlet.ValidateScannerConnection(source as BasePanelPort, target as OutletPort, ref sc, false);
             }
             else if (target is BasePanelPort && source is OutletPort)
             {
-                WorkOrderBB_PanelOutlet.ValidateScannerConnection(target as BasePanelPort, source as OutletPort, out sc, false);
+                WorkOrderBB_PanelOutlet.ValidateScannerConnection(target as BasePanelPort, source as OutletPort, ref sc, false);
             }
 
             else if (source is RackEndDevicePort && target is BasePanelPort && targetPortSide == Port.Side.Front)
             {
-                WorkOrderFF_EndDevicePanel.ValidateScannerConnection(target as BasePanelPort, source as RackEndDevicePort, out sc, false);
+                WorkOrderFF_EndDevicePanel.ValidateScannerConnection(target as BasePanelPort, source as RackEndDevicePort, ref sc, false);
             }
 
             else if (target is RackEndDevicePort && source is BasePanelPort && sourcePortSide == Port.Side.Front)
             {
-                WorkOrderFF_EndDevicePanel.ValidateScannerConnection(source as BasePanelPort, target as RackEndDevicePort, out sc, false);
+                WorkOrderFF_EndDevicePanel.ValidateScannerConnection(source as BasePanelPort, target as RackEndDevicePort, ref sc, false);
             }
 
             else if (source is OutletPort && target is DevicePort)
             {
-                WorkOrderFF_OutletDevice.ValidateScannerConnection(source as OutletPort, target as DevicePort, out sc, false);
+                WorkOrderFF_OutletDevice.ValidateScannerConnection(source as OutletPort, target as DevicePort, ref sc, false);
             }
             else if (target is OutletPort && source is DevicePort)
             {
-                WorkOrderFF_OutletDevice.ValidateScannerConnection(target as OutletPort, source as DevicePort, out sc, false);
+                WorkOrderFF_OutletDevice.ValidateScannerConnection(target as OutletPort, source as DevicePort, ref sc, false);
             }
             else if (source is RackEndDevicePort && target is BasePanelPort && targetPortSide == Port.Side.Back)
             {
-                WorkOrderFB_EndDevicePanel.ValidateScannerConnection(target as BasePanelPort, source as RackEndDevicePort, out sc, false);
+                WorkOrderFB_EndDevicePanel.ValidateScannerConnection(target as BasePanelPort, source as RackEndDevicePort, ref sc, false);
             }
             else if (target is RackEndDevicePort && source is BasePanelPort && sourcePortSide == Port.Side.Back)
             {
-                WorkOrderFB_EndDevicePanel.ValidateScannerConnection(source as BasePanelPort, target as RackEndDevicePort, out sc, false);
+                WorkOrderFB_EndDevicePanel.ValidateScannerConnection(source as BasePanelPort, target as RackEndDevicePort, ref sc, false);
             }
 
             else if (source is BasePanelPort && target is BasePanelPort && targetPortSide == Port.Side.Front)
             {
-                WorkOrderFF_PanelPanel.ValidateScannerConnection(target as BasePanelPort, source as BasePanelPort, out sc, false);
+                WorkOrderFF_PanelPanel.ValidateScannerConnection(target as BasePanelPort, source as BasePanelPort, ref sc, false);
             }
         }
 

@@ -532,7 +532,7 @@ namespace ServerLogic.Models
         /// The base panel port has no scanner, so it always returns false and leaves the scanner
         /// argument unchanged; subclasses override this.
         /// </summary>
-        public virtual bool GetOrTestAttachedScanner(ref Scanner scanner, bool isGetScanner)
+        public virtual bool GetOrTestAttachedScanner(ref Scanner scanner, bool isGetScanner = false)
         {
             return false;
         }

@@ -881,9 +881,8 @@ namespace ServerLogic.Models
                         foreach (PatchCord patchCord in patchCords)
                         {
                             patchCord.LoadPorts();
-                            // Detection mode is not triggered for each cord while a whole panel is
-                            // being detached.
-                            PortConnectionManager.DetachPorts(patchCord, context, triggerDetectionModeSet: false);
+                            // The cords are detached as plain detaches, not as work orders.
+                            PortConnectionManager.DetachPorts(patchCord, context, isWo: false);
                         }
                         // This deletes work orders on the panel together with work orders on this
                         // port. The same work order can appear in both lists.

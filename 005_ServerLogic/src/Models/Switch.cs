@@ -384,7 +384,7 @@ namespace ServerLogic.Models
                     {
                         foreach (Port smartPort in (attached as CopperPort).GetSmartPanel().Ports)
                         {
-                            SwitchPort spAttached = ((CopperPort)smartPort).GetAttachedSwitchPort();
+                            SwitchPort spAttached = ((CopperPort)smartPort).GetAttachedSwitchPort(false);
                             // Only switch ports on other switches count here. Clashes on this
                             // switch were checked above.
                             if (spAttached != null &&

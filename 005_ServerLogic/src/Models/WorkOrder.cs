@@ -917,12 +917,12 @@ namespace ServerLogic.Models
 
                     if (oPort != null)
                     {
-                        sb.Append(oPort.GetWoTrapDetails(withLocation: true));
+                        sb.Append(oPort.GetWoTrapDetails(includePortInfo: true));
                     }
                     sb.Append(" , ");
                     if (dPort != null)
                     {
-                        sb.Append(dPort.GetWoTrapDetails(withLocation: true));
+                        sb.Append(dPort.GetWoTrapDetails(includePortInfo: true));
                     }
                     break;
                 case "WorkOrderBB_PanelOutlet":
@@ -949,7 +949,7 @@ namespace ServerLogic.Models
 
                     if (outletPort != null)
                     {
-                        sb.Append(outletPort.GetWoTrapDetails(withLocation: true));
+                        sb.Append(outletPort.GetWoTrapDetails(includePortInfo: true));
                     }
                     break;
                 // The scanner port and its panel are loaded on demand, because this order type has
@@ -1000,7 +1000,7 @@ namespace ServerLogic.Models
 
                         if (ppPortSWorkOrder.GetSmartPanel() != null)
                         {
-                            sb.Append(ppPortSWorkOrder.GetWoTrapDetails(withLocation: true));
+                            sb.Append(ppPortSWorkOrder.GetWoTrapDetails(includePortInfo: true));
                         }
                         else
                         {
@@ -1011,7 +1011,7 @@ namespace ServerLogic.Models
 
                         if (ccPortSWorkOrder.GetSmartPanel() != null)
                         {
-                            sb.Append(ccPortSWorkOrder.GetWoTrapDetails(withLocation: true));
+                            sb.Append(ccPortSWorkOrder.GetWoTrapDetails(includePortInfo: true));
                         }
                         else
                         {
@@ -1032,7 +1032,7 @@ namespace ServerLogic.Models
 
                         if (ppPanelPortFF.RackEquipment != null)
                         {
-                            sb.Append(ppPanelPortFF.GetWoTrapDetails(withLocation: true));
+                            sb.Append(ppPanelPortFF.GetWoTrapDetails(includePortInfo: true));
                         }
                         else
                         {
@@ -1043,7 +1043,7 @@ namespace ServerLogic.Models
 
                         if (ccPanelPortFF.RackEquipment != null)
                         {
-                            sb.Append(ccPanelPortFF.GetWoTrapDetails(withLocation: true));
+                            sb.Append(ccPanelPortFF.GetWoTrapDetails(includePortInfo: true));
                         }
                         else
                         {
@@ -1071,7 +1071,7 @@ namespace ServerLogic.Models
                     {
                         if (endDevicePortFB.RackEquipment != null)
                         {
-                            sb.Append(endDevicePortFB.GetWoTrapDetails(withLocation: true));
+                            sb.Append(endDevicePortFB.GetWoTrapDetails(includePortInfo: true));
                         }
                         else
                         {
@@ -1089,7 +1089,7 @@ namespace ServerLogic.Models
                     {
                         if (panelPortFB.RackEquipment != null)
                         {
-                            sb.Append(panelPortFB.GetWoTrapDetails(withLocation: true));
+                            sb.Append(panelPortFB.GetWoTrapDetails(includePortInfo: true));
                         }
                         else
                         {
@@ -1120,7 +1120,7 @@ namespace ServerLogic.Models
                     {
                         if (panelPortFF.RackEquipment != null)
                         {
-                            sb.Append(panelPortFF.GetWoTrapDetails(withLocation: true));
+                            sb.Append(panelPortFF.GetWoTrapDetails(includePortInfo: true));
                         }
                         else
                         {
@@ -1138,7 +1138,7 @@ namespace ServerLogic.Models
                     {
                         if (endDevicePortFF.RackEquipment != null)
                         {
-                            sb.Append(endDevicePortFF.GetWoTrapDetails(withLocation: true));
+                            sb.Append(endDevicePortFF.GetWoTrapDetails(includePortInfo: true));
                         }
                         else
                         {
@@ -1168,7 +1168,7 @@ namespace ServerLogic.Models
 
                             if (bPort.RackEquipment != null)
                             {
-                                sb.Append(bPort.GetWoTrapDetails(withLocation: true));
+                                sb.Append(bPort.GetWoTrapDetails(includePortInfo: true));
                             }
                             else if (bPort is SmartPanelPort)
                             {

@@ -395,7 +395,7 @@ namespace ServerLogic.Models
                     if (IsConnect == true)
                         ((PortConnection.Port1 as SmartPanelPort)).CompletePatchCordAttach(PortConnection as PatchCord, context);
                     else
-                        ((PortConnection.Port1 as SmartPanelPort)).DetachFrontPort(context, offlineModeWithCopper: false);
+                        ((PortConnection.Port1 as SmartPanelPort)).DetachFrontPort(context, isWo: false);
                 }
             }
             if (GetPPPort() != null)

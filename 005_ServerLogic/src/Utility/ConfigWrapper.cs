@@ -102,7 +102,7 @@ namespace ServerLogic.Utility
         /// Missing names map to "". A repeated name throws, because Dictionary.Add rejects
         /// duplicate keys.
         /// </summary>
-        public Dictionary<string, string> Read(string[] elemNames)
+        public Dictionary<string, string> Read(params string[] elemNames)
         {
             var resDict = new Dictionary<string, string>();
 
