@@ -11,8 +11,6 @@ using System.Linq.Expressions;
 using System.Threading;
 using System.Xml.Linq;
 using System.Data.Objects;
-using CommonServersLib.Reporting;
-using CommonServersLib.Service;
 using ServerLogic.Discovery;
 
 namespace ServerLogic

@@ -1,20 +1,15 @@
 using System;
 using System.Collections.Generic;
 using System.Data.Entity;
-using System.Data.Entity.Core.Objects;
 using System.Linq;
 using System.Threading;
 using System.Timers;
 using System.ServiceProcess;
 using CommonServersLib;
 using CommonServersLib.Translations;
-using ServerLogic.EntityManagers;
 using SnmpProxyAPI;
 using ServerLogic.Models;
-using ServerLogic.Models.Enums;
-using ServerLogic.Models.MP210;
 using ServerLogic.Utility;
-using ServerLogic.Utility.Nortbound;
 using Switch = ServerLogic.Models.Switch;
 
 namespace ServerLogic {

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using ServerLogic.Models;
-using ServerLogic.Models.Enums;
 using SnmpProxyAPI;
 using Switch = ServerLogic.Models.Switch;
 

@@ -6,7 +6,6 @@ namespace ServerLogic
     using System.Linq;
     using System.Threading;
     using CommonServersLib.Translations;
-    using SnmpMessages;
     using SnmpProxyAPI;
     using ServerLogic.Managers;
     using ServerLogic.Models;
