@@ -29,6 +29,7 @@ namespace SnmpProxyAPI
         private const string OID_SYSTEM = "1.3.6.1.2.1.1.";
 
         private readonly SnmpApiListener m_listener;
+        private readonly object m_deliveryLock = new object();
         private volatile bool m_isOpen;
 
         public SnmpApi(SnmpApiListener listener)
@@ -172,8 +173,8 @@ namespace SnmpProxyAPI
         /// this order: OnIcmpDiscovery (addresses that answer ping), OnSnmpDiscovery (addresses whose
         /// agent answers the community, with their system group) and OnSpecificPbDiscovery (the
         /// forwarding tables of the agents that are switches with one of the names; an entry's IP is
-        /// filled when that device answered ping in this range). A community written "name@vlan"
-        /// restricts the forwarding tables to that VLAN.
+        /// filled when an address of this range answered ping with that MAC). A community written
+        /// "name@vlan" restricts the forwarding tables to that VLAN.
         /// </summary>
         public int StartSpecificPbDiscovery(string startIp, string endIp, int timeout, int retries, string community, string[] switchNames, int requestId)
         {
@@ -193,13 +194,13 @@ namespace SnmpProxyAPI
 
                 SnmpVarBind[][] systemGroups = agents.Select(n => n.GetMib(null).Where(v => v.Oid.StartsWith(OID_SYSTEM)).ToArray()).ToArray();
                 SwitchPortData[][] tables = switches.Select(s => s.Fdb.Where(e => vlan == null || e.Vlan == vlan.Value)
-                                                                      .Select(e => new SwitchPortData(e.Mac, answered.Contains(e.Device) ? e.Device.Ip : "", e.Port))
+                                                                      .Select(e => new SwitchPortData(e.Mac, IpOf(e.Mac, answered), e.Port))
                                                                       .ToArray()).ToArray();
 
                 await Task.Delay(SweepTime(start, end, answered.Count, timeout, retries));
-                Deliver(() => m_listener.OnIcmpDiscovery(Ips(answered), Macs(answered), requestId));
-                Deliver(() => m_listener.OnSnmpDiscovery(Ips(agents), Macs(agents), systemGroups, requestId));
-                Deliver(() => m_listener.OnSpecificPbDiscovery(Ips(switches), tables, requestId));
+                Deliver(() => m_listener.OnIcmpDiscovery(Ips(answered), Macs(answered), requestId),
+                        () => m_listener.OnSnmpDiscovery(Ips(agents), Macs(agents), systemGroups, requestId),
+                        () => m_listener.OnSpecificPbDiscovery(Ips(switches), tables, requestId));
             });
             return 0;
         }
@@ -244,11 +245,21 @@ namespace SnmpProxyAPI
             });
         }
 
-        private void Deliver(Action callback)
+        /// <summary>
+        /// Calls the listener one answer at a time, as answers arrived over the one connection to
+        /// the service; the callbacks of one request come together, in the order given.
+        /// </summary>
+        private void Deliver(params Action[] callbacks)
         {
-            if (m_isOpen)
+            lock (m_deliveryLock)
             {
-                callback();
+                foreach (Action callback in callbacks)
+                {
+                    if (m_isOpen)
+                    {
+                        callback();
+                    }
+                }
             }
         }
 
@@ -262,6 +273,13 @@ namespace SnmpProxyAPI
         private static int SweepTime(uint start, uint end, int answered, int timeout, int retries)
         {
             return answered < (long)end - start + 1 ? WaitTime(timeout, retries) : 0;
+        }
+
+        /// <summary>The address that answered ping with this MAC, as the sweep learnt it; "" if none.</summary>
+        private static string IpOf(string mac, List<NetworkNode> answered)
+        {
+            NetworkNode node = answered.FirstOrDefault(n => n.Mac == mac);
+            return node == null ? "" : node.Ip;
         }
 
         private static string[] Ips(List<NetworkNode> nodes)
