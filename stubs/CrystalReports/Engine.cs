@@ -44,7 +44,7 @@ namespace CrystalDecisions.CrystalReports.Engine
         }
 
         /// <summary>
-        /// Name of the report (file name of the loaded report or of the report class).
+        /// Name of the report (as loaded, else of the report class's template).
         /// </summary>
         internal string Name
         {
@@ -71,7 +71,6 @@ namespace CrystalDecisions.CrystalReports.Engine
             if (string.IsNullOrEmpty(filename))
                 throw new ArgumentNullException("filename");
 
-            _name = Path.GetFileNameWithoutExtension(filename);
             if (File.Exists(filename))
             {
                 using (FileStream stream = File.OpenRead(filename))
