@@ -13,7 +13,6 @@ using System.Data.SqlClient;
 using System.Data.Objects;
 using System.Linq.Expressions;
 using CommonServersLib;
-using ServerLogic.UpdatesService;
 
 namespace ServerLogic.Managers
 {
@@ -187,7 +186,7 @@ namespace ServerLogic.Managers
                             ConnectionStatus connectionStatus = ConnectionStatus.New;
                             DateTime serverTimestamp = dashboard.ConfigTimestamp;
 
-                            svcClient.KeepAlive(serverName, LicensingManager.Instance.GetSiteId(), ref serverTimestamp, dashboardKey, out connectionStatus, ServerParams.GetParams());
+                            svcClient.KeepAlive(serverName, LicensingManager.Instance.GetSiteId(), ref serverTimestamp, dashboardKey, ref connectionStatus, ServerParams.GetParams());
                             if (connectionStatus == ConnectionStatus.Unauthorized)
                             {
                                 dashboard.Authorized = false;
@@ -257,7 +256,7 @@ namespace ServerLogic.Managers
                                 ConnectionStatus connectionStatus = ConnectionStatus.New;
                                 DateTime serverTimestamp = dashboard.ConfigTimestamp;
 
-                                svcClient.KeepAlive(serverName, LicensingManager.Instance.GetSiteId(), ref serverTimestamp, dashboardKey, out connectionStatus, ServerParams.GetParams());
+                                svcClient.KeepAlive(serverName, LicensingManager.Instance.GetSiteId(), ref serverTimestamp, dashboardKey, ref connectionStatus, ServerParams.GetParams());
                                 if (connectionStatus == ConnectionStatus.Unauthorized)
                                 {
                                     dashboard.Authorized = false;

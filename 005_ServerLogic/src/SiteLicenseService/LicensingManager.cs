@@ -9,7 +9,6 @@ using System.Web;
 using CommonServersLib.Translations;
 using ServerLogic.Models;
 using ServerLogic.Utility;
-using ServerLogic.Utility.Logging;
 
 namespace ServerLogic.SiteLicenseService
 {
