@@ -17,7 +17,7 @@ namespace CommonServersLib
                 Append(isEnabled, "ERROR", ex.ToString());
         }
 
-        public static void WriteDebug(bool isEnabled, string message, Exception ex)
+        public static void WriteDebug(bool isEnabled, string message, Exception ex = null)
         {
             Append(isEnabled, "DEBUG", ex == null ? message : message + Environment.NewLine + ex);
         }

@@ -1122,7 +1122,7 @@ namespace ServerLogic.Models
                 // always reflects stored data.
                 ChannelManager.Instance.SetOutletServerStatus(true, dbPort);
     
-                LogManager.AddLog(Category.User, LogCategory.Location, string.Format(CommonServersLib.Translations.TranslationManager.GetLog("Log_LocationUpdated"), LocationType.Device, dbPort.GetDevice().Name), UserManager.GetCurrentUser(objectContext));
+                LogManager.AddLog(Category.User, LogCategory.Location, string.Format(CommonServersLib.Translations.TranslationManager.GetLog("Log_LocationUpdated"), LocationType.Device, dbPort.GetDevice().Name), UserManager.GetCurrentUser(objectContext), System.Diagnostics.TraceEventType.Information);
     
                 // The returned object is the stored copy with its state refreshed, not this
                 // instance.
