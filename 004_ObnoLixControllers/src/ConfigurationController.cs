@@ -281,7 +281,7 @@ namespace ObnoLix.Controllers
                 // Zero turns the sync off. Any other value, negative ones included, schedules a
                 // daily sync with that value as frequency. For example, 3 gives Daily with
                 // frequency 3. The month, day and hour arguments are fixed at 0 and Sunday.
-                ServerLogic.Models.SchedulingType st = interval == 0 ? ServerLogic.Models.SchedulingType.Disabled : ServerLogic.Models.SchedulingType.Daily;
+                ServerLogic.Models.SchedulingType st = interval == 0 ? ServerLogic.Models.SchedulingType.Nothing : ServerLogic.Models.SchedulingType.Daily;
                 (ServerLogic.UserSynchronizationManager.Instance as ServerLogic.TimedJob).UpdateSchedulingTime(st, interval, 0, DayOfWeek.Sunday, 0, 0);
                 return Ok();
             }

@@ -263,7 +263,7 @@ namespace ObnoLix.Controllers
             {
                 // Enabling switches both collectors to frequency scheduling, and disabling
                 // switches both off.
-                var schedulingType = isEnabled ? SchedulingType.Frequency : SchedulingType.Disable;
+                var schedulingType = isEnabled ? SchedulingType.Minutely : SchedulingType.Nothing;
                 // In frequency mode only the default frequency matters here, so the day, hour and
                 // minute arguments are placeholders.
                 HistoryCollector.Instance.UpdateSchedulingTime(schedulingType, HistoryCollector.DEFAULT_FREQUENCY, 0, DayOfWeek.Sunday, 0, 0);

@@ -204,7 +204,7 @@ namespace ObnoLix.Controllers
         {
             try
             {
-                DiscoveryManager.Instance.ExecuteGlobal(RequestType.Discovery, false);
+                DiscoveryManager.Instance.ExecuteGlobal(RequestType.Manual, false);
                 return Ok();
             }
             catch (Exception e)
@@ -223,7 +223,7 @@ namespace ObnoLix.Controllers
         {
             try
             {
-                DiscoveryManager.Instance.AddSwitchRequest(id, RequestType.Discovery);
+                DiscoveryManager.Instance.AddSwitchRequest(id, RequestType.Manual);
                 return Ok();
             }
             catch (Exception e)

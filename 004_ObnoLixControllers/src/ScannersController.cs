@@ -158,7 +158,7 @@ namespace ObnoLix.Controllers
     [HttpPut]
     [IsAuthenticated]
     [RequireHttps]
-    public IHttpActionResult RescanPanelPatchCords(int id, int portNum, ScannerPortType portType)
+    public IHttpActionResult RescanPanelPatchCords(int id, int portNum, ServerLogic.ScannerPortType portType)
     {
       try
       {

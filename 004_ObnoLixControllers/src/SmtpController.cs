@@ -86,11 +86,11 @@ namespace ObnoLix.Controllers
     {
       try
       {
-        var schedulingType = SchedulingType.None;
+        var schedulingType = SchedulingType.Nothing;
 
         if (sendingInterval > 0)
         {
-          schedulingType = SchedulingType.Periodic;
+          schedulingType = SchedulingType.Minutely;
         }
 
         SmtpManager.Instance.UpdateSchedulingTime(schedulingType, sendingInterval, 0, DayOfWeek.Sunday, 0, 0);
@@ -113,7 +113,7 @@ namespace ObnoLix.Controllers
       try
       {
         SmtpManager.DeleteSmtpConfig();
-        SmtpManager.Instance.UpdateSchedulingTime(SchedulingType.None, 0, 0, DayOfWeek.Sunday, 0, 0);
+        SmtpManager.Instance.UpdateSchedulingTime(SchedulingType.Nothing, 0, 0, DayOfWeek.Sunday, 0, 0);
         return Ok();
       }
       catch (Exception e)

@@ -50,8 +50,8 @@ namespace ServerLogic
                 // see recent ones.
                 clearTimestamp = DateTime.Now.AddHours(-1);
                 context.ChangesDeleteByTimestamp(clearTimestamp);
-                context.DashboardAlarmsDeleteByStatus((int)ScannerAlarmStatus.Old);
-                context.CommandsDeleteByStatus((int)CommandStatus.Completed);
+                context.DashboardAlarmsDeleteByStatus((int)Managers.SendStatus.Recieved);
+                context.CommandsDeleteByStatus((int)Status.Succeeded);
 
                 DeleteObsoletePortConnections(context);
 
@@ -102,7 +102,7 @@ namespace ServerLogic
             try
             {
                 // Only connections that are Available and referenced by no work order are removed.
-                List<PortConnection> connectionsToDelete = context.PortConnections.Where(con => con.Status == (int)PortStatus.Available && con.WorkOrders.Count == 0).ToList();
+                List<PortConnection> connectionsToDelete = context.PortConnections.Where(con => con.Status == (int)PortConnection.ConnectionStatus.Detached && con.WorkOrders.Count == 0).ToList();
                 foreach (PortConnection cn in connectionsToDelete)
                 {
                     // The change is recorded before deletion so monitoring clients learn about the

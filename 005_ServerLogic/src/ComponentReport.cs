@@ -4,6 +4,7 @@ using System.Linq;
 using System.Threading;
 using System.Data.Objects;
 using System.Data;
+using ServerLogic.Models;
 
 namespace ServerLogic
 {
@@ -43,7 +44,7 @@ namespace ServerLogic
                 // While the scanner is still being installed, the report is stored once per
                 // scanner port and the method returns. No connection, alarm or work order is
                 // touched in this state.
-                if (scanner.State == ScannerState.New || scanner.State == ScannerState.QuickNewInstallation)
+                if (scanner.State == ScannerState.NewInstallation || scanner.State == ScannerState.QuickNewInstallation)
                 {
                     var tempReport = new Models.TempReport();
                     tempReport.Report = Models.TempReport.SerializeReport(this);
@@ -74,8 +75,8 @@ namespace ServerLogic
                 if (scannerPpPort.BasePanel.HwType == (byte) PanelHWType.FiberOptics)
                     panelType = PanelHWType.FiberOptics;
 
-                if ((scannerPpPort.BasePanel as Models.SmartPanel).Architecture == (int) Architecture.InterConnect ||
-                    (scannerCcPort.BasePanel as Models.SmartPanel).Architecture == (int) Architecture.InterConnect)
+                if ((scannerPpPort.BasePanel as Models.SmartPanel).Architecture == (int) ConnectType.InterConnect ||
+                    (scannerCcPort.BasePanel as Models.SmartPanel).Architecture == (int) ConnectType.InterConnect)
                 {
                     LogManager.AddLog(Category.General, LogCategory.PatchCord, "Cannot connect a patch cord to inter connect panel",
                         null, TraceEventType.Information);
@@ -87,7 +88,7 @@ namespace ServerLogic
                 var panelPpPort = Models.SmartPanelPort.GetPanelPort(scannerPpPort.BasePanel.EquipID, m_panelPpPort,
                     (int) Port.Side.Front, context);
 
-                if (panelPpPort.Architecture.Value == (int) Architecture.InterConnect)
+                if (panelPpPort.Architecture.Value == (int) ConnectType.InterConnect)
                 {
                     LogManager.AddLog(Category.General, LogCategory.PatchCord, "Cannot connect a patch cord to inter connect port",
                         null, TraceEventType.Information);
@@ -97,7 +98,7 @@ namespace ServerLogic
                 var panelCcPort = Models.SmartPanelPort.GetPanelPort(scannerCcPort.BasePanel.EquipID, m_panelCcPort,
                     (int) Port.Side.Back, context);
 
-                if (panelCcPort.Architecture.Value == (int) Architecture.InterConnect)
+                if (panelCcPort.Architecture.Value == (int) ConnectType.InterConnect)
                 {
                     LogManager.AddLog(Category.General, LogCategory.PatchCord, "Cannot connect a patch cord to inter connect port",
                         null, TraceEventType.Information);
@@ -180,7 +181,7 @@ namespace ServerLogic
                 {
                     foreach (DataRow dr in ds.Tables["outlet"].Rows)
                     {
-                        if (Convert.ToByte(dr["type"]) == (byte)ScannerPortType.LC && 
+                        if (Convert.ToByte(dr["type"]) == (byte)PanelHWType.FiberOptics && 
                             Convert.ToByte(dr["scanner_port_num"]) + 1 == m_scannerCcPort &&
                             Convert.ToByte(dr["panel_port_num"]) + 1 == m_panelCcPort) 
                         {
@@ -220,7 +221,7 @@ namespace ServerLogic
                 if (scannerPort == null)
                     return;
 
-                if (scanner.State == ScannerState.New || scanner.State == ScannerState.QuickNewInstallation)
+                if (scanner.State == ScannerState.NewInstallation || scanner.State == ScannerState.QuickNewInstallation)
                 {
                     var tempReport = new Models.TempReport();
                     tempReport.Report = Models.TempReport.SerializeReport(this);
@@ -269,7 +270,7 @@ namespace ServerLogic
 
                 // Inter-connect ports complete end-device work orders and clear outlet server
                 // status. All other ports complete panel-to-panel work orders.
-                if (port.Architecture == (int)Architecture.InterConnect)
+                if (port.Architecture == (int)ConnectType.InterConnect)
                 {
                     Models.WorkOrderFF_EndDevicePanel.FindToComplete(port, m_isConnected);
                     ChannelManager.Instance.SetOutletServerStatus(false, port);
@@ -280,7 +281,7 @@ namespace ServerLogic
 
                 // Auto-detection applies only to cross-connect contact ports. A port is added only
                 // when it is connected and its front reads Used; otherwise it is removed.
-                if (port.Architecture == (int)Architecture.Cross && port is Models.ContactPanelPort)
+                if (port.Architecture == (int)ConnectType.CrossConnect && port is Models.ContactPanelPort)
                 {
                     port.RefreshFrontState(context);
                     if (m_isConnected && port.Front == Port.FrontState.Used)
@@ -373,7 +374,7 @@ namespace ServerLogic
                     bool isConnectedChanged = (port.IsConnected.HasValue ? port.IsConnected.Value : false) != m_isConnected;
                     port.IsConnected = m_isConnected;
 
-                    bool portPanelMatch = port.PanelHWType.Value == (byte)Models.PanelType.None;
+                    bool portPanelMatch = port.PanelHWType.Value == (byte)PanelHWType.Copper;
                     // When the panel is judged moved, the fields are neither cleared nor marked as
                     // changed, and work orders are cancelled instead of completed.
                     bool isPanelMoved = scanner.CheckPanelMove(m_number, (byte)m_type, m_id,
@@ -389,9 +390,9 @@ namespace ServerLogic
                             port.PanelFW = 0;
                             port.PanelHW = 0;
                             port.PanelHWType = 0;
-                            port.PanelVersion = (byte)PanelVersion.NotInitialized;
+                            port.PanelVersion = (byte)PanelVersion.Undefined;
                             port.PanelNumOfPort = 0;
-                            port.BoxType = (byte)BoxType.NotInitialized;
+                            port.BoxType = (byte)BoxType.Undefined;
                         }
 
                         ChangeMonitor.Instance.SetChange(context, port, ChangeStatus.Update);

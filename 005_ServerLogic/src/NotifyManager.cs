@@ -48,7 +48,7 @@ namespace ServerLogic
             // This overwrites any Date the caller set. RaiseGeneralAlarm sets its date afterwards,
             // so its caller-supplied date is the one kept.
             alarm.Date = DateTime.Now;
-            alarm.Status = (int)AlarmsStatus.New;
+            alarm.Status = (int)AlarmStatus.New;
 
             if (alarm.Message != "")
             {
@@ -318,8 +318,8 @@ namespace ServerLogic
                 return;
             }
 
-            if (patchCord.Status == (int)PortConnectionStatus.PublicFiber ||
-               patchCord.Status == (int)PortConnectionStatus.Span)
+            if (patchCord.Status == (int)PortConnection.ConnectionStatus.PublicFiber ||
+               patchCord.Status == (int)PortConnection.ConnectionStatus.Span)
             {
                 return;
             }
@@ -390,7 +390,7 @@ namespace ServerLogic
                     // The text is written end-device first when the local panel is an end device,
                     // and the remote end first otherwise, so Message and Parameters keep the same
                     // argument order.
-                    if (localPort.GetPanel().PanelType == (int)PanelType.EndDevice)
+                    if (localPort.GetPanel().PanelType == (int)ScannerPortType.PP)
                     {
                         alarm.Message = string.Format(TranslationManager.GetAlarm("Alarm_CopperPcConnected"), localPort.RackEquipment.EquipName, localPort.PortNum, remotePort.RackEquipment.EquipName, remotePort.PortNum);
                         alarm.ResourceID = "Alarm_CopperPcConnected";
@@ -414,7 +414,7 @@ namespace ServerLogic
             {
                 if (remotePort is BasePanelPort)
                 {
-                    if (localPort.GetPanel().PanelType == (int)PanelType.EndDevice)
+                    if (localPort.GetPanel().PanelType == (int)ScannerPortType.PP)
                     {
                         alarm.Message = string.Format(TranslationManager.GetAlarm("Alarm_FiberPcConnected"), localPort.RackEquipment.EquipName, localPort.PortNum, remotePort.RackEquipment.EquipName, remotePort.PortNum);
                         alarm.ResourceID = "Alarm_FiberPcConnected";
@@ -495,8 +495,8 @@ namespace ServerLogic
                     return;
                 }
 
-                if (patchCord.Status == (int)PortConnectionStatus.PublicFiber ||
-                   patchCord.Status == (int)PortConnectionStatus.Span)
+                if (patchCord.Status == (int)PortConnection.ConnectionStatus.PublicFiber ||
+                   patchCord.Status == (int)PortConnection.ConnectionStatus.Span)
                 {
                     return;
                 }
@@ -546,7 +546,7 @@ namespace ServerLogic
             {
                 if (remotePort is BasePanelPort)
                 {
-                    if (localPort.GetPanel().PanelType == (int)PanelType.EndDevice)
+                    if (localPort.GetPanel().PanelType == (int)ScannerPortType.PP)
                     {
                         alarm.Message = string.Format(TranslationManager.GetAlarm("Alarm_CopperPcDisconnected"), localPort.RackEquipment.EquipName, localPort.PortNum, remotePort.RackEquipment.EquipName, remotePort.PortNum);
                         alarm.ResourceID = "Alarm_CopperPcDisconnected";
@@ -570,7 +570,7 @@ namespace ServerLogic
             {
                 if (remotePort is BasePanelPort)
                 {
-                    if (localPort.GetPanel().PanelType == (int)PanelType.EndDevice)
+                    if (localPort.GetPanel().PanelType == (int)ScannerPortType.PP)
                     {
                         alarm.Message = string.Format(TranslationManager.GetAlarm("Alarm_FiberPcDisconnected"), localPort.RackEquipment.EquipName, localPort.PortNum, remotePort.RackEquipment.EquipName, remotePort.PortNum);
                         alarm.ResourceID = "Alarm_FiberPcDisconnected";
@@ -617,7 +617,7 @@ namespace ServerLogic
 
                 switch (workOrder.Status)
                 {
-                    case (int)WorkOrderStatus.PastDue:
+                    case (int)WoStatus.PastDue:
                         {
                             if (workOrder.IsConnect == true)
                             {
@@ -634,7 +634,7 @@ namespace ServerLogic
                         }
                         break;
 
-                    case (int)WorkOrderStatus.Closed:
+                    case (int)WoStatus.Done:
                         {
                             if (workOrder.IsConnect == true)
                             {
@@ -679,7 +679,7 @@ namespace ServerLogic
                 string panelName = Helper.GetEnumValueName((ScannerPortType)panelPort.GetPanel().PanelType);
                 switch (workOrder.Status)
                 {
-                    case (int)WorkOrderStatus.PastDue:
+                    case (int)WoStatus.PastDue:
                         {
                             if (workOrder.IsConnect == true)
                             {
@@ -696,7 +696,7 @@ namespace ServerLogic
                         }
                         break;
 
-                    case (int)WorkOrderStatus.Closed:
+                    case (int)WoStatus.Done:
                         {
                             if (workOrder.IsConnect == true)
                             {
@@ -745,7 +745,7 @@ namespace ServerLogic
 
                 switch (workOrder.Status)
                 {
-                    case (int)WorkOrderStatus.PastDue:
+                    case (int)WoStatus.PastDue:
                         {
                             if (workOrder.IsConnect == true)
                             {
@@ -762,7 +762,7 @@ namespace ServerLogic
                         }
                         break;
 
-                    case (int)WorkOrderStatus.Closed:
+                    case (int)WoStatus.Done:
                         {
                             if (workOrder.IsConnect == true)
                             {
@@ -790,7 +790,7 @@ namespace ServerLogic
 
                 switch (workOrder.Status)
                 {
-                    case (int)WorkOrderStatus.PastDue:
+                    case (int)WoStatus.PastDue:
                         {
                             if (workOrder.IsConnect == true)
                             {
@@ -807,7 +807,7 @@ namespace ServerLogic
                         }
                         break;
 
-                    case (int)WorkOrderStatus.Closed:
+                    case (int)WoStatus.Done:
                         {
                             if (workOrder.IsConnect == true)
                             {
@@ -846,7 +846,7 @@ namespace ServerLogic
         {
             ScannerPortType panelType = (ScannerPortType)panelPort.GetPanel().PanelType;
             string portType = Helper.GetEnumValueName(panelType);
-            if (panelPort.HwType == (int)PanelHWType.Fiber)
+            if (panelPort.HwType == (int)PanelHWType.FiberOptics)
             {
                 if (panelPort.IsConnected == true)
                 {
@@ -899,7 +899,7 @@ namespace ServerLogic
 
                 if (state == ScannerState.Off)
                 {
-                    if ((ScannerArchitecture)alarm.Scanner.Architecture == ScannerArchitecture.Cross)
+                    if ((ConnectType)alarm.Scanner.Architecture == ConnectType.CrossConnect)
                     {
                         alarm.Message = string.Format(TranslationManager.GetAlarm("Alarm_ScannerFault"), alarm.Scanner.EquipName);
                         alarm.ResourceID = "Alarm_ScannerFault";
@@ -912,7 +912,7 @@ namespace ServerLogic
                 }
                 else
                 {
-                    if ((ScannerArchitecture)alarm.Scanner.Architecture == ScannerArchitecture.Cross)
+                    if ((ConnectType)alarm.Scanner.Architecture == ConnectType.CrossConnect)
                     {
                         alarm.Message = string.Format(TranslationManager.GetAlarm("Alarm_ScannerRestored"), alarm.Scanner.EquipName);
                         alarm.ResourceID = "Alarm_ScannerRestored";
@@ -967,7 +967,7 @@ namespace ServerLogic
                     alarm.CategoryID = (int)AlarmsCategory.Scanner;
                     alarm.Parameters = alarm.Scanner.EquipName;
 
-                    if ((ScannerArchitecture)alarm.Scanner.Architecture == ScannerArchitecture.Cross)
+                    if ((ConnectType)alarm.Scanner.Architecture == ConnectType.CrossConnect)
                     {
                         alarm.Message = crossScannervalue;
                         alarm.ResourceID = "Alarm_ScannerConnectType";
@@ -994,7 +994,7 @@ namespace ServerLogic
                 alarm.Details = value;
                 alarm.CategoryID = (int)AlarmsCategory.Scanner;
                 alarm.Parameters = alarm.Scanner.EquipName;
-                if ((ScannerArchitecture)alarm.Scanner.Architecture == ScannerArchitecture.Cross)
+                if ((ConnectType)alarm.Scanner.Architecture == ConnectType.CrossConnect)
                 {
                     alarm.Message = string.Format(TranslationManager.GetAlarm("Alarm_ScannerOperationFailed"), alarm.Scanner.EquipName);
                     alarm.ResourceID = "Alarm_ScannerOperationFailed";
@@ -1208,7 +1208,7 @@ namespace ServerLogic
             {
                 WebEntities context = wventity.Context;
                 Alarm alarm = new Alarm();
-                alarm.CategoryID = (int)AlarmsCategory.ADSync;
+                alarm.CategoryID = (int)AlarmsCategory.ActiveDirectory;
                 alarm.Message = value;
                 alarm.ResourceID = "Alarm_ADSyncFailed";
                 alarm.Details = details;
@@ -1242,7 +1242,7 @@ namespace ServerLogic
                 // Resolving again keeps the first completion time, and no second trap is sent.
                 // Moving back to New or Escalated clears the date, so a later resolve stamps it
                 // again.
-                if (alarm.Status == (int)AlarmsStatus.Resolved)
+                if (alarm.Status == (int)AlarmStatus.Closed)
                 {
                     if (dbAlarm.CompletionDate == null)
                     {
@@ -1250,7 +1250,7 @@ namespace ServerLogic
                         TrapsManager.Instance.SendTrap(dbAlarm);
                     }
                 }
-                if (alarm.Status == (int)AlarmsStatus.New || alarm.Status == (int)AlarmsStatus.Escalated)
+                if (alarm.Status == (int)AlarmStatus.New || alarm.Status == (int)AlarmStatus.Open)
                 {
                     dbAlarm.CompletionDate = null;
                 }

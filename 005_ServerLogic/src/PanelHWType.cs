@@ -12,6 +12,11 @@ namespace ServerLogic
         /// The wire name is "Fiber Optics", but ToString gives "FiberOptics", which filters store.
         /// </summary>
         [EnumMember(Value = "Fiber Optics")]
-        FiberOptics
+        FiberOptics,
+        /// <summary>
+        /// No hardware on the port; its connector type is then Default.
+        /// </summary>
+        [EnumMember]
+        HWNotExist
     }
 }

@@ -161,7 +161,7 @@ namespace ServerLogic
         /// </summary>
         public string GetLicenseErrorMsg(LicenseResponseResult res)
         {
-            if (res == LicenseResponseResult.OK)
+            if (res == LicenseResponseResult.Ack)
             {
                 return null;
             }

@@ -22,6 +22,16 @@ namespace ServerLogic
         [EnumMember]
         G3Passive,
         [EnumMember]
-        Undefined
+        Undefined,
+        /// <summary>
+        /// Passive panel that takes cassettes (12 in the 4U size, else 4).
+        /// </summary>
+        [EnumMember]
+        ArrayRevolution = 7,
+        /// <summary>
+        /// Contact panel that takes up to 4 MPO cassettes.
+        /// </summary>
+        [EnumMember]
+        LIUMPO = 8
     }
 }

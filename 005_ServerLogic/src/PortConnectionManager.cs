@@ -43,8 +43,8 @@ namespace ServerLogic
             using (var wrapper = new WebEntityWrapper())
             {
                 var context = wrapper.Context;
-                var scannerPpPorts = ScannerPort.GetScannerPort(scannerPpPort, (int)Port.Type.Front, scannerEquipID, context);
-                var scannerCcPorts = ScannerPort.GetScannerPort(scannerCcPort, (int)Port.Type.Back, scannerEquipID, context);
+                var scannerPpPorts = ScannerPort.GetScannerPort(scannerPpPort, (int)ScannerPortType.PP, scannerEquipID, context);
+                var scannerCcPorts = ScannerPort.GetScannerPort(scannerCcPort, (int)ScannerPortType.CC, scannerEquipID, context);
 
                 if (scannerPpPorts == null || scannerCcPorts == null)
                 {
@@ -58,8 +58,8 @@ namespace ServerLogic
                     throw new ArgumentNullException(TranslationManager.GetException("PC_CreateFailed_NoPanelPorts"));
                 }
 
-                var panelPpPorts = SmartPanelPort.GetPanelPort(scannerPpPorts.BasePanel.EquipID, panelPpPort, (int)Port.Type.Front, context);
-                var panelCcPorts = SmartPanelPort.GetPanelPort(scannerCcPorts.BasePanel.EquipID, panelCcPort, (int)Port.Type.Back, context);
+                var panelPpPorts = SmartPanelPort.GetPanelPort(scannerPpPorts.BasePanel.EquipID, panelPpPort, (int)ScannerPortType.PP, context);
+                var panelCcPorts = SmartPanelPort.GetPanelPort(scannerCcPorts.BasePanel.EquipID, panelCcPort, (int)ScannerPortType.CC, context);
 
                 var pc = AttachPatchCordPorts(panelPpPorts, panelCcPorts, false, context);
                 if (pc != null)
@@ -206,7 +206,7 @@ namespace ServerLogic
                 {
                     // This relies on an AttachedWO cord having an open smart patch cord work
                     // order. Done and Cancelled orders are ignored.
-                    var workOrder = detachingPc.WorkOrders.OfType<WorkOrderFF_SmartPatchCord>().FirstOrDefault(wo => wo.Status != (int)WorkOrder.TypeStatus.Done && wo.Status != (int)WorkOrder.TypeStatus.Cancelled);
+                    var workOrder = detachingPc.WorkOrders.OfType<WorkOrderFF_SmartPatchCord>().FirstOrDefault(wo => wo.Status != (int)WoStatus.Done && wo.Status != (int)WoStatus.Cancelled);
                     WorkOrdersManager.Instance.Cancel(workOrder.WoID);
                 }
                 else
@@ -273,8 +273,8 @@ namespace ServerLogic
                                                 where pc.Port2.PortId == patchCord.Port2.PortId
                                                 select pc).Count();
 
-                    const int WO_DONE_STATUS = (int)WorkOrderFF_SmartPatchCord.TypeStatus.Done;
-                    const int WO_CANCELLED_STATUS = (int)WorkOrderFF_SmartPatchCord.TypeStatus.Cancelled;
+                    const int WO_DONE_STATUS = (int)WoStatus.Done;
+                    const int WO_CANCELLED_STATUS = (int)WoStatus.Cancelled;
 
                     var openWO = (from wo in patchCord.WorkOrders.OfType<WorkOrderFF_SmartPatchCord>()
                                   where wo.Status != WO_DONE_STATUS && wo.Status != WO_CANCELLED_STATUS

@@ -59,10 +59,10 @@ namespace ServerLogic
             {
                 if (!attachedSwitch.Ports.IsLoaded)
                     attachedSwitch.Ports.Load();
-                // A NoData type is refused while any port has a fiber port attached at the front,
+                // A Copper type is refused while any port has a fiber port attached at the front,
                 // and Copper is refused while any has a copper port there; Fiber has no check
                 // here.
-                if ((switchToUpdate.HwType == PanelHWType.NoData 
+                if ((switchToUpdate.HwType == (int)PanelHWType.Copper 
                         && attachedSwitch.Ports.OfType<SwitchPort>().Count(s => s.GetAttachedPort(Port.Side.Front, false) != null && s.GetAttachedPort(Port.Side.Front, false) is FiberPort) > 0)
                     || (switchToUpdate.HwType == PanelHWType.Copper 
                         && attachedSwitch.Ports.OfType<SwitchPort>().Count(s => s.GetAttachedPort(Port.Side.Front, false) != null && s.GetAttachedPort(Port.Side.Front, false) is CopperPort) > 0))

@@ -54,7 +54,7 @@ namespace ServerLogic
         private static WorkOrdersManager m_Instanse = new WorkOrdersManager();
         
         /// <summary>
-        /// Compiled once and reused by every pass of the run loop. A Next order becomes due when
+        /// Compiled once and reused by every pass of the run loop. A Prospective order becomes due when
         /// its start time passes, and a Current order becomes due when its due time passes.
         /// DateTime.Now is evaluated on each invocation, not once at compile time. Ordering by
         /// start date and then by id makes the execution order repeatable when two orders share a
@@ -62,7 +62,7 @@ namespace ServerLogic
         /// </summary>
         private static readonly Func<WebEntities, IQueryable<WorkOrder>> m_queryGetWoToExecute = CompiledQuery.Compile((WebEntities context) => context.WorkOrders.Where(
             wo => 
-                wo.Status == (int)WoStatus.Next && wo.StartDate <= DateTime.Now ||
+                wo.Status == (int)WoStatus.Prospective && wo.StartDate <= DateTime.Now ||
                 wo.Status == (int)WoStatus.Current && wo.DueDate <= DateTime.Now)
             .OrderBy(wo => wo.StartDate)
                 .ThenBy(wo => wo.WoID));
@@ -202,7 +202,7 @@ namespace ServerLogic
         /// <summary>
         /// Each scanner gets at most one new executable order per call, plus at most one
         /// scanner-port order. An order is only sent when none of that scanner's orders of the same
-        /// kind is still waiting to be sent. This keeps each scanner to a single outstanding order
+        /// kind is still in the scanner. This keeps each scanner to a single outstanding order
         /// of each kind.
         /// </summary>
         public void CheckCurrent()
@@ -237,10 +237,10 @@ namespace ServerLogic
                                 wolistByScannerIdDictionary[scannerId].OrderBy(wo => wo.StartDate).ThenBy(wo => wo.WoID).ToList()
                                 .ToList();
 
-                            // If any executable order for this scanner is still NotSent, nothing
-                            // new is sent. The earliest Current order that CanExecute is chosen,
-                            // ordered by start date and then by id.
-                            if (woListScanner.Where(wo => ((wo is IExecutableWo) && wo.StatusInScanner == (int)ScannerWoStatus.NotSent)).Count() == 0)
+                            // If any executable order for this scanner is still in the scanner,
+                            // nothing new is sent. The earliest Current order that CanExecute is
+                            // chosen, ordered by start date and then by id.
+                            if (woListScanner.Where(wo => ((wo is IExecutableWo) && wo.StatusInScanner == (int)WoInScanner.InScanner)).Count() == 0)
                             {
 
                                 woListScanner = woListScanner.Where(wo => wo.Status == (int)WoStatus.Current).ToList();
@@ -262,7 +262,7 @@ namespace ServerLogic
                             // orders, so one kind waiting does not block the other.
                             var scannerPortWOList = wolistByScannerIdDictionary[scannerId].OfType<ScannerPortPanelWorkOrder>().ToList();
                             
-                            if (scannerPortWOList.Where(wo => wo.StatusInScanner == (int)ScannerWoStatus.NotSent).Count() == 0)
+                            if (scannerPortWOList.Where(wo => wo.StatusInScanner == (int)WoInScanner.InScanner).Count() == 0)
                             {
                                 scannerPortWOList = scannerPortWOList.Where(wo => wo.Status == (int)WoStatus.Current).ToList();
                                 var scannerPortWO2Scanner = scannerPortWOList
@@ -716,11 +716,11 @@ namespace ServerLogic
                 wo.StartDate = started;
                 wo.DueDate = due;
                 wo.Details = details;
-                // A Current order moved to a future start goes back to Next, so the run loop
+                // A Current order moved to a future start goes back to Prospective, so the run loop
                 // starts it again when that time comes.
                 if (wo.Status == (int)WoStatus.Current && wo.StartDate > DateTime.Now)
                 {
-                    wo.Status = (int)WoStatus.Next;
+                    wo.Status = (int)WoStatus.Prospective;
                 }
                 if (wo.Status == (int)WoStatus.PastDue)
                 {
@@ -999,10 +999,10 @@ namespace ServerLogic
             {
                 throw new InvalidCastException();
             }
-            if ((sourcePort as BasePanelPort).GetPanel().PanelType == (int)PanelType.Standart)
+            if ((sourcePort as BasePanelPort).GetPanel().PanelType == (int)ScannerPortType.PP)
             {
                 sourceSmartPort = sourcePort as SmartPanelPort;
-                if ((targetPort as BasePanelPort).GetPanel().PanelType == (int)PanelType.CPP)
+                if ((targetPort as BasePanelPort).GetPanel().PanelType == (int)ScannerPortType.CC)
                 {
                     targetSmartPort = targetPort as SmartPanelPort;
                 }
@@ -1010,7 +1010,7 @@ namespace ServerLogic
             else
             {
                 targetSmartPort = sourcePort as SmartPanelPort;
-                if ((targetPort as BasePanelPort).GetPanel().PanelType == (int)PanelType.Standart)
+                if ((targetPort as BasePanelPort).GetPanel().PanelType == (int)ScannerPortType.PP)
                 {
                     sourceSmartPort = targetPort as SmartPanelPort;
                 }
@@ -1066,10 +1066,10 @@ namespace ServerLogic
             {
                 throw new InvalidCastException();
             }
-            if ((sourcePort as BasePanelPort).GetPanel().PanelType == (int)PanelType.Standart)
+            if ((sourcePort as BasePanelPort).GetPanel().PanelType == (int)ScannerPortType.PP)
             {
                 sourcePanelPort = sourcePort as BasePanelPort;
-                if ((targetPort as BasePanelPort).GetPanel().PanelType == (int)PanelType.CPP)
+                if ((targetPort as BasePanelPort).GetPanel().PanelType == (int)ScannerPortType.CC)
                 {
                     targetPanelPort = targetPort as BasePanelPort;
                 }
@@ -1077,7 +1077,7 @@ namespace ServerLogic
             else
             {
                 targetPanelPort = sourcePort as BasePanelPort;
-                if ((targetPort as BasePanelPort).GetPanel().PanelType == (int)PanelType.Standart)
+                if ((targetPort as BasePanelPort).GetPanel().PanelType == (int)ScannerPortType.PP)
                 {
                     sourcePanelPort = targetPort as BasePanelPort;
                 }
@@ -1349,7 +1349,7 @@ namespace ServerLogic
                 {
                     foreach (var equipment in filter.Equipments)
                     {
-                        if (equipment.EquipType == (int)EquipType.Scanner)
+                        if (equipment.EquipType == (int)EquipmentType.Scanner)
                         {
                             data.AddRange(context.WorkOrders.Where(a => a.Scanner != null && a.Scanner.EquipID == equipment.EquipID));
                         }

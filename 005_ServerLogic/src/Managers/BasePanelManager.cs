@@ -314,7 +314,7 @@ namespace ServerLogic.Managers
             {
                 // A back-to-front panel can change architecture unless it has ports attached on
                 // both its front and back sides.
-                if (attachedPanel.Architecture != null && attachedPanel.Architecture == (int)PanelArchitecture.BackToFront)
+                if (attachedPanel.Architecture != null && attachedPanel.Architecture == (int)ConnectType.CrossConnect)
                 {
 
                     attachedPanel.Ports.CreateSourceQuery().Include("Location").ToList();
@@ -350,7 +350,7 @@ namespace ServerLogic.Managers
 
         public string GetLicenseErrorMsg(LicenseResponseResult res)
         {
-            if (res == LicenseResponseResult.ACK)
+            if (res == LicenseResponseResult.Ack)
             {
                 return null;
             }

@@ -255,7 +255,7 @@ namespace ServerLogic.Managers
 
                 if (graphConfig.ObjectType == "Scanners")
                 {
-                    var racks = context.GetDescendantsByIdAndType(id, (int)ObjectTreeType.Rack).ToList();
+                    var racks = context.GetDescendantsByIdAndType(id, (int)LocationType.Rack).ToList();
                     var scanners = ScannerManager.Instance.m_scanners;
                     // Only scanners whose rack is a descendant of the given location are counted;
                     // any state other than Off counts as online.

@@ -642,8 +642,8 @@ namespace ServerLogic.Models {
 
                             // Connected or Reserved counts as connected for a plain connection.
                             // For a PatchCord, its own IsConnected overrides this value.
-                            isConnected1 = PortConnection.Status == (int)ConnectionStatus.Connected ||
-                                           PortConnection.Status == (int)ConnectionStatus.Reserved;
+                            isConnected1 = PortConnection.Status == (int)PortConnection.ConnectionStatus.Attached ||
+                                           PortConnection.Status == (int)PortConnection.ConnectionStatus.AttachedWO;
 
                             if (PortConnection is PatchCord) {
                                 isConnected1 = ((PatchCord)PortConnection).IsConnected;

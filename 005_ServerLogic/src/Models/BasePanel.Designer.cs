@@ -287,7 +287,7 @@ namespace ServerLogic.Models
 
         public static bool IsPortUseSupported(ServerLogic.PanelVersion panelVersion, PanelHWType panelHwType)
         {
-            if (panelVersion == ServerLogic.PanelVersion.CCA && panelHwType != PanelHWType.FiberOptics)
+            if (panelVersion == ServerLogic.PanelVersion.G1Smart && panelHwType != PanelHWType.FiberOptics)
             {
                 return false;
             }
@@ -298,13 +298,13 @@ namespace ServerLogic.Models
         public static bool IsPatchCordSupported(ServerLogic.PanelVersion panelVersion, PanelHWType panelHwType)
         {
             // Only CCA and Smart panels support patch cords
-            return panelVersion == ServerLogic.PanelVersion.CCA || panelVersion == ServerLogic.PanelVersion.G2Smart;
+            return panelVersion == ServerLogic.PanelVersion.G1Smart || panelVersion == ServerLogic.PanelVersion.G2Smart;
         }
 
         public static bool IsOutletScanSupported(ServerLogic.PanelVersion panelVersion, PanelHWType panelHwType)
         {
             // Only CCA and Smart panels with copper interface support outlet scan
-            if (panelVersion == ServerLogic.PanelVersion.CCA || panelVersion == ServerLogic.PanelVersion.G2Smart)
+            if (panelVersion == ServerLogic.PanelVersion.G1Smart || panelVersion == ServerLogic.PanelVersion.G2Smart)
             {
                 if (panelHwType == PanelHWType.Copper)
                 {
@@ -353,7 +353,7 @@ namespace ServerLogic.Models
             // if the panel is being switched from default architecture
             if (this.Architecture != newValue)
             {
-                if (this.Architecture == (int)PortGroupType.DefaultArchitecture)
+                if (this.Architecture == (int)ServerLogic.ConnectType.CrossConnect)
                 {
                     List<Port> ports = Ports.CreateSourceQuery().ToList();
                     bool panelFrontPortsAttached = this.ArePortsAttached(Port.Side.Front);
@@ -365,13 +365,13 @@ namespace ServerLogic.Models
                         throw new InvalidOperationException(TranslationManager.GetException("Panel_UpdateFailed_DetachPorts"));
                     }
                     // audit only ports are attached, error out
-                    if (this.PanelType == (int)ServerLogic.PanelType.Audit && panelBackPortsAttached)
+                    if (this.PanelType == (int)ServerLogic.ScannerPortType.CC && panelBackPortsAttached)
                     {
                         // ports are attached 
                         throw new InvalidOperationException(TranslationManager.GetException("Panel_UpdateFailed_DetachPorts"));
                     }
                     // if Provisioning only ports are attached, error out
-                    if (this.PanelType == (int)ServerLogic.PanelType.Provisioning && panelFrontPortsAttached)
+                    if (this.PanelType == (int)ServerLogic.ScannerPortType.PP && panelFrontPortsAttached)
                     {
                         // ports are attached 
                         throw new InvalidOperationException(TranslationManager.GetException("Panel_UpdateFailed_DetachPorts"));

@@ -10,7 +10,7 @@ namespace ServerLogic.Models
         {
             get
             {
-                if (HwType == (int)ContactPanelHardwareType.Epcon)
+                if (HwType == (int)PanelHWType.Copper)
                     return 24;
 
                 return 48;
@@ -21,7 +21,7 @@ namespace ServerLogic.Models
         {
             get
             {
-                return PanelVersion == (int)ContactPanelVersion.LIUMPO ? 4 : 0; 
+                return PanelVersion == (int)ServerLogic.PanelVersion.LIUMPO ? 4 : 0; 
             }
         }
 

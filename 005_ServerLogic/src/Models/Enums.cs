@@ -221,6 +221,22 @@ namespace ServerLogic.Models
         DataCenterRoom = 10,
         [EnumMember]
         Undefined = 11,
+        [EnumMember]
+        Country = 12,
+        [EnumMember]
+        State = 13,
+        [EnumMember]
+        Address = 14,
+        [EnumMember]
+        Zone = 15,
+        [EnumMember]
+        HotSpot = 16,
+        [EnumMember]
+        Cabinet = 17,
+        [EnumMember]
+        Frame = 18,
+        [EnumMember(Value = "Device Group")]
+        DeviceGroup = 19,
     }
 
     [DataContract]
@@ -232,6 +248,14 @@ namespace ServerLogic.Models
         Children = 1,
         [EnumMember]
         Table = 2,
+    }
+
+    /// <summary>
+    /// Panel height in rack units, as stored in Usize.
+    /// </summary>
+    public enum PanelSize
+    {
+        FourU = 4,
     }
 
     public enum PoeOption
@@ -291,5 +315,9 @@ namespace ServerLogic.Models
         Yearly = 5,
         Minutely = 6,
         Secondly = 7,
+        /// <summary>
+        /// Runs once when the job starts; the next run is put ten years ahead.
+        /// </summary>
+        OnceWhenStart = 8,
     }
 }

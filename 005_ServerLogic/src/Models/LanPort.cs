@@ -153,7 +153,7 @@ namespace ServerLogic.Models
 
             // In a work order a patch panel connection is returned without being detached, leaving
             // it in place.
-            if (isWo && port != null && port is BasePanelPort && (port as BasePanelPort).Architecture == (byte)PanelHWType.PatchPanel)
+            if (isWo && port != null && port is BasePanelPort && (port as BasePanelPort).Architecture == (byte)ConnectType.InterConnect)
             {
                 return connection;
             }

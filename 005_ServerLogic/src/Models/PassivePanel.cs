@@ -57,10 +57,10 @@ namespace ServerLogic.Models
 					// empty Cassettes set makes the next line throw.
 					var cassette = Cassettes.FirstOrDefault();
 					// LC to LC 6x6
-					if (cassette.Type == (int)ConnectorType.Lc)
+					if (cassette.Type == (int)CassetteType.LCtoLC_6X6)
 						return MaxNumOfCassettes * Cassette.LC_TO_LC_6X6_NUM_OF_PORTS;
 					// LC to LC 12x12
-					if (cassette.Type == (int)ConnectorType.ConnLC12X12)
+					if (cassette.Type == (int)CassetteType.LCtoLC_12X12)
 						return MaxNumOfCassettes * Cassette.LC_TO_LC_12X12_NUM_OF_PORTS;
 				}
 				// Used for non-cassette panels and for cassette types not matched above.
@@ -74,7 +74,7 @@ namespace ServerLogic.Models
 			{
 				// Only ArrayRevolution panels take cassettes: 12 for the 4U size, 4 for any other
 				// size.
-				if (this.PanelVersion == (int)PanelVersion.ArrayRevolution)
+				if (this.PanelVersion == (int)ServerLogic.PanelVersion.ArrayRevolution)
 				{
 					if (this.Usize == (int)PanelSize.FourU)
 					{

@@ -67,7 +67,7 @@ namespace ServerLogic.Models
 				else
 					this._frontState = FrontState.Connected;
 
-				if (connection.Status == (byte)Constants.PatchCordStatus.Attached_WO_C)
+				if (connection.Status == (byte)PortConnection.ConnectionStatus.AttachedWO)
 				{
 					this._frontState = FrontState.WoConnect;
 					// IsWoPastDue is nullable, so only an explicit true selects the past-due
@@ -77,7 +77,7 @@ namespace ServerLogic.Models
 						this._frontState = FrontState.WoConnectPastDue;
 					}
 				}
-				if (connection.Status == (byte)Constants.PatchCordStatus.Attached_WO_D)
+				if (connection.Status == (byte)PortConnection.ConnectionStatus.DetachedWO)
 				{
 					this._frontState = FrontState.WoDisconnect;
 					if (connection.IsWoPastDue == true)

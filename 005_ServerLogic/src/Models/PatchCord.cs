@@ -202,7 +202,7 @@ namespace ServerLogic.Models
 		{
 			// A cord awaiting a disconnect work order still counts as attached; one awaiting a
 			// connect work order does not.
-			get { return Status == (byte)Constants.PatchCordStatus.Attached || Status == (byte)Constants.PatchCordStatus.Attached_WO_D; }
+			get { return Status == (byte)ConnectionStatus.Attached || Status == (byte)ConnectionStatus.DetachedWO; }
 		}
 		public bool Missing
 		{

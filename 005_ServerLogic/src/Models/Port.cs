@@ -665,7 +665,17 @@ namespace ServerLogic.Models
             /// <summary>
             /// Front port side.
             /// </summary>
-            Front = 1
+            Front = 1,
+
+            /// <summary>
+            /// Side not known yet.
+            /// </summary>
+            Undefined = 2,
+
+            /// <summary>
+            /// Ports apart, not joined on any side.
+            /// </summary>
+            Close = 3
         }
 
         /// <summary>
@@ -907,13 +917,13 @@ namespace ServerLogic.Models
                 // Without a side, any open work order on either end of the connection matches;
                 // with a side, the end must be this port and use that side.
                 if (side == null)
-                    return context.WorkOrders.Where(wo => wo.Status != (int)WorkOrder.WoStatus.Closed &&
-                        wo.Status != (int)WorkOrder.WoStatus.Canceled &&
+                    return context.WorkOrders.Where(wo => wo.Status != (int)WoStatus.Done &&
+                        wo.Status != (int)WoStatus.Cancelled &&
                         (wo.PortConnection.Port1.PortId == this.PortId ||
                         wo.PortConnection.Port2.PortId == this.PortId)).ToList();
                 else
-                    return context.WorkOrders.Where(wo => wo.Status != (int)WorkOrder.WoStatus.Closed &&
-                        wo.Status != (int)WorkOrder.WoStatus.Canceled &&
+                    return context.WorkOrders.Where(wo => wo.Status != (int)WoStatus.Done &&
+                        wo.Status != (int)WoStatus.Cancelled &&
                         ((wo.PortConnection.Port1.PortId == this.PortId && wo.PortConnection.Port1Side == (int)side) ||
                         (wo.PortConnection.Port2.PortId == this.PortId && wo.PortConnection.Port2Side == (int)side))).ToList();
             }
@@ -1125,9 +1135,9 @@ namespace ServerLogic.Models
             {
                 var sp = (port as SmartPanelPort).GetSmartPanel();
                 // GetSmartPanel is assumed to return a panel here; a null result would throw.
-                if (sp.PanelType == (byte)PanelType.Voice)
+                if (sp.PanelType == (byte)ScannerPortType.PP)
                 {
-                    if (sp.Architecture == (int)BasePanel.HwPanelArchitecture.L1)
+                    if (sp.Architecture == (int)ConnectType.CrossConnect)
                         return port.GetAttachedChannelScannedPort();
                 }
             }
@@ -1160,9 +1170,9 @@ namespace ServerLogic.Models
                 if (port != null && port is SmartPanelPort)
                 {
                     var sp = (port as SmartPanelPort).GetSmartPanel();
-                    if (sp.PanelType == (byte)PanelType.Voice)
+                    if (sp.PanelType == (byte)ScannerPortType.PP)
                     {
-                        if (sp.Architecture == (int)BasePanel.HwPanelArchitecture.L1)
+                        if (sp.Architecture == (int)ConnectType.CrossConnect)
                             return port.GetAttachedChannelScannedPort();
                     }
                 }
@@ -1192,7 +1202,7 @@ namespace ServerLogic.Models
                 return smartPanelPorts.First();
 
             // else if 2 ports:
-            return smartPanelPorts.FirstOrDefault(p => p.GetSmartPanel().PanelType == (byte)PanelType.Data);
+            return smartPanelPorts.FirstOrDefault(p => p.GetSmartPanel().PanelType == (byte)ScannerPortType.CC);
         }
 
         /// <summary>
@@ -1417,7 +1427,7 @@ namespace ServerLogic.Models
             // CuHW, fiber for any other value.
             if (t == typeof(SmartPanelPort))
             {
-                if (hwType == PanelHWType.CuHW)
+                if (hwType == PanelHWType.Copper)
                     return new CopperPort();
                 else
                     return new FiberPort();
@@ -1830,7 +1840,7 @@ namespace ServerLogic.Models
 
                 p.LoadParent();
 
-                if (p.RackEquipment != null && p.RackEquipment.EquipType == (int)EquipmentType.PhysicalEnclosureScanner)
+                if (p.RackEquipment != null && p.RackEquipment.EquipType == (int)EquipmentType.Scanner)
                 {
                     return (from port in context.Ports.Include("MacIps").Include("TerminalEquipmentData")
                             where port.PortId == portID

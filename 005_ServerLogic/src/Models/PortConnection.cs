@@ -21,7 +21,15 @@ namespace ServerLogic.Models {
 			Attached =0,
 			Detached = 1,
 			AttachedWO = 2,
-			DetachedWO = 3
+			DetachedWO = 3,
+			/// <summary>
+			/// Public fiber link; raises no patch cord alarm.
+			/// </summary>
+			PublicFiber = 4,
+			/// <summary>
+			/// Span link; raises no patch cord alarm.
+			/// </summary>
+			Span = 5
 		}
 
 		/// <summary>

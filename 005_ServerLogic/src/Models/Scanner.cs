@@ -1258,7 +1258,7 @@ namespace ServerLogic.Models
                         sp.PanelHWType = 0;
                         sp.PanelVersion = 6;
                         sp.PanelNumOfPort = 0;
-                        sp.BoxType = (byte)BoxType.Invalid;
+                        sp.BoxType = (byte)BoxType.Undefined;
                         ChangeMonitor.Instance.SetChange(context, sp, ChangeStatus.Update);
                         int panelNumOfPorts = 0;
                         if (panel != null)
@@ -1335,9 +1335,9 @@ namespace ServerLogic.Models
                     scannerPort.PanelFW = 0;
                     scannerPort.PanelHW = 0;
                     scannerPort.PanelHWID = 0;
-                    scannerPort.PanelVersion = (byte)PanelVersion.NewPanel;
+                    scannerPort.PanelVersion = (byte)PanelVersion.Undefined;
                     scannerPort.PanelHWType = 0;
-                    scannerPort.BoxType = (byte)BoxType.Invalid;
+                    scannerPort.BoxType = (byte)BoxType.Undefined;
                     context.AddToScannerPorts(scannerPort);
                     context.SaveChanges();
                 }

@@ -729,7 +729,7 @@ namespace ServerLogic.Models
                 // failed license response throws before the relation is changed, so nothing is
                 // saved.
                 ScannerPortAttachCommand command = new ScannerPortAttachCommand(this.PortNum, (ScannerPortType)Type, true, (ConnectType)panel.Architecture.Value, Scanner,panel.NumOfPorts);
-                if (command.AddToLicenseSite((EquipmentType)panel.EquipType) != SiteLicenseService.LicensingManager.ResponseStatus.Success)
+                if (command.AddToLicenseSite((EquipmentType)panel.EquipType) != LicenseResponseResult.Ack)
                 {
                     throw new InvalidOperationException(TranslationManager.GetAlarm("Alarm_LicenseError_PanelsLimit"));
                 }

@@ -106,7 +106,7 @@ namespace ServerLogic.Models
         public override void MakeCancel(WebEntities context, bool cancelMixed = false)
         {
             // Check if exsits in Scanner
-            if (StatusInScanner == (int)WoStatusInScanner.WaitingForComplete)
+            if (StatusInScanner == (int)WoInScanner.InScanner)
             {
                 WebEntities.LoadReference(ScannerReference);
 
@@ -179,8 +179,8 @@ namespace ServerLogic.Models
 
             var scannerPortWorkOrder = ScannerPort.WorkOrders.
                 FirstOrDefault(wo => wo.WoID != WoID && (wo.Status == (int)WoStatus.Current ||
-                    wo.Status == (int)WoStatus.Queued ||
-                    wo.Status == (int)WoStatus.Standby));
+                    wo.Status == (int)WoStatus.Prospective ||
+                    wo.Status == (int)WoStatus.PastDue));
 
             if (scannerPortWorkOrder != null)
             {
@@ -214,7 +214,7 @@ namespace ServerLogic.Models
                         (ScannerPortType)ScannerPort.Type, isConnect);
 
                     ScannerManager.Instance.AddCommand(command, Scanner.EquipID);
-                    StatusInScanner = (int)WoStatusInScanner.WaitingForComplete;
+                    StatusInScanner = (int)WoInScanner.InScanner;
                 }
             }
         }
@@ -250,7 +250,7 @@ namespace ServerLogic.Models
                         NotifyManager.Instance.RaiseWoAlarm(port.Scanner.EquipID, wo, context);
                         // Inventory-only panels also have their switch port changes written
                         // through a separate context call after the save.
-                        if (wo.ScannerPort.BasePanel.PanelVersion == (int)InventoryPanelSwitch.ScannerVersion.InventoryOnly)
+                        if (wo.ScannerPort.BasePanel.PanelVersion == (int)PanelVersion.G2Smart)
                         {
                             context.UpdatePanelSwitchPortsChanges(wo.ScannerPort.BasePanel.EquipID);
                         }
@@ -368,7 +368,7 @@ namespace ServerLogic.Models
                     LicenseResponseResult licRes =
                         command.AddToLicenseSite(
                         (EquipmentType)ScannerPort.BasePanel.EquipType);
-                    if (licRes != LicenseResponseResult.Success)
+                    if (licRes != LicenseResponseResult.Ack)
                     {
                         throw new LicensingException(licRes);
                     }

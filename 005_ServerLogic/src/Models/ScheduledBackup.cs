@@ -244,14 +244,14 @@ namespace ServerLogic.Models
             DateTime now = DateTime.Now;
             switch (Type)
             {
-                case (int)SchedulingType.Second:
+                case (int)SchedulingType.Secondly:
                     // Drops fractions of a second first, so with Frequency 30 and now 10:00:05.7
                     // the result is 10:00:35.
                     scheduledDate = new DateTime(now.Year, now.Month, now.Day, now.Hour, now.Minute, now.Second, 0);
                     scheduledDate = scheduledDate.AddSeconds(Frequency);
                     break;
 
-                case (int)SchedulingType.Minute:
+                case (int)SchedulingType.Minutely:
                     scheduledDate = new DateTime(now.Year, now.Month, now.Day, now.Hour, now.Minute, 0);
                     scheduledDate = scheduledDate.AddMinutes(Frequency);
                     break;

@@ -5,7 +5,6 @@ using System.Data.Objects.DataClasses;
 using System.Linq;
 using System.Collections.Generic;
 using System.Runtime.Serialization;
-using CommonEnums;
 
 namespace ServerLogic.Models
 {
@@ -197,9 +196,9 @@ namespace ServerLogic.Models
                 // scanner was found; otherwise the cable is taken as Connected.
                 if (SiteLicenseService.LicensingManager.Instance.IsServerOnlineMode() && otherPort is IScannedPort && shouldCheck)
                 {
-                    // Only RMC-architecture panels can report Missing; a null IsConnected counts
+                    // Only inter-connect panels can report Missing; a null IsConnected counts
                     // the same as false.
-                    if ((otherPort as BasePanelPort).Architecture == (int)ConnectType.RMC && ((otherPort as IScannedPort).IsConnected == null 
+                    if ((otherPort as BasePanelPort).Architecture == (int)ConnectType.InterConnect && ((otherPort as IScannedPort).IsConnected == null 
                         || (otherPort as IScannedPort).IsConnected == false))
                     {
                         _frontState = FrontState.Missing;
@@ -213,12 +212,12 @@ namespace ServerLogic.Models
                 // Work-order status is checked last so a planned connect or disconnect overrides
                 // Missing or Connected. Past-due applies only when IsWoPastDue is true, not when
                 // it is null.
-                if (firstChannel.Status == (int)DBCommon.ChType.Planned)
+                if (firstChannel.Status == (int)PortConnection.ConnectionStatus.AttachedWO)
                 {
                     _frontState = FrontState.WoConnect;
                     if (firstChannel.IsWoPastDue == true) _frontState = FrontState.WoConnectPastDue;
                 }
-                else if (firstChannel.Status == (int)DBCommon.ChType.PlannedDisconnect)
+                else if (firstChannel.Status == (int)PortConnection.ConnectionStatus.DetachedWO)
                 {
                     _frontState = FrontState.WoDisconnect;
                     if (firstChannel.IsWoPastDue == true) _frontState = FrontState.WoDisconnectPastDue;

@@ -470,14 +470,14 @@ namespace ServerLogic.Models
             {
                 // Connections are fetched once per side and passed in as preloaded, so each state
                 // refresh does no lookup of its own.
-                var frontConnections = port.GetPortConnections(Side.Front, true);
-                var backConnections = port.GetPortConnections(Side.Back, true);
+                var frontConnections = port.GetPortConnections(Port.Side.Front, true);
+                var backConnections = port.GetPortConnections(Port.Side.Back, true);
                 port.RefreshFrontState(context, frontConnections, true);
                 port.RefreshBackState(context, backConnections, true);
             }
         }
 
-        public List<PortConnection> GetPortConnections(Side side)
+        public List<PortConnection> GetPortConnections(Port.Side side)
         {
             var portIds = Ports.Select(p => p.PortId).ToList();
             using (WebEntityWrapper wrapper = new WebEntityWrapper())
@@ -490,7 +490,7 @@ namespace ServerLogic.Models
                 // side, leaving out those marked for removal.
                 return context.PortConnections.Where(con => ((portIds.Contains(con.Port1.PortId) && con.Port1Side == (int)side) ||
                                                             (portIds.Contains(con.Port2.PortId) && con.Port2Side == (int)side))
-                                                            && con.Status != (int)ChangeStatus.Remove).ToList();
+                                                            && con.Status != (int)PortConnection.ConnectionStatus.Detached).ToList();
             }
         }
 

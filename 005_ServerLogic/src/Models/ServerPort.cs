@@ -163,7 +163,7 @@ namespace ServerLogic.Models
                 portData.HwType = HwType;
                 if (HwType == (int)PanelHWType.HWNotExist)
                 {
-                    portData.ConnectorType = (int)PanelConnectorType.Unknown;
+                    portData.ConnectorType = (int)ServerLogic.ConnectorType.Default;
                 }
                 else
                 {

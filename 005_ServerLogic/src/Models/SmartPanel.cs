@@ -5,7 +5,6 @@ using System.Data;
 using System.Data.Objects;
 using System.Data.Objects.DataClasses;
 using System.Data.EntityClient;
-using ServerLogic.Helper;
 
 namespace ServerLogic.Models
 {
@@ -65,13 +64,13 @@ namespace ServerLogic.Models
                 // Fiber hardware takes precedence over the panel version, so a fiber panel gets
                 // fiber ports even when the version is extended. PanelVersion is read with .Value
                 // only on non-fiber panels and must have a value there.
-                if ((byte)HwType == (byte)HwTypeEnum.Fiber)
+                if ((byte)HwType == (byte)PanelHWType.FiberOptics)
                 {
                     port = new FiberPort();
                     (port as IScannedPort).IsConnected = false;
                     (port as IScannedPort).EnablePortUse = true;
                 }
-                else if ((byte)this.PanelVersion.Value == (byte)PortDistanceEnum.Distance.Extended)
+                else if ((byte)this.PanelVersion.Value == (byte)ServerLogic.PanelVersion.G2Smart)
                 {
                     port = new G2Port();
                     (port as IScannedPort).IsConnected = false;

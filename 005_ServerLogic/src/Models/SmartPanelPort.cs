@@ -69,7 +69,7 @@ namespace ServerLogic.Models
 
             // Check EquipSubType and carry out RefreshFrontInterconnect if it's interconnect
             // Otherwise carry out crossconnect state refresk
-            if(Architecture == (int)PortArch.Interconnect)
+            if(Architecture == (int)ConnectType.InterConnect)
                 SetFrontForInterconnect(context,cachedFrontConns);
             else
                 SetFrontForCrossconnect(context,cachedFrontConns);
@@ -80,7 +80,7 @@ namespace ServerLogic.Models
         /// </summary>
         private void SetFrontForInterconnect(WebEntities context, List<PortConnection> cachedFrontConns = null)
         {
-            if(Architecture == (int)PortArch.Interconnect)
+            if(Architecture == (int)ConnectType.InterConnect)
             {
                 // Default state is Unused
                 _frontState = FrontState.Unused;
@@ -112,7 +112,7 @@ namespace ServerLogic.Models
                     }
 
                     // Check if WO is take place for this connection
-                    if (frontPortConn.Status == (int)PortConnectionStatus.WoConnect)
+                    if (frontPortConn.Status == (int)PortConnection.ConnectionStatus.AttachedWO)
                     {// Connect WO
                         _frontState = FrontState.WoConnect;
                         // IsWoPastDue is nullable; only an explicit true upgrades to the past-due
@@ -122,7 +122,7 @@ namespace ServerLogic.Models
                             _frontState = FrontState.WoConnectPastDue;
                         }
                     }
-                    else if (frontPortConn.Status == (int)PortConnectionStatus.WoDisconnect)
+                    else if (frontPortConn.Status == (int)PortConnection.ConnectionStatus.DetachedWO)
                     {// Disconnect WO
                         _frontState = FrontState.WoDisconnect;
                         if (frontPortConn.IsWoPastDue == true)
@@ -197,7 +197,7 @@ namespace ServerLogic.Models
                     }
 
                     // Check if WO is take place for this connection
-                    if (patchCord.Status == (int)PortConnectionStatus.WoConnect)
+                    if (patchCord.Status == (int)PortConnection.ConnectionStatus.AttachedWO)
                     {// Connect WO
                         _frontState = FrontState.WoConnect;
                         if (patchCord.IsWoPastDue == true)
@@ -205,7 +205,7 @@ namespace ServerLogic.Models
                             _frontState = FrontState.WoConnectPastDue;
                         }
                     }
-                    else if (patchCord.Status == (int)PortConnectionStatus.WoDisconnect)
+                    else if (patchCord.Status == (int)PortConnection.ConnectionStatus.DetachedWO)
                     {// Disconnect WO
                         _frontState = FrontState.WoDisconnect;
                         if (patchCord.IsWoPastDue == true)
@@ -308,7 +308,7 @@ namespace ServerLogic.Models
         /// </summary>
         public bool IsInterconnect
         {
-            get { return Architecture == (int)PortArch.Interconnect; }
+            get { return Architecture == (int)ConnectType.InterConnect; }
         }
         /// <summary>
         /// Indicates if is_connected from channel table is false
@@ -543,7 +543,7 @@ namespace ServerLogic.Models
         public SmartPanelPort GetConnectedPatchCordPort()
         {
             // For interconnect, it's not valid path as we officially have only 2 ports
-            if (Architecture == (int)PortArch.Interconnect)
+            if (Architecture == (int)ConnectType.InterConnect)
                 return null;
 
             var frontAttachedPort = GetAttachedPort(Side.Front, false);
@@ -565,7 +565,7 @@ namespace ServerLogic.Models
 
             // get port that has worwork orders
             // For interconnect, it's not valid path as we officially have only 2 ports
-            if (Architecture == (int)PortArch.Interconnect)
+            if (Architecture == (int)ConnectType.InterConnect)
                 return null;
 
             // Ensures the panel reference is loaded before work orders are resolved to their
@@ -676,7 +676,7 @@ namespace ServerLogic.Models
             PortConnection prtConn = null;
             // In online mode crossconnect patch cords come from the scanners, so manual attach is
             // refused unless it is part of a work order.
-            if (LicensingManager.Instance.IsServerOnlineMode() && !isWo && GetSmartPanel().Architecture == (int)PortArch.Crossconnect)
+            if (LicensingManager.Instance.IsServerOnlineMode() && !isWo && GetSmartPanel().Architecture == (int)ConnectType.CrossConnect)
             {
                 throw new System.InvalidOperationException(TranslationManager.GetException("PC_CreateFailed_AttachWhenOnline"));
             }
@@ -692,11 +692,11 @@ namespace ServerLogic.Models
                     throw new ArgumentNullException(string.Format(TranslationManager.GetException("Port_AttachedAlready"), port.PortId));
                 }
 
-                if (wantedPC != null && wantedPC.Status != (int)PortConnectionStatus.WoDisconnect)
+                if (wantedPC != null && wantedPC.Status != (int)PortConnection.ConnectionStatus.DetachedWO)
                 {//the wanted port has an attached open PC (Approved = yes)
                     throw new ArgumentNullException(string.Format(TranslationManager.GetException("Port_AttachedAlready"), port.PortId));
                 }
-                if (existingPC != null && existingPC.Status != (int)PortConnectionStatus.WoDisconnect)
+                if (existingPC != null && existingPC.Status != (int)PortConnection.ConnectionStatus.DetachedWO)
                 {//this port has an attached open PC
                     throw new ArgumentNullException(string.Format(TranslationManager.GetException("Port_AttachedAlready"), PortId));
                 }
@@ -716,7 +716,7 @@ namespace ServerLogic.Models
             {
                 // A non-smart port can only be attached to an interconnect port; for crossconnect
                 // null is returned without an error.
-                if (Architecture == (int)PortArch.Interconnect)
+                if (Architecture == (int)ConnectType.InterConnect)
                 {
                     prtConn = base.AttachFrontPort(port, portSide, context, isWo, isPreloaded);
                 }

@@ -395,12 +395,12 @@ namespace ServerLogic.Models
             // completion below can read them.
             var ports = panelPort.RackEquipmentReference.CreateSourceQuery().Include("Ports").ToList();
 
-            if (panelPort is SmartPanelPort && panelPort.GetPanel().PanelType == (byte)PanelType.SignalPanel && panelPort.Architecture == (byte)ConnectionType.Direct)
+            if (panelPort is SmartPanelPort && panelPort.GetPanel().PanelType == (byte)ScannerPortType.PP && panelPort.Architecture == (byte)ConnectType.CrossConnect)
             {
                 throw new InvalidOperationException(TranslationManager.GetException("PanelPort_CannotAttachPpCrossToSwitch"));
             }
 
-            if (panelPort is SmartPanelPort && portSide == Port.Side.Front && panelPort.Architecture == (byte)ConnectionType.Cross)
+            if (panelPort is SmartPanelPort && portSide == Port.Side.Front && panelPort.Architecture == (byte)ConnectType.CrossConnect)
             {
                 throw new InvalidOperationException("Cannot attach switch port to requested panel side");
             }

@@ -687,7 +687,7 @@ namespace ServerLogic.Models
 
         /// <summary>
         /// A port-to-port order may be changed only if it is executable, still open (Current,
-        /// Prospective or Expired), and neither end port has another active order of the same type.
+        /// Prospective or PastDue), and neither end port has another active order of the same type.
         /// Returns false rather than throwing in every failing case.
         /// </summary>
         protected bool CanUpdatePortToPortWorkOrder()
@@ -711,7 +711,7 @@ namespace ServerLogic.Models
                 this.PortConnectionReference.Load();
             }
 
-            if (this.Status != (int)WoStatus.Current && this.Status != (int)WoStatus.Prospective && this.Status != (int)WoStatus.Expired)
+            if (this.Status != (int)WoStatus.Current && this.Status != (int)WoStatus.Prospective && this.Status != (int)WoStatus.PastDue)
             {
                 return false;
             }
@@ -1233,7 +1233,7 @@ namespace ServerLogic.Models
                 case WoStatus.Prospective:
                     if (portsDisconnected)
                     {
-                        this.PortConnection.Status = (this.IsConnect == true ? (int)PortConnectionStatus.ProspectiveConnect : (int)PortConnectionStatus.ProspectiveDisconnect);
+                        this.PortConnection.Status = (this.IsConnect == true ? (int)PortConnection.ConnectionStatus.AttachedWO : (int)PortConnection.ConnectionStatus.DetachedWO);
                     }
                     break;
                 // A current order with the ports patched shows Connected for a connect job and
@@ -1241,38 +1241,38 @@ namespace ServerLogic.Models
                 case WoStatus.Current:
                     if (!portsDisconnected)
                     {
-                        this.PortConnection.Status = (this.IsConnect == true ? (int)PortConnectionStatus.Connected : (int)PortConnectionStatus.Disconnected);
+                        this.PortConnection.Status = (this.IsConnect == true ? (int)PortConnection.ConnectionStatus.Attached : (int)PortConnection.ConnectionStatus.Detached);
                     }
                     break;
                 // A final Connected or Disconnected state is never overwritten. Only a pending
                 // state is resolved to the result of this job.
                 case WoStatus.Done:
-                    if (this.PortConnection.Status != (int)PortConnectionStatus.Connected && this.PortConnection.Status != (int)PortConnectionStatus.Disconnected)
+                    if (this.PortConnection.Status != (int)PortConnection.ConnectionStatus.Attached && this.PortConnection.Status != (int)PortConnection.ConnectionStatus.Detached)
                     {
-                        this.PortConnection.Status  = (this.IsConnect == true ? (int)PortConnectionStatus.Connected : (int)PortConnectionStatus.Disconnected);
+                        this.PortConnection.Status  = (this.IsConnect == true ? (int)PortConnection.ConnectionStatus.Attached : (int)PortConnection.ConnectionStatus.Detached);
                     }
                     break;
                 // On cancel, a pending state falls back to what the hardware shows. If the ports
                 // are apart, a connect job becomes Disconnected and a disconnect job becomes
                 // Connected. If they are patched, it is the other way round.
                 case WoStatus.Cancelled:
-                    if (this.PortConnection.Status != (int)PortConnectionStatus.Connected && this.PortConnection.Status != (int)PortConnectionStatus.Disconnected)
+                    if (this.PortConnection.Status != (int)PortConnection.ConnectionStatus.Attached && this.PortConnection.Status != (int)PortConnection.ConnectionStatus.Detached)
                     {
                         if (portsDisconnected)
                         {
-                            this.PortConnection.Status = (this.IsConnect == true ? (int)PortConnectionStatus.Disconnected : (int)PortConnectionStatus.Connected);
+                            this.PortConnection.Status = (this.IsConnect == true ? (int)PortConnection.ConnectionStatus.Detached : (int)PortConnection.ConnectionStatus.Attached);
                         }
                         else
                         {
-                            this.PortConnection.Status = (this.IsConnect == true ? (int)PortConnectionStatus.Connected : (int)PortConnectionStatus.Disconnected);
+                            this.PortConnection.Status = (this.IsConnect == true ? (int)PortConnection.ConnectionStatus.Attached : (int)PortConnection.ConnectionStatus.Detached);
                         }
                     }
                     break;
             }
 
-            // Recomputed on every status change, so leaving Expired always clears the past-due
+            // Recomputed on every status change, so leaving PastDue always clears the past-due
             // flag.
-            this.PortConnection.IsWoPastDue = (this.Status == (int)WoStatus.Expired);
+            this.PortConnection.IsWoPastDue = (this.Status == (int)WoStatus.PastDue);
 
             // Ports are loaded before the cache update so that both Port1 and Port2 are non-null
             // in the list passed on.

@@ -136,8 +136,8 @@ namespace ServerLogic.Models
             }
 
             // Cross-Connect Central Office Panel port to Outlet, should not be created
-            if(panelPort.GetPanel().PanelType == (int)RackEquipment.Type.CentralOffice &&
-                (Rack.Architectures)panelPort.Architecture == Rack.Architectures.CrossConnect)
+            if(panelPort.GetPanel().PanelType == (int)ScannerPortType.CC &&
+                (ConnectType)panelPort.Architecture == ConnectType.CrossConnect)
                 throw new InvalidOperationException(TranslationManager.GetException("WO_Outlet_CrossConnectCC"));
 
             // Retrieve REX
@@ -178,7 +178,7 @@ namespace ServerLogic.Models
             // When isNew is set, the change record is left out, because the caller is still
             // creating the order.
             SetStatus(WoStatus.Done);
-            StatusInScanner = (int)WoScannerStatus.Removed;
+            StatusInScanner = (int)WoInScanner.NotInScanner;
             CompletionDate = DateTime.Now;
             if (!isNew)
             {

@@ -191,7 +191,7 @@ namespace ServerLogic.Models
         public override void MakeDone(WebEntities context, bool isNew)
         {
             SetStatus(WoStatus.Done);
-            StatusInScanner = (int)WoScannerStatus.Removed;
+            StatusInScanner = (int)WoInScanner.NotInScanner;
             CompletionDate = DateTime.Now;
             if (!isNew)
             {

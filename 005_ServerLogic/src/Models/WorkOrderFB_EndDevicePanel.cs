@@ -136,13 +136,13 @@ namespace ServerLogic.Models
                 {
                     // A switch port may not go into a cross-connect smart port on a distribution
                     // panel, nor into any smart port with patch architecture.
-                    if ( panelPort.GetPanel().PanelType == (int)RackEquipment.Type.Distribution 
-                        && (Rack.Architectures)panelPort.Architecture == Rack.Architectures.CrossConnect )
+                    if ( panelPort.GetPanel().PanelType == (int)ScannerPortType.PP 
+                        && (ConnectType)panelPort.Architecture == ConnectType.CrossConnect )
                     {
                         throw new InvalidOperationException(TranslationManager.GetException("WO_SwitchPort_CrossConnectPP"));
                     }
                     
-                    if( (Rack.Architectures)panelPort.Architecture == Rack.Architectures.Patch )
+                    if( (ConnectType)panelPort.Architecture == ConnectType.InterConnect )
                     {
                         throw new InvalidOperationException(TranslationManager.GetException("PortConnections_InvalidPortAttachment"));
                     }
@@ -180,7 +180,7 @@ namespace ServerLogic.Models
         public override void MakeCancel(WebEntities context, bool cancelMixed = false)
         {
             // Marked Removed before it is cancelled, so the order leaves the scanner's range.
-            StatusInScanner = (int)WoScannerStatus.Removed;
+            StatusInScanner = (int)WoInScanner.NotInScanner;
             SetStatus(WoStatus.Cancelled);
             CompletionDate = null;
             SetChanges(context, ChangeStatus.Update);
@@ -202,8 +202,8 @@ namespace ServerLogic.Models
                 // When the WO is connecting to an orphan jack, will only operate in the Orphan Jack (on its 
                 // else associated Smart Panel Port) if it's a static Smart Panel 
                 if (port is SmartPanelPort 
-                    && (port as SmartPanelPort).Architecture == (int) Rack.Architectures.CrossConnect
-                    && (port as SmartPanelPort).GetSmartPanel().PanelType == (int)RackEquipment.Type.Distribution)
+                    && (port as SmartPanelPort).Architecture == (int) ConnectType.CrossConnect
+                    && (port as SmartPanelPort).GetSmartPanel().PanelType == (int)ScannerPortType.PP)
                 {
                     port = (port as SmartPanelPort).GetConnectedPatchCordPort();
                     if( port == null )
@@ -255,7 +255,7 @@ namespace ServerLogic.Models
             // Status is set before the scanner state and the date, the same order as in the other
             // work order types.
             SetStatus(WoStatus.Done);
-            StatusInScanner = (int)WoScannerStatus.Removed;
+            StatusInScanner = (int)WoInScanner.NotInScanner;
             CompletionDate = DateTime.Now;
             if (!isNew)
             {

@@ -158,7 +158,7 @@ namespace ServerLogic.Models
         public override void MakeCancel(WebEntities context, bool cancelMixed = false)
         {
             // Turns Off some Scanner LED before Marking the WO as Done
-            if (StatusInScanner == (int)WoScannerStatus.NoticeSent
+            if (StatusInScanner == (int)WoInScanner.InScanner
                 && CanExecute()
                 && LicensingManager.Instance.IsServerOnlineMode())
             {
@@ -176,7 +176,7 @@ namespace ServerLogic.Models
             }
 
             // Marked Removed whether or not the LED command was sent.
-            StatusInScanner = (int)WoScannerStatus.Removed;
+            StatusInScanner = (int)WoInScanner.NotInScanner;
             SetStatus(WoStatus.Cancelled);
             CompletionDate = null;
             SetChanges(context, ChangeStatus.Update);
@@ -290,7 +290,7 @@ namespace ServerLogic.Models
             bool isNotifiable = SetStatus(WoStatus.Done);
             CompletionDate = DateTime.Now;
             // Forces Work orders to be gone from the Scanner LED Range when done
-            StatusInScanner = (int)WoScannerStatus.Removed;
+            StatusInScanner = (int)WoInScanner.NotInScanner;
 
             if (isNotifiable)
             {
@@ -333,7 +333,7 @@ namespace ServerLogic.Models
                 // cancel or past-due only turns off an LED that was lit.
                 if (port.SendLedCommand(true, true))
                 {
-                    StatusInScanner = (int)WoScannerStatus.NoticeSent;
+                    StatusInScanner = (int)WoInScanner.InScanner;
                 }
             }
 
@@ -345,7 +345,7 @@ namespace ServerLogic.Models
                 WebEntities.LoadReference(port.RackEquipmentReference);
                 if (port.SendLedCommand(true))
                 {
-                    StatusInScanner = (int)WoScannerStatus.NoticeSent;
+                    StatusInScanner = (int)WoInScanner.InScanner;
                 }
             }
         }
@@ -379,7 +379,7 @@ namespace ServerLogic.Models
             {
                 if (LicensingManager.Instance.IsServerOnlineMode())
                 {
-                    if (StatusInScanner == (int)WoScannerStatus.NoticeSent)
+                    if (StatusInScanner == (int)WoInScanner.InScanner)
                     {
                         // Turns off LEDS before marking the WO as Past Due
                         if (GetPanelPort() is ContactPanelPort)
@@ -392,7 +392,7 @@ namespace ServerLogic.Models
                         }
                     }
                     SetStatus(WoStatus.PastDue);
-                    StatusInScanner = (int)WoScannerStatus.Removed;
+                    StatusInScanner = (int)WoInScanner.NotInScanner;
                     int? targetID = ScannerReference.EntityKey == null ? null : (int?)int.Parse(ScannerReference.EntityKey.EntityKeyValues[0].Value.ToString());
                     NotifyManager.Instance.RaiseWoAlarm(targetID, this, context);
                 }
@@ -404,7 +404,7 @@ namespace ServerLogic.Models
             else
             {
                 SetStatus(WoStatus.PastDue);
-                StatusInScanner = (int)WoScannerStatus.Removed;
+                StatusInScanner = (int)WoInScanner.NotInScanner;
                 int? targetID = ScannerReference.EntityKey == null ? null : (int?)int.Parse(ScannerReference.EntityKey.EntityKeyValues[0].Value.ToString());
                 NotifyManager.Instance.RaiseWoAlarm(targetID, this, context);
             }

@@ -3,10 +3,8 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Data.Objects.DataClasses;
 using System.Runtime.Serialization;
-using ServerLogic.CustomTypes;
 using ServerLogic.SiteLicenseService;
 using CommonServersLib.Translations;
-using CommonServersLib.AttributesManager;
 
 namespace ServerLogic.Models
 {
@@ -116,8 +114,8 @@ namespace ServerLogic.Models
         {
             // Both locations are loaded before validation so the scanner lookup and port
             // connection checks can see them.
-            this.WebEntities.LoadReference(devicePort.LocationReference);
-            this.WebEntities.LoadReference(outletPort.LocationReference);
+            WebEntities.LoadReference(devicePort.LocationReference);
+            WebEntities.LoadReference(outletPort.LocationReference);
 
             Scanner scanner = null;
             ValidateScannerConnection(outletPort, devicePort, ref scanner, true);
@@ -147,7 +145,7 @@ namespace ServerLogic.Models
 
         public override void MakeCancel(WebEntities context, bool cancelMixed = false)
         {
-            this.StatusInScanner = (int)WoInScannerStatusType.WoNotInScanner;
+            this.StatusInScanner = (int)WoInScanner.NotInScanner;
             this.SetStatus(WoStatus.Cancelled);
             this.CompletionDate = null;
             this.SetChanges(context, ChangeStatus.Update);
@@ -193,7 +191,7 @@ namespace ServerLogic.Models
             bool statusChanged = this.SetStatus(WoStatus.Done);
             CompletionDate = DateTime.Now;
 
-            StatusInScanner = (int)WoInScannerStatusType.WoNotInScanner;
+            StatusInScanner = (int)WoInScanner.NotInScanner;
             if (statusChanged)
             {
                 // Reads the scanner id from the entity key so the scanner does not have to be

@@ -3,10 +3,8 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Data.Objects.DataClasses;
 using System.Runtime.Serialization;
-using ServerLogic.CustomTypes;
 using ServerLogic.SiteLicenseService;
 using CommonServersLib.Translations;
-using CommonServersLib.AttributesManager;
 
 namespace ServerLogic.Models
 {
@@ -47,15 +45,15 @@ namespace ServerLogic.Models
                 {
                     // Loads the connection and both port references explicitly; if the connection
                     // itself is missing, the next lines throw and are rewrapped as a DB error.
-                    this.WebEntities.LoadReference(this.PortConnectionReference);
-                    this.WebEntities.LoadReference(this.PortConnection.Port1Reference);
-                    this.WebEntities.LoadReference(this.PortConnection.Port2Reference);
+                    WebEntities.LoadReference(this.PortConnectionReference);
+                    WebEntities.LoadReference(this.PortConnection.Port1Reference);
+                    WebEntities.LoadReference(this.PortConnection.Port2Reference);
                 }
 
                 // The patch-panel end is whichever port sits on a Patch type panel, regardless of
                 // Port1 or Port2 order.
-                if ((this.PortConnection.Port1 is BasePanelPort) && (this.PortConnection.Port1 as BasePanelPort).GetPanel().PanelType == (int)Panel.eType.Patch) return (this.PortConnection.Port1 as BasePanelPort);
-                if ((this.PortConnection.Port2 is BasePanelPort) && (this.PortConnection.Port2 as BasePanelPort).GetPanel().PanelType == (int)Panel.eType.Patch) return (this.PortConnection.Port2 as BasePanelPort);
+                if ((this.PortConnection.Port1 is BasePanelPort) && (this.PortConnection.Port1 as BasePanelPort).GetPanel().PanelType == (int)ScannerPortType.PP) return (this.PortConnection.Port1 as BasePanelPort);
+                if ((this.PortConnection.Port2 is BasePanelPort) && (this.PortConnection.Port2 as BasePanelPort).GetPanel().PanelType == (int)ScannerPortType.PP) return (this.PortConnection.Port2 as BasePanelPort);
                 throw new NullReferenceException("DB ERROR");
             }
             catch (Exception)
@@ -71,14 +69,14 @@ namespace ServerLogic.Models
                 // Load from DB if null
                 if (this.PortConnection == null)
                 {
-                    this.WebEntities.LoadReference(this.PortConnectionReference);
-                    this.WebEntities.LoadReference(this.PortConnection.Port1Reference);
-                    this.WebEntities.LoadReference(this.PortConnection.Port2Reference);
+                    WebEntities.LoadReference(this.PortConnectionReference);
+                    WebEntities.LoadReference(this.PortConnection.Port1Reference);
+                    WebEntities.LoadReference(this.PortConnection.Port2Reference);
                 }
 
                 // The cross-connect end is whichever port sits on a Cross type panel.
-                if ((this.PortConnection.Port1 is BasePanelPort) && (this.PortConnection.Port1 as BasePanelPort).GetPanel().PanelType == (int)Panel.eType.Cross) return (this.PortConnection.Port1 as BasePanelPort);
-                if ((this.PortConnection.Port2 is BasePanelPort) && (this.PortConnection.Port2 as BasePanelPort).GetPanel().PanelType == (int)Panel.eType.Cross) return (this.PortConnection.Port2 as BasePanelPort);
+                if ((this.PortConnection.Port1 is BasePanelPort) && (this.PortConnection.Port1 as BasePanelPort).GetPanel().PanelType == (int)ScannerPortType.CC) return (this.PortConnection.Port1 as BasePanelPort);
+                if ((this.PortConnection.Port2 is BasePanelPort) && (this.PortConnection.Port2 as BasePanelPort).GetPanel().PanelType == (int)ScannerPortType.CC) return (this.PortConnection.Port2 as BasePanelPort);
                 throw new NullReferenceException("DB ERROR");
             }
             catch (Exception)
@@ -124,8 +122,8 @@ namespace ServerLogic.Models
 
         private void Create(BasePanelPort ppPort, BasePanelPort ccPort, bool isPreloaded)
         {
-            this.WebEntities.LoadReference(ppPort.RackEquipmentReference);
-            this.WebEntities.LoadReference(ccPort.RackEquipmentReference);
+            WebEntities.LoadReference(ppPort.RackEquipmentReference);
+            WebEntities.LoadReference(ccPort.RackEquipmentReference);
 
             Scanner scanner = null;
             ValidateScannerConnection(ppPort, ccPort, ref scanner, true);
@@ -175,7 +173,7 @@ namespace ServerLogic.Models
                 if (this.GetPPPort() is ContactPanelPort) (this.GetPPPort() as ContactPanelPort).SendLedCommand(false, true);
                 if (this.GetCCPort() is ContactPanelPort) (this.GetCCPort() as ContactPanelPort).SendLedCommand(false, true);
             }
-            this.StatusInScanner = (int)WoInScannerStatusType.WoNotInScanner;
+            this.StatusInScanner = (int)WoInScanner.NotInScanner;
             this.SetStatus(WoStatus.Cancelled);
             this.CompletionDate = null;
             this.SetChanges(context, ChangeStatus.Update);
@@ -224,16 +222,16 @@ namespace ServerLogic.Models
             // first for the LED command.
             if (CanExecute() && LicensingManager.Instance.IsServerOnlineMode())
             {
-                if (GetPPPort().RackEquipmentReference.EntityKey != null) this.WebEntities.LoadReference(this.GetPPPort().RackEquipmentReference);
+                if (GetPPPort().RackEquipmentReference.EntityKey != null) WebEntities.LoadReference(this.GetPPPort().RackEquipmentReference);
                 if (this.GetPPPort() is ContactPanelPort) (this.GetPPPort() as ContactPanelPort).SendLedCommand(false, true);
-                if (GetCCPort().RackEquipmentReference.EntityKey != null) this.WebEntities.LoadReference(this.GetCCPort().RackEquipmentReference);
+                if (GetCCPort().RackEquipmentReference.EntityKey != null) WebEntities.LoadReference(this.GetCCPort().RackEquipmentReference);
                 if (this.GetCCPort() is ContactPanelPort) (this.GetCCPort() as ContactPanelPort).SendLedCommand(false, true);
             }
 
             bool statusChanged = this.SetStatus(WoStatus.Done);
             this.CompletionDate = DateTime.Now;
 
-            this.StatusInScanner = (int)WoInScannerStatusType.WoNotInScanner;
+            this.StatusInScanner = (int)WoInScanner.NotInScanner;
             if (statusChanged)
             {
                 int? scannerId = null;
@@ -241,7 +239,7 @@ namespace ServerLogic.Models
                 // offline the alarm gets a null scanner id.
                 if (LicensingManager.Instance.IsServerOnlineMode() && ScannerReference.EntityKey != null)
                 {
-                    this.WebEntities.LoadReference(this.ScannerReference);
+                    WebEntities.LoadReference(this.ScannerReference);
                     scannerId = this.Scanner.EquipID;
                 }
 
@@ -267,14 +265,14 @@ namespace ServerLogic.Models
                 if (this.GetPPPort() != null && (this.GetPPPort() is ContactPanelPort))
                 {
                     ContactPanelPort pmteport = (this.GetPPPort() as ContactPanelPort);
-                    this.WebEntities.LoadReference(pmteport.RackEquipmentReference);
-                    if (pmteport.SendLedCommand(true, true)) this.StatusInScanner = (int)WoInScannerStatusType.WoInScanner;
+                    WebEntities.LoadReference(pmteport.RackEquipmentReference);
+                    if (pmteport.SendLedCommand(true, true)) this.StatusInScanner = (int)WoInScanner.InScanner;
                 }
                 if (this.GetCCPort() != null && (this.GetCCPort() is ContactPanelPort))
                 {
                     ContactPanelPort pmtept = (this.GetCCPort() as ContactPanelPort);
-                    this.WebEntities.LoadReference(pmtept.RackEquipmentReference);
-                    if (pmtept.SendLedCommand(true, true)) this.StatusInScanner = (int)WoInScannerStatusType.WoInScanner;
+                    WebEntities.LoadReference(pmtept.RackEquipmentReference);
+                    if (pmtept.SendLedCommand(true, true)) this.StatusInScanner = (int)WoInScanner.InScanner;
                 }
             }
         }
@@ -309,7 +307,7 @@ namespace ServerLogic.Models
                         if (GetCCPort() is ContactPanelPort) (this.GetCCPort() as ContactPanelPort).SendLedCommand(false, true);
                     }
                     this.SetStatus(WoStatus.PastDue);
-                    this.StatusInScanner = (int)WoInScannerStatusType.WoNotInScanner;
+                    this.StatusInScanner = (int)WoInScanner.NotInScanner;
                     int? scannerId = ScannerReference.EntityKey != null ? (int?)int.Parse(this.ScannerReference.EntityKey.EntityKeyValues[0].Value.ToString()) : null;
                     NotifyManager.Instance.RaiseWoAlarm(scannerId, this, context);
                 }
@@ -321,7 +319,7 @@ namespace ServerLogic.Models
             else
             {
                 this.SetStatus(WoStatus.PastDue);
-                this.StatusInScanner = (int)WoInScannerStatusType.WoNotInScanner;
+                this.StatusInScanner = (int)WoInScanner.NotInScanner;
                 int? scannerId = ScannerReference.EntityKey != null ? (int?)int.Parse(this.ScannerReference.EntityKey.EntityKeyValues[0].Value.ToString()) : null;
                 NotifyManager.Instance.RaiseWoAlarm(scannerId, this, context);
             }

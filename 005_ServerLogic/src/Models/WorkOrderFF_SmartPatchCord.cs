@@ -4,12 +4,9 @@ using System.Data.Objects;
 using System.Data.Objects.DataClasses;
 using System.Linq;
 using System.Runtime.Serialization;
-using CommonServersLib.Constants.General;
 using CommonServersLib.Translations;
 using ServerLogic.SiteLicenseService;
 using ILogManager = LogManager.ILogManager;
-using LogManager.Constants;
-using LogManager;
 
 namespace ServerLogic.Models
 {
@@ -43,11 +40,11 @@ namespace ServerLogic.Models
                     WebEntities.LoadReference(PortConnection.Port1Reference);
                     WebEntities.LoadReference(PortConnection.Port2Reference);
                 }
-                if (PortConnection.Port1 is SmartPanelPort && (PortConnection.Port1 as SmartPanelPort).GetSmartPanel().PanelType == (int)FFPanelDataConstants.PanelTypeEnum.Enum_PP)
+                if (PortConnection.Port1 is SmartPanelPort && (PortConnection.Port1 as SmartPanelPort).GetSmartPanel().PanelType == (int)ScannerPortType.PP)
                 {
                     return PortConnection.Port1 as SmartPanelPort;
                 }
-                if (PortConnection.Port2 is SmartPanelPort && (PortConnection.Port2 as SmartPanelPort).GetSmartPanel().PanelType == (int)FFPanelDataConstants.PanelTypeEnum.Enum_PP)
+                if (PortConnection.Port2 is SmartPanelPort && (PortConnection.Port2 as SmartPanelPort).GetSmartPanel().PanelType == (int)ScannerPortType.PP)
                 {
                     return PortConnection.Port2 as SmartPanelPort;
                 }
@@ -76,11 +73,11 @@ namespace ServerLogic.Models
                     WebEntities.LoadReference(PortConnection.Port1Reference);
                     WebEntities.LoadReference(PortConnection.Port2Reference);
                 }
-                if (PortConnection.Port1 is SmartPanelPort && (PortConnection.Port1 as SmartPanelPort).GetSmartPanel().PanelType == (int)FFPanelDataConstants.PanelTypeEnum.Enum_CC)
+                if (PortConnection.Port1 is SmartPanelPort && (PortConnection.Port1 as SmartPanelPort).GetSmartPanel().PanelType == (int)ScannerPortType.CC)
                 {
                     return PortConnection.Port1 as SmartPanelPort;
                 }
-                if (PortConnection.Port2 is SmartPanelPort && (PortConnection.Port2 as SmartPanelPort).GetSmartPanel().PanelType == (int)FFPanelDataConstants.PanelTypeEnum.Enum_CC)
+                if (PortConnection.Port2 is SmartPanelPort && (PortConnection.Port2 as SmartPanelPort).GetSmartPanel().PanelType == (int)ScannerPortType.CC)
                 {
                     return PortConnection.Port2 as SmartPanelPort;
                 }
@@ -136,7 +133,7 @@ namespace ServerLogic.Models
             // only if they are changed to return null.
             if (GetPPPort() == null || GetCCPort() == null)
                 throw new ArgumentNullException(TranslationManager.GetException("WO_PatchCord_NoPanelPorts"));
-            if (GetPPPort().Architecture.Value == (sbyte)Architecture.Inter || GetCCPort().Architecture.Value == (sbyte)Architecture.Inter)
+            if (GetPPPort().Architecture.Value == (sbyte)ConnectType.InterConnect || GetCCPort().Architecture.Value == (sbyte)ConnectType.InterConnect)
                 throw new InvalidOperationException(TranslationManager.GetException("WO_PatchCord_CannotCreateWithInter"));
             // Scanner binding is required only in online mode; offline orders are created without
             // a scanner.
@@ -168,12 +165,12 @@ namespace ServerLogic.Models
             {
                 if (GetPPPort().GetPatchCord(false) != null)
                 {
-                    if (WorkOrdersManager.Instance.GetPortWorkOrders(GetPPPort().PortId, context).Count(wo => (wo.Status == (int)WoStatus.Prospective || wo.Status == (int)WoStatus.InProgress) && wo.WoID != this.WoID && wo is WorkOrderFF_SmartPatchCord && wo.IsConnect == false) == 0)
+                    if (WorkOrdersManager.Instance.GetPortWorkOrders(GetPPPort().PortId, context).Count(wo => (wo.Status == (int)WoStatus.Prospective || wo.Status == (int)WoStatus.Current) && wo.WoID != this.WoID && wo is WorkOrderFF_SmartPatchCord && wo.IsConnect == false) == 0)
                         return false;
                 }
                 if (GetCCPort().GetPatchCord(false) != null)
                 {
-                    if (WorkOrdersManager.Instance.GetPortWorkOrders(GetCCPort().PortId, context).Count(wo => (wo.Status == (int)WoStatus.Prospective || wo.Status == (int)WoStatus.InProgress) && wo.WoID != this.WoID && wo is WorkOrderFF_SmartPatchCord && wo.IsConnect == false) == 0)
+                    if (WorkOrdersManager.Instance.GetPortWorkOrders(GetCCPort().PortId, context).Count(wo => (wo.Status == (int)WoStatus.Prospective || wo.Status == (int)WoStatus.Current) && wo.WoID != this.WoID && wo is WorkOrderFF_SmartPatchCord && wo.IsConnect == false) == 0)
                         return false;
                 }
             }
@@ -259,10 +256,10 @@ namespace ServerLogic.Models
                 {
                     var context = wrapper.Context;
                     WorkOrderFF_SmartPatchCord wo = null;
-                    int current = (int)WoStatus.InProgress;
+                    int current = (int)WoStatus.Current;
                     int prospective = (int)WoStatus.Prospective;
                     wo = context.WorkOrders.OfType<WorkOrderFF_SmartPatchCord>().Include("PortConnection").FirstOrDefault(wob => (wob.GetPPPort().PortId == panelPort.PortId || wob.GetCCPort().PortId == panelPort.PortId) && 
-                        (wob.Status == prospective || wob.Status == current || wob.Status == (int)WoStatus.Failed) && wob.IsConnect == isConnected);
+                        (wob.Status == prospective || wob.Status == current || wob.Status == (int)WoStatus.PastDue) && wob.IsConnect == isConnected);
                     if (wo != null)
                     {
                         wo.PortConnection.LoadPorts();
@@ -296,7 +293,7 @@ namespace ServerLogic.Models
                 }
                 else
                 {
-                    wo = context.WorkOrders.Include("PortConnection").FirstOrDefault(t => t.PortConnection.Id == pc.Id && (t.Status == (int)WoStatus.Prospective || t.Status == (int)WoStatus.InProgress || t.Status == (int)WoStatus.Failed));
+                    wo = context.WorkOrders.Include("PortConnection").FirstOrDefault(t => t.PortConnection.Id == pc.Id && (t.Status == (int)WoStatus.Prospective || t.Status == (int)WoStatus.Current || t.Status == (int)WoStatus.PastDue));
                 }
                 if (wo == null)
                     return false;
@@ -509,7 +506,7 @@ namespace ServerLogic.Models
                 case (int)WoStatus.Prospective:
                     MakeCurrent(context);
                     break;
-                case (int)WoStatus.InProgress:
+                case (int)WoStatus.Current:
                     MakePastDue(context);
                     break;
             }

@@ -494,7 +494,7 @@ namespace ServerLogic.Reports
 
         protected static void CreateFilterTextLocation(System.Text.StringBuilder filterText, Location location)
         {
-            if (location != null && location.Type != (byte)LocationType.AllLocations)
+            if (location != null && location.Type != (byte)LocationType.Company)
             {
                 filterText.AppendFormat("\n{0}: {1}: {2}, {3}: {4}", TranslationManager.GetCaption("LOCATION"),
                     TranslationManager.GetCaption("TYPE"), Helper.GetEnumValueName((LocationType)location.Type),

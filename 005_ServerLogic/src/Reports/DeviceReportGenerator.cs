@@ -120,7 +120,7 @@ namespace ServerLogic.Reports
                 Location deviceParent = locations.Find(l => l.LocationID == device.ParentID);
                 SetDeviceLocationPath(deviceEntry, deviceParent);
 
-                Port devicePort = device.Port.GetOutletPort();
+                OutletPort devicePort = device.Port.GetOutletPort();
                 if (devicePort == null)
                 {
                     deviceEntry.Outlet = TranslationManager.GetCaption("NA");
@@ -181,7 +181,7 @@ namespace ServerLogic.Reports
             // The last test is true for every non device-group parent, so rooms, hotspots and any
             // other non-group parent take this branch, and only a device group takes the else
             // branch.
-            if (deviceParent.Type == (byte)LocationType.Room || deviceParent.Type == (byte)LocationType.HotSpot || deviceParent.Type != Location.TypeDeviceGroup)
+            if (deviceParent.Type == (byte)LocationType.Room || deviceParent.Type == (byte)LocationType.HotSpot || deviceParent.Type != (byte)LocationType.DeviceGroup)
             {
                 deviceEntry.RoomName = deviceParent.Name;
                 deviceEntry.FloorName = deviceParent.Parent.Name;

@@ -330,7 +330,7 @@ namespace ServerLogic.Reports
                         //only front port of the panel can be attached to contact panels
                         panels[group.Key.EquipID].UsedFronPortCount = group.Where(port => port.GetAttachedPort(Models.Port.Side.Front) != null).Count();
                     }
-                    if (((SmartPanel)group.Key).PanelType == (int)SmartPanelType.PP) //partch panel
+                    if (((SmartPanel)group.Key).PanelType == (int)ScannerPortType.PP) //partch panel
                     {
                         panels[group.Key.EquipID].UsedFronPortCount = group.Where(port => port.GetPatchCord() != null).Count();
                         panels[group.Key.EquipID].UsedBackPortCount = group.Where(port => port.GetAttachedPort(Models.Port.Side.Back) != null).Count();
@@ -576,19 +576,19 @@ namespace ServerLogic.Reports
                 scanners[group.Key.EquipID].BackPortCount = group.Count() / 2;
                 scanners[group.Key.EquipID].UsedFronPortCount = group.Where(
                     port => port.BasePanel != null && port.BasePanel is SmartPanel && port.PanelHWID > 0 &&
-                            (port.BasePanel as SmartPanel).PanelType == (byte) SmartPanelType.PP).Count();
+                            (port.BasePanel as SmartPanel).PanelType == (byte) ScannerPortType.PP).Count();
                 scanners[group.Key.EquipID].UsedBackPortCount =
                     group.Where(
                         port =>
                             port.BasePanel != null && port.BasePanel is SmartPanel &&
                             port.PanelHWID > 0 &&
-                            (port.BasePanel as SmartPanel).PanelType == (byte) SmartPanelType.CC).Count();
+                            (port.BasePanel as SmartPanel).PanelType == (byte) ScannerPortType.CC).Count();
                 int usedContactPortsCountPP = group.Where(
                     port => port.BasePanel != null && port.BasePanel is ContactPanel && port.PanelHWID > 0 &&
-                            (port.BasePanel as ContactPanel).PanelType == (byte) ContactPanelType.Front).Count();
+                            (port.BasePanel as ContactPanel).PanelType == (byte) ScannerPortType.PP).Count();
                 int usedContactPortsCountCC = group.Where(
                     port => port.BasePanel != null && port.BasePanel is ContactPanel && port.PanelHWID > 0 &&
-                            (port.BasePanel as ContactPanel).PanelType == (byte) ContactPanelType.Back).Count();
+                            (port.BasePanel as ContactPanel).PanelType == (byte) ScannerPortType.CC).Count();
                 // The contact attachments are added only after the smart panel counts are taken.
                 // This way FrontUsage and BackUsage show both kinds of attachment together.
                 scanners[group.Key.EquipID].UsedFronPortCount += usedContactPortsCountPP;

@@ -164,9 +164,9 @@ namespace ServerLogic.ScannerSync
 
                             if (port.BasePanel != null)
                             {
-                                if ((port.PanelVersion == (int)PanelVersion.NIC_PP) || (port.PanelVersion == (int)PanelVersion.NIC_PP_IP))
+                                if ((port.PanelVersion == (int)PanelVersion.G2Contact) || (port.PanelVersion == (int)PanelVersion.G3Contact))
                                 {
-                                    // NIC_PP and NIC_PP_IP panels expose contact panel ports.
+                                    // The contact panel versions (G2Contact, G3Contact) expose contact panel ports.
                                     // Other panel versions go through smart panel ports.
                                     foreach (ContactPanelPort panelPort in db.Ports.OfType<ContactPanelPort>().Where(fp => port.BasePanel.EquipID == fp.RackEquipment.EquipID))
                                     {
@@ -188,7 +188,7 @@ namespace ServerLogic.ScannerSync
                         if (BasePanel.IsOutletScanSupported((PanelVersion)port.PanelVersion.Value, (PanelHWType)port.PanelHWType.Value))
                         {
 
-                            if ((byte)port.Type == (byte)PortType.Copper)
+                            if ((byte)port.Type == (byte)PanelHWType.Copper)
                             {
 
                                 if ((port.BasePanel != null) && (port.BasePanel is SmartPanel))
@@ -206,7 +206,7 @@ namespace ServerLogic.ScannerSync
                                     foreach (SmartPanelPort panelPort in db.Ports.OfType<SmartPanelPort>().Where(pp => port.BasePanel.EquipID == pp.RackEquipment.EquipID))
                                     {
                                         DataRow outletRow = outlets.NewRow();
-                                        outletRow[0] = (int)PortType.Copper;
+                                        outletRow[0] = (int)PanelHWType.Copper;
                                         outletRow[1] = port.PortNum - 1;
                                         outletRow[2] = panelPort.PortNum - 1;
                                         // Ports that are not CopperPort, or that have no scanner
@@ -239,7 +239,7 @@ namespace ServerLogic.ScannerSync
                                 foreach (SmartPanelPort panelPort in db.Ports.OfType<SmartPanelPort>().Where(pp => port.BasePanel.EquipID == pp.RackEquipment.EquipID))
                                 {
                                     DataRow outletRow = outlets.NewRow();
-                                    outletRow[0] = (int)PortType.FO;
+                                    outletRow[0] = (int)PanelHWType.FiberOptics;
                                     outletRow[1] = port.PortNum - 1;
                                     outletRow[2] = panelPort.PortNum - 1;
                                     outletRow[3] = ((panelPort is CopperPort) && (panelPort as CopperPort).ScannerStatus.HasValue) ? (panelPort as CopperPort).ScannerStatus : 0;
@@ -270,16 +270,16 @@ namespace ServerLogic.ScannerSync
                         {
                             // Patch cords are synced only for smart panels with the SFF
                             // architecture.
-                            if ((port.BasePanel != null) && (port.BasePanel is SmartPanel) && ((port.BasePanel as SmartPanel).Architecture == (int)ScannerArchitectureType.SFF))
+                            if ((port.BasePanel != null) && (port.BasePanel is SmartPanel) && ((port.BasePanel as SmartPanel).Architecture == (int)ConnectType.CrossConnect))
                             {
                                 foreach (SmartPanelPort panelPort in db.Ports.OfType<SmartPanelPort>().Where(p => port.BasePanel.EquipID == p.RackEquipment.EquipID))
                                 {
                                     // Only cords whose status is UserDisconnect or Empty are
                                     // considered.
-                                    List<PatchCord> panelPatchCords = panelPort.GetPatchCords(false).Where(pc => (pc.Status == (int)PatchCordStatus.UserDisconnect) || (pc.Status == (int)PatchCordStatus.Empty)).ToList();
+                                    List<PatchCord> panelPatchCords = panelPort.GetPatchCords(false).Where(pc => (pc.Status == (int)PortConnection.ConnectionStatus.Detached) || (pc.Status == (int)PortConnection.ConnectionStatus.Attached)).ToList();
 
                                     //scanner's copper port 
-                                    if (port.Type == (int)PortType.Copper)
+                                    if (port.Type == (int)PanelHWType.Copper)
                                     {
                                         foreach (PatchCord pc in panelPatchCords)
                                         {
@@ -327,7 +327,7 @@ namespace ServerLogic.ScannerSync
                                     }
 
                                     //sender's PP port
-                                    if (port.Type == (int)PortType.FO)
+                                    if (port.Type == (int)PanelHWType.FiberOptics)
                                     {
                                         foreach (PatchCord pc in panelPatchCords)
                                         {
@@ -371,13 +371,13 @@ namespace ServerLogic.ScannerSync
                                 }
                                 //set and fill workorder
 
-                                if (port.Type == (byte)PortType.Copper)
+                                if (port.Type == (byte)PanelHWType.Copper)
                                 {
                                     // Only the first matching pending work order is used for this
                                     // panel.
                                     var smWO = db.WorkOrders.OfType<WorkOrderFF_SmartPatchCord>()
                                                        .Include("PortConnection")
-                                                       .FirstOrDefault(wo => (wo.Scanner.EquipID == scannerID) && ((wo.PortConnection.Port1.RackEquipment.EquipID == port.BasePanel.EquipID) || (wo.PortConnection.Port2.RackEquipment.EquipID == port.BasePanel.EquipID)) && (wo.Status == (int)WorkOrderStatus.AwaitingExecution) && (wo.StatusInScanner == 1));
+                                                       .FirstOrDefault(wo => (wo.Scanner.EquipID == scannerID) && ((wo.PortConnection.Port1.RackEquipment.EquipID == port.BasePanel.EquipID) || (wo.PortConnection.Port2.RackEquipment.EquipID == port.BasePanel.EquipID)) && (wo.Status == (int)WoStatus.Current) && (wo.StatusInScanner == 1));
 
                                     if (smWO != null)
                                     {
@@ -511,7 +511,7 @@ namespace ServerLogic.ScannerSync
                     //filling workorder's info
                     var wo_Od_sportPanel = db.WorkOrders.OfType<ScannerPortPanelWorkOrder>()
                                                         .Include("ScannerPort")
-                                                        .Where(wo => (wo.Scanner.EquipID == scannerID) && (wo.Status == (int)WorkOrderStatus.AwaitingExecution) && (wo.StatusInScanner == 1));
+                                                        .Where(wo => (wo.Scanner.EquipID == scannerID) && (wo.Status == (int)WoStatus.Current) && (wo.StatusInScanner == 1));
 
                     // Only the first pending scanner-port work order is sent; the loop stops after
                     // one row.
