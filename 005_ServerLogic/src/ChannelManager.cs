@@ -311,7 +311,7 @@ namespace ServerLogic
             //to another panel which is singpost, do not calculate
             //channel online state for considered smart port
             if (pc != null && (pc.Patched || pc.Detected) &&
-                smartPort.GetSmartPanel().PanelType == (int)PanelType.Smart &&
+                smartPort.GetSmartPanel().PanelType == (int)ScannerPortType.CC &&
                 ((pc.Port1 as CopperPort).ScannerStatus != null))
                 return true;
             
@@ -1187,7 +1187,7 @@ namespace ServerLogic
             // scanner status and the panel is Smart, since each port reports for itself.
             if (pcToP != null && (pcToP.Patched || pcToP.Detected))
             {
-                if (smartPanel.GetSmartPanel().PanelType == (int)PanelType.Smart 
+                if (smartPanel.GetSmartPanel().PanelType == (int)ScannerPortType.CC 
                     && ((pPort12.Port as CopperPort).ScannerStatus != null) 
                     && ((pPort22.Port as CopperPort).ScannerStatus != null))
                         return;
