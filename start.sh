@@ -1,0 +1,123 @@
+#!/bin/sh
+# Starts the program on this machine and prints its address:
+#   nginx (HTTPS on 127.0.0.1:$OBNOLIX_PORT, default 8443, self-signed certificate made on first run)
+#   in front of fastcgi-mono-server4, which runs the web application of 004_ObnoLixControllers.
+# Build first (dotnet build BackEnd.slnx). Stop with ./stop.sh. Run files, logs and the
+# certificate are kept in $OBNOLIX_RUN (default .run/ beside this script).
+set -e
+
+ROOT=$(cd "$(dirname "$0")" && pwd)
+WEB="$ROOT/004_ObnoLixControllers"
+RUN="${OBNOLIX_RUN:-$ROOT/.run}"
+PORT="${OBNOLIX_PORT:-8443}"
+ADDRESS="https://127.0.0.1:$PORT/"
+
+alive() {
+    [ -f "$1" ] && kill -0 "$(cat "$1")" 2>/dev/null
+}
+
+if [ ! -f "$WEB/bin/ObnoLix.dll" ]; then
+    echo "$WEB/bin/ObnoLix.dll is missing: build first (dotnet build BackEnd.slnx)" >&2
+    exit 1
+fi
+
+if alive "$RUN/fastcgi.pid" || alive "$RUN/nginx.pid"; then
+    echo "Already running (./stop.sh stops it): $ADDRESS"
+    exit 0
+fi
+
+# The host: Debian's nginx and fastcgi-mono-server4, installed when missing.
+if ! command -v nginx >/dev/null 2>&1 || ! command -v fastcgi-mono-server4 >/dev/null 2>&1; then
+    export DEBIAN_FRONTEND=noninteractive
+    apt-get install -y nginx mono-fastcgi-server4 || { apt-get update && apt-get install -y nginx mono-fastcgi-server4; }
+fi
+
+mkdir -p "$RUN/tmp"
+
+# PostgreSQL and the program's database: started here (before the web application) by the
+# database work.
+
+# Self-signed certificate for 127.0.0.1 and localhost, made once.
+if [ ! -f "$RUN/server.crt" ] || [ ! -f "$RUN/server.key" ]; then
+    openssl req -x509 -newkey rsa:2048 -nodes -days 3650 \
+        -subj "/CN=127.0.0.1" -addext "subjectAltName=IP:127.0.0.1,DNS:localhost" \
+        -keyout "$RUN/server.key" -out "$RUN/server.crt" 2>/dev/null
+    chmod 600 "$RUN/server.key"
+fi
+
+# The web application: ASP.NET on Mono, reached by nginx through a unix socket.
+rm -f "$RUN/fastcgi.sock"
+nohup fastcgi-mono-server4 --applications="/:$WEB" --socket=unix --filename="$RUN/fastcgi.sock" \
+    --logfile="$RUN/fastcgi.log" --loglevels=Standard > "$RUN/fastcgi.out" 2>&1 &
+echo $! > "$RUN/fastcgi.pid"
+
+i=0
+while [ ! -S "$RUN/fastcgi.sock" ]; do
+    i=$((i + 1))
+    if [ $i -gt 300 ] || ! alive "$RUN/fastcgi.pid"; then
+        echo "fastcgi-mono-server4 did not start; see $RUN/fastcgi.out and $RUN/fastcgi.log" >&2
+        exit 1
+    fi
+    sleep 0.1
+done
+
+# nginx: TLS on 127.0.0.1, everything passed to the application. HTTPS "on" makes ASP.NET see
+# the request as https (RequireHttps). Workers run as root to reach the root-owned socket.
+cat > "$RUN/nginx.conf" <<CONF
+user root;
+worker_processes 1;
+pid $RUN/nginx.pid;
+error_log $RUN/error.log;
+events { worker_connections 256; }
+http {
+    access_log $RUN/access.log;
+    client_body_temp_path $RUN/tmp/body;
+    proxy_temp_path $RUN/tmp/proxy;
+    fastcgi_temp_path $RUN/tmp/fastcgi;
+    uwsgi_temp_path $RUN/tmp/uwsgi;
+    scgi_temp_path $RUN/tmp/scgi;
+    client_max_body_size 50m;
+    server {
+        listen 127.0.0.1:$PORT ssl;
+        server_name 127.0.0.1 localhost;
+        ssl_certificate $RUN/server.crt;
+        ssl_certificate_key $RUN/server.key;
+        location / {
+            fastcgi_pass unix:$RUN/fastcgi.sock;
+            fastcgi_param QUERY_STRING \$query_string;
+            fastcgi_param REQUEST_METHOD \$request_method;
+            fastcgi_param CONTENT_TYPE \$content_type;
+            fastcgi_param CONTENT_LENGTH \$content_length;
+            fastcgi_param SCRIPT_NAME \$fastcgi_script_name;
+            fastcgi_param SCRIPT_FILENAME \$document_root\$fastcgi_script_name;
+            fastcgi_param PATH_INFO "";
+            fastcgi_param REQUEST_URI \$request_uri;
+            fastcgi_param DOCUMENT_URI \$document_uri;
+            fastcgi_param DOCUMENT_ROOT \$document_root;
+            fastcgi_param SERVER_PROTOCOL \$server_protocol;
+            fastcgi_param REQUEST_SCHEME \$scheme;
+            fastcgi_param HTTPS on;
+            fastcgi_param GATEWAY_INTERFACE CGI/1.1;
+            fastcgi_param SERVER_SOFTWARE nginx/\$nginx_version;
+            fastcgi_param REMOTE_ADDR \$remote_addr;
+            fastcgi_param REMOTE_PORT \$remote_port;
+            fastcgi_param SERVER_ADDR \$server_addr;
+            fastcgi_param SERVER_PORT \$server_port;
+            fastcgi_param SERVER_NAME \$server_name;
+        }
+    }
+}
+CONF
+nginx -p "$RUN" -e "$RUN/error.log" -c "$RUN/nginx.conf"
+
+# The first request starts the application (Application_Start).
+i=0
+until curl -ks -o /dev/null "${ADDRESS}static/Index.html"; do
+    i=$((i + 1))
+    if [ $i -gt 60 ]; then
+        echo "No answer from $ADDRESS; see $RUN/error.log and $RUN/fastcgi.log" >&2
+        exit 1
+    fi
+    sleep 1
+done
+echo "$ADDRESS"
