@@ -26,10 +26,15 @@ if alive "$RUN/fastcgi.pid" || alive "$RUN/nginx.pid"; then
     exit 0
 fi
 
-# The host: Debian's nginx and fastcgi-mono-server4, installed when missing.
-if ! command -v nginx >/dev/null 2>&1 || ! command -v fastcgi-mono-server4 >/dev/null 2>&1; then
+# The host: Debian's nginx and fastcgi-mono-server4 (and openssl, curl), installed when missing.
+missing=""
+command -v nginx >/dev/null 2>&1 || missing="$missing nginx"
+command -v fastcgi-mono-server4 >/dev/null 2>&1 || missing="$missing mono-fastcgi-server4"
+command -v openssl >/dev/null 2>&1 || missing="$missing openssl"
+command -v curl >/dev/null 2>&1 || missing="$missing curl"
+if [ -n "$missing" ]; then
     export DEBIAN_FRONTEND=noninteractive
-    apt-get install -y nginx mono-fastcgi-server4 || { apt-get update && apt-get install -y nginx mono-fastcgi-server4; }
+    apt-get install -y $missing || { apt-get update && apt-get install -y $missing; }
 fi
 
 mkdir -p "$RUN/tmp"

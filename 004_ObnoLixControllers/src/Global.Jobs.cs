@@ -10,6 +10,8 @@ namespace ObnoLix
 {
     public partial class WebApiApplication
     {
+        private static bool m_jobsStarted;
+
         /// <summary>
         /// Loads Configuration.xml and starts what runs by itself: the singletons whose
         /// constructors start threads, timers and listeners, and the scheduled jobs.
@@ -37,6 +39,7 @@ namespace ObnoLix
                 GC.KeepAlive(TrapsManager.Instance);
                 GC.KeepAlive(WorkOrdersManager.Instance);
                 GC.KeepAlive(AutoDetectionManager.Instance);
+                m_jobsStarted = true;
 
                 BackupManager.Instance.StartScheduler();
                 CleanupManager.Instance.StartScheduler();
@@ -61,6 +64,8 @@ namespace ObnoLix
         /// </summary>
         partial void StopJobs()
         {
+            if (!m_jobsStarted)
+                return;
             ScheduledEventManager.Instance.Dispose();
             ReportGenerationManager.StopAllScheduling();
             DiscoveryManager.Instance.Close();
