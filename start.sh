@@ -42,6 +42,19 @@ mkdir -p "$RUN/tmp"
 # PostgreSQL and the program's database: started here (before the web application) by the
 # database work.
 
+# Stand-ins of the licence server (always refuses) and the dashboard server, on 127.0.0.1. The
+# licence server's port is the one SiteLicenseIP in Configuration.xml names; a dashboard added with
+# Url 127.0.0.1:8092 reaches the dashboard stand-in, which keeps what it gets in $RUN/dashboard.
+if ! alive "$RUN/license.pid"; then
+    nohup mono "$ROOT/stubs/LicenseServer/bin/Debug/LicenseServer.exe" 8091 > "$RUN/license.log" 2>&1 &
+    echo $! > "$RUN/license.pid"
+fi
+if ! alive "$RUN/dashboard.pid"; then
+    mkdir -p "$RUN/dashboard"
+    nohup mono "$ROOT/stubs/DashboardServer/bin/Debug/DashboardServer.exe" 8092 "$RUN/dashboard" > "$RUN/dashboard.log" 2>&1 &
+    echo $! > "$RUN/dashboard.pid"
+fi
+
 # Self-signed certificate for 127.0.0.1 and localhost, made once.
 if [ ! -f "$RUN/server.crt" ] || [ ! -f "$RUN/server.key" ]; then
     openssl req -x509 -newkey rsa:2048 -nodes -days 3650 \

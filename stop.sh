@@ -21,6 +21,8 @@ stop_pid() {
 stop_pid "$RUN/nginx.pid"
 stop_pid "$RUN/fastcgi.pid"
 rm -f "$RUN/fastcgi.sock"
+stop_pid "$RUN/license.pid"
+stop_pid "$RUN/dashboard.pid"
 
 # PostgreSQL: stopped here (after the web application) by the database work.
 
