@@ -155,8 +155,8 @@ namespace ServerLogic
                     //notify if the group has not found
                     if (adsGroup == null)
                     {
-                        NotifyManager.Instance.RaiseADAlarm(String.Format(TranslationManager.GetAlarm("Alarm_ADGroupNotFound, group")));
-                        _errorMessage = string.Format(TranslationManager.GetAlarm("Alarm_ADGroupNotFound, group"));
+                        NotifyManager.Instance.RaiseADAlarm(String.Format(TranslationManager.GetAlarm("Alarm_ADGroupNotFound"), rootGroup));
+                        _errorMessage = string.Format(TranslationManager.GetAlarm("Alarm_ADGroupNotFound"), rootGroup);
                         return null;
                     }
 
@@ -325,7 +325,7 @@ namespace ServerLogic
                         // A failure on one user raises an alarm and the loop continues with the
                         // remaining users.
                         we.AcceptAllChanges();
-                        NotifyManager.Instance.RaiseADAlarm( string.Format(TranslationManager.GetAlarm("Aarm_ADAddUserFailure, user.Login")));
+                        NotifyManager.Instance.RaiseADAlarm( string.Format(TranslationManager.GetAlarm("Alarm_ADAddUserFailure"), user.Login));
                     }
                 }
 
@@ -370,7 +370,7 @@ namespace ServerLogic
                         catch 
                         {
                             we.AcceptAllChanges();
-                            NotifyManager.Instance.RaiseADAlarm(string.Format(TranslationManager.GetAlarm("Aarm_ADUpdateUserFailure, user.Login")));
+                            NotifyManager.Instance.RaiseADAlarm(string.Format(TranslationManager.GetAlarm("Alarm_ADUpdateUserFailure"), DBUser.Login));
                         }
                     }
                 }
@@ -387,7 +387,7 @@ namespace ServerLogic
                     catch 
                     {
                         we.AcceptAllChanges();
-                        NotifyManager.Instance.RaiseADAlarm(string.Format(TranslationManager.GetAlarm("Aarm_ADRemoveUserFailure, user.Login")));
+                        NotifyManager.Instance.RaiseADAlarm(string.Format(TranslationManager.GetAlarm("Alarm_ADRemoveUserFailure"), user.Login));
                     }
                 }
             }

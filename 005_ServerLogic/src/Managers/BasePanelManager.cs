@@ -218,7 +218,7 @@ namespace ServerLogic.Managers
         {
             if (panelToUpdate == null || attachedPanel == null)
             {
-                throw new InvalidOperationException(string.Format(CommonServersLib.Translations.TranslationManager.GetException("Panel_NotExists, panelToUpdate.EquipID")));
+                throw new InvalidOperationException(string.Format(CommonServersLib.Translations.TranslationManager.GetException("Panel_NotExists"), panelToUpdate.EquipID));
             }
 
            

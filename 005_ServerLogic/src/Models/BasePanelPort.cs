@@ -380,12 +380,12 @@ namespace ServerLogic.Models
             // connection per side.
             if (GetPortConnection(Side.Back, isPreloaded) != null)
             {
-                throw new InvalidOperationException(string.Format(TranslationManager.GetException("Port_AttachedAlready, otherPort.PortId")));
+                throw new InvalidOperationException(string.Format(TranslationManager.GetException("Port_AttachedAlready"), otherPort.PortId));
             }
 
             if (otherPort.GetPortConnection(otherPortSide, isPreloaded) != null)
             {
-                throw new InvalidOperationException(string.Format(TranslationManager.GetException("Port_AttachedAlready, this.PortId")));
+                throw new InvalidOperationException(string.Format(TranslationManager.GetException("Port_AttachedAlready"), this.PortId));
             }
 
             // A channel may not end up with more smart ports than ChannelManager allows, so this
@@ -411,12 +411,12 @@ namespace ServerLogic.Models
         {
             if (GetPortConnection(Side.Front, isPreloaded) != null)
             {
-                throw new InvalidOperationException(string.Format(TranslationManager.GetException("Port_AttachedAlready, port.PortId")));
+                throw new InvalidOperationException(string.Format(TranslationManager.GetException("Port_AttachedAlready"), port.PortId));
             }
 
             if (port.GetPortConnection(portSide, isPreloaded) != null)
             {
-                throw new InvalidOperationException(string.Format(TranslationManager.GetException("Port_AttachedAlready, this.PortId")));
+                throw new InvalidOperationException(string.Format(TranslationManager.GetException("Port_AttachedAlready"), this.PortId));
             }
 
             // Loads the other port's equipment only when a key exists but the object is not loaded
@@ -463,7 +463,7 @@ namespace ServerLogic.Models
             if (otherPortWrapper == null)
             {
                 throw new InvalidOperationException(string.Format(
-                    TranslationManager.GetException("PanelPort_NotAttached, this.PortId")));
+                    TranslationManager.GetException("PanelPort_NotAttached"), this.PortId));
             }
 
             // The other end is whichever of Port1 and Port2 does not have this PortId.
