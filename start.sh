@@ -1,6 +1,7 @@
 #!/bin/sh
 # Starts the program on this machine and prints its address:
-#   nginx (HTTPS on 127.0.0.1:$OBNOLIX_PORT, default 8443, self-signed certificate made on first run)
+#   nginx (HTTPS on 127.0.0.1:$OBNOLIX_PORT, default 8443, self-signed certificate made on first run;
+#   plain HTTP on $OBNOLIX_HTTP_PORT, default 8080, where the RequireHttps actions refuse)
 #   in front of fastcgi-mono-server4, which runs the web application of 004_ObnoLixControllers.
 # Build first (dotnet build BackEnd.slnx). Stop with ./stop.sh. Run files, logs and the
 # certificate are kept in $OBNOLIX_RUN (default .run/ beside this script).
@@ -10,6 +11,7 @@ ROOT=$(cd "$(dirname "$0")" && pwd)
 WEB="$ROOT/004_ObnoLixControllers"
 RUN="${OBNOLIX_RUN:-$ROOT/.run}"
 PORT="${OBNOLIX_PORT:-8443}"
+HTTP_PORT="${OBNOLIX_HTTP_PORT:-8080}"
 ADDRESS="https://127.0.0.1:$PORT/"
 
 alive() {
@@ -79,7 +81,7 @@ while [ ! -S "$RUN/fastcgi.sock" ]; do
     sleep 0.1
 done
 
-# nginx: TLS on 127.0.0.1, everything passed to the application. HTTPS "on" makes ASP.NET see
+# nginx: TLS on 127.0.0.1, everything passed to the application. HTTPS "on" (TLS requests only) makes ASP.NET see
 # the request as https (RequireHttps). Workers run as root to reach the root-owned socket.
 cat > "$RUN/nginx.conf" <<CONF
 user root;
@@ -97,6 +99,7 @@ http {
     client_max_body_size 50m;
     server {
         listen 127.0.0.1:$PORT ssl;
+        listen 127.0.0.1:$HTTP_PORT;
         server_name 127.0.0.1 localhost;
         ssl_certificate $RUN/server.crt;
         ssl_certificate_key $RUN/server.key;
@@ -114,7 +117,7 @@ http {
             fastcgi_param DOCUMENT_ROOT \$document_root;
             fastcgi_param SERVER_PROTOCOL \$server_protocol;
             fastcgi_param REQUEST_SCHEME \$scheme;
-            fastcgi_param HTTPS on;
+            fastcgi_param HTTPS \$https if_not_empty;
             fastcgi_param GATEWAY_INTERFACE CGI/1.1;
             fastcgi_param SERVER_SOFTWARE nginx/\$nginx_version;
             fastcgi_param REMOTE_ADDR \$remote_addr;

@@ -1,0 +1,83 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Net;
+
+namespace BackEnd.Tests
+{
+    /// <summary>
+    /// The program started by the README's start script (start.sh) on test ports, stopped by
+    /// stop.sh when the tests of the class are done.
+    /// </summary>
+    public class StartedProgram : IDisposable
+    {
+        public const int HttpsPort = 18443;
+        public const int HttpPort = 18080;
+        private readonly string m_root;
+        private readonly string m_run;
+
+        public StartedProgram()
+        {
+            ServicePointManager.ServerCertificateValidationCallback = delegate { return true; };
+            m_root = AppDomain.CurrentDomain.BaseDirectory;
+            while (!File.Exists(Path.Combine(m_root, "start.sh")))
+                m_root = Path.GetDirectoryName(m_root.TrimEnd('/'));
+            m_run = Path.Combine(Path.GetTempPath(), "obnolix-test-" + Guid.NewGuid().ToString("N"));
+            Run("start.sh");
+        }
+
+        public string Https(string path)
+        {
+            return "https://127.0.0.1:" + HttpsPort + "/" + path;
+        }
+
+        public string Http(string path)
+        {
+            return "http://127.0.0.1:" + HttpPort + "/" + path;
+        }
+
+        /// <summary>Status code and body of a request.</summary>
+        public Tuple<HttpStatusCode, string, WebHeaderCollection> Send(string method, string url)
+        {
+            var request = (HttpWebRequest)WebRequest.Create(url);
+            request.Method = method;
+            request.AllowAutoRedirect = false;
+            request.Timeout = 120000;
+            if (method != "GET")
+                request.ContentLength = 0;
+            HttpWebResponse response;
+            try
+            {
+                response = (HttpWebResponse)request.GetResponse();
+            }
+            catch (WebException e) when (e.Response != null)
+            {
+                response = (HttpWebResponse)e.Response;
+            }
+            using (response)
+            using (var reader = new StreamReader(response.GetResponseStream()))
+            {
+                return Tuple.Create(response.StatusCode, reader.ReadToEnd(), response.Headers);
+            }
+        }
+
+        private void Run(string script)
+        {
+            var info = new ProcessStartInfo("sh", Path.Combine(m_root, script)) { UseShellExecute = false };
+            info.EnvironmentVariables["OBNOLIX_PORT"] = HttpsPort.ToString();
+            info.EnvironmentVariables["OBNOLIX_HTTP_PORT"] = HttpPort.ToString();
+            info.EnvironmentVariables["OBNOLIX_RUN"] = m_run;
+            using (Process process = Process.Start(info))
+            {
+                process.WaitForExit(300000);
+                if (process.ExitCode != 0)
+                    throw new InvalidOperationException(script + " failed with " + process.ExitCode);
+            }
+        }
+
+        public void Dispose()
+        {
+            Run("stop.sh");
+        }
+    }
+}
