@@ -104,4 +104,22 @@ CREATE OR REPLACE FUNCTION dbo.object_id(text) RETURNS bigint LANGUAGE sql STABL
   ORDER BY o.object_id LIMIT 1
 $f$;
 
-CREATE OR REPLACE FUNCTION dbo.sqlstandin_compat() RETURNS integer LANGUAGE sql IMMUTABLE AS 'SELECT 1';
+-- sp_msforeachtable 'command': runs the command for each user table, ? standing for its name. The
+-- T-SQL constraint switches become PostgreSQL's (ALTER TABLE ? NOCHECK / WITH CHECK CHECK CONSTRAINT all).
+CREATE OR REPLACE PROCEDURE dbo.sp_msforeachtable(command text) LANGUAGE plpgsql AS $f$
+DECLARE
+  t record;
+  c text := regexp_replace(regexp_replace(command,
+      'WITH\s+CHECK\s+CHECK\s+CONSTRAINT\s+all', 'ENABLE TRIGGER ALL', 'i'),
+      'NOCHECK\s+CONSTRAINT\s+all', 'DISABLE TRIGGER ALL', 'i');
+BEGIN
+  FOR t IN SELECT quote_ident(n.nspname) || '.' || quote_ident(r.relname) AS name
+           FROM pg_class r JOIN pg_namespace n ON n.oid = r.relnamespace
+           WHERE r.relkind IN ('r', 'p') AND n.nspname NOT IN ('pg_catalog', 'information_schema', 'pg_toast', 'sys')
+  LOOP
+    EXECUTE replace(c, '?', t.name);
+  END LOOP;
+END
+$f$;
+
+CREATE OR REPLACE FUNCTION dbo.sqlstandin_compat() RETURNS integer LANGUAGE sql IMMUTABLE AS 'SELECT 2';

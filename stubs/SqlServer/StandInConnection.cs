@@ -238,24 +238,29 @@ namespace SqlServerStandIn
         private static readonly ConcurrentDictionary<string, bool> Installed = new ConcurrentDictionary<string, bool>();
         private static readonly ConcurrentDictionary<string, ProcedureInfo> Procedures = new ConcurrentDictionary<string, ProcedureInfo>(StringComparer.OrdinalIgnoreCase);
         private static string s_script;
+        /// <summary>The version Compat.sql's dbo.sqlstandin_compat() returns.</summary>
+        private const int Version = 2;
 
         internal static void Ensure(NpgsqlConnection connection)
         {
             string key = connection.Host + ":" + connection.Port + "/" + connection.Database;
             if (Installed.ContainsKey(key))
                 return;
+            bool current;
             using (var check = new NpgsqlCommand("SELECT to_regprocedure('dbo.sqlstandin_compat()') IS NOT NULL", connection))
+                current = (bool)check.ExecuteScalar();
+            if (current)
+                using (var version = new NpgsqlCommand("SELECT dbo.sqlstandin_compat()", connection))
+                    current = (int)version.ExecuteScalar() >= Version;
+            if (!current)
             {
-                if (!(bool)check.ExecuteScalar())
+                using (var tx = connection.BeginTransaction())
+                using (var lck = new NpgsqlCommand("SELECT pg_advisory_xact_lock(7231001)", connection, tx))
                 {
-                    using (var tx = connection.BeginTransaction())
-                    using (var lck = new NpgsqlCommand("SELECT pg_advisory_xact_lock(7231001)", connection, tx))
-                    {
-                        lck.ExecuteNonQuery();
-                        using (var install = new NpgsqlCommand(Script, connection, tx))
-                            install.ExecuteNonQuery();
-                        tx.Commit();
-                    }
+                    lck.ExecuteNonQuery();
+                    using (var install = new NpgsqlCommand(Script, connection, tx))
+                        install.ExecuteNonQuery();
+                    tx.Commit();
                 }
             }
             Installed[key] = true;
