@@ -6,7 +6,6 @@ using System.Collections.Generic;
 using System.Data;
 using System.Data.Common;
 using System.Linq;
-using System.Text;
 using Npgsql;
 using NpgsqlTypes;
 
@@ -135,18 +134,15 @@ namespace SqlServerStandIn
                 return sets;
             }
             var statements = TSql.Rewrite(m_text, () => Compat.MixedCaseNames(conn));
-            var batch = new StringBuilder();
+            // One statement at a time, as a T-SQL batch runs: not as one transaction, so that
+            // CREATE/DROP DATABASE may stand among other statements.
             foreach (var statement in statements)
             {
                 if (statement.Sql != null)
-                {
-                    batch.Append(statement.Sql).Append(";\n");
-                    continue;
-                }
-                Flush(batch, sets);
-                RunSpecial(statement, sets);
+                    RunText(statement.Sql, sets);
+                else
+                    RunSpecial(statement, sets);
             }
-            Flush(batch, sets);
             return sets;
         }
 
@@ -166,14 +162,6 @@ namespace SqlServerStandIn
             }
             else if (statement.Procedure != null)
                 RunProcedure(statement.Procedure, null, statement.Arguments, sets);
-        }
-
-        private void Flush(StringBuilder batch, List<ResultSet> sets)
-        {
-            if (batch.Length == 0)
-                return;
-            RunText(batch.ToString(), sets);
-            batch.Clear();
         }
 
         private void RunText(string sql, List<ResultSet> sets)

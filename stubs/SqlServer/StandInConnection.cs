@@ -280,17 +280,17 @@ namespace SqlServerStandIn
             }
         }
 
-        /// <summary>The mixed-case names of tables, columns and routines of the connection's database, by lower-case spelling.</summary>
+        /// <summary>The mixed-case names of tables and columns ("n:") and routines ("f:") of the connection's database, by lower-case spelling.</summary>
         internal static IDictionary<string, string> MixedCaseNames(NpgsqlConnection connection)
         {
             var map = new Dictionary<string, string>();
-            const string sql = "SELECT relname::text FROM pg_class WHERE relname <> lower(relname) " +
-                               "UNION SELECT attname::text FROM pg_attribute WHERE attnum > 0 AND attname <> lower(attname) " +
-                               "UNION SELECT proname::text FROM pg_proc WHERE proname <> lower(proname)";
+            const string sql = "SELECT 'n:', relname::text FROM pg_class WHERE relname <> lower(relname) " +
+                               "UNION SELECT 'n:', attname::text FROM pg_attribute WHERE attnum > 0 AND attname <> lower(attname) " +
+                               "UNION SELECT 'f:', proname::text FROM pg_proc WHERE proname <> lower(proname)";
             using (var cmd = new NpgsqlCommand(sql, connection))
             using (var reader = cmd.ExecuteReader())
                 while (reader.Read())
-                    map[reader.GetString(0).ToLowerInvariant()] = reader.GetString(0);
+                    map[reader.GetString(0) + reader.GetString(1).ToLowerInvariant()] = reader.GetString(1);
             return map;
         }
 

@@ -222,8 +222,9 @@ namespace SqlServerStandIn
         }
 
         /// <summary>
-        /// Splits a T-SQL text into statements and rewrites each one. names maps the lower-case spelling
-        /// of the database's mixed-case names to their spelling (bare T-SQL names are case-insensitive).
+        /// Splits a T-SQL text into statements and rewrites each one. names maps "n:" or "f:" (routine) and
+        /// the lower-case spelling of the database's mixed-case names to their spelling (bare T-SQL names are
+        /// case-insensitive).
         /// </summary>
         internal static List<Statement> Rewrite(string sql, Func<IDictionary<string, string>> names)
         {
@@ -330,8 +331,11 @@ namespace SqlServerStandIn
                     continue;
                 if (map == null)
                     map = names != null ? names() : new Dictionary<string, string>();
+                // A call (COUNT(..)) is only quoted for a routine of that name, never for a column.
+                int next = NextNonSpace(t, i + 1);
+                string kind = next >= 0 && t[next].IsPunct("(") ? "f:" : "n:";
                 string spelled;
-                if (map.TryGetValue(tok.Text.ToLowerInvariant(), out spelled))
+                if (map.TryGetValue(kind + tok.Text.ToLowerInvariant(), out spelled))
                     t[i] = new Tok(TokKind.Quoted, Quote(spelled));
             }
         }
@@ -471,6 +475,12 @@ namespace SqlServerStandIn
             int first = NextNonSpace(t, 0);
             if (first < 0)
                 return;
+            // A database name keeps its spelling (T-SQL names are case-insensitive, PostgreSQL's database names are not).
+            int db = NextNonSpace(t, first + 1);
+            int dbName = db < 0 ? -1 : NextNonSpace(t, db + 1);
+            if ((t[first].Is("CREATE") || t[first].Is("DROP") || t[first].Is("ALTER")) && db >= 0 && t[db].Is("DATABASE")
+                && dbName >= 0 && t[dbName].Kind == TokKind.Word && !t[dbName].Is("IF"))
+                t[dbName] = new Tok(TokKind.Quoted, Quote(t[dbName].Text));
             if (t[first].Is("INSERT") || t[first].Is("DELETE"))
             {
                 int next = NextNonSpace(t, first + 1);
