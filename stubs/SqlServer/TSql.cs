@@ -2,7 +2,6 @@
 // the code and the legacy Entity Framework's SQL Server generator write into PostgreSQL, token by token.
 using System;
 using System.Collections.Generic;
-using System.Globalization;
 using System.Linq;
 using System.Text;
 
@@ -240,11 +239,11 @@ namespace SqlServerStandIn
             return result;
         }
 
+        /// <summary>The statements between top-level ';' (EF's insert .. select and IF EXISTS (..) SELECT stay one).</summary>
         private static IEnumerable<List<Tok>> SplitStatements(List<Tok> tokens)
         {
             var current = new List<Tok>();
             int depth = 0;
-            bool begin = false;
             for (int i = 0; i < tokens.Count; i++)
             {
                 var t = tokens[i];
@@ -256,7 +255,6 @@ namespace SqlServerStandIn
                     current = new List<Tok>();
                     continue;
                 }
-                // The EF insert/update pattern and "IF EXISTS (..) SELECT" run on without a ';'.
                 current.Add(t);
             }
             yield return current;
