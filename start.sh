@@ -41,8 +41,10 @@ fi
 
 mkdir -p "$RUN/tmp"
 
-# PostgreSQL and the program's database: started here (before the web application) by the
-# database work.
+# PostgreSQL in place of SQL Server (database.sh); the SQL Server stand-in finds it through
+# SQLSTANDIN_PGPORT.
+export SQLSTANDIN_PGPORT="${SQLSTANDIN_PGPORT:-55432}"
+OBNOLIX_RUN="$RUN" "$ROOT/database.sh" start
 
 # Stand-ins of the licence server (always refuses) and the dashboard server, on 127.0.0.1. The
 # licence server's port is the one SiteLicenseIP in Configuration.xml names; a dashboard added with

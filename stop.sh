@@ -24,6 +24,6 @@ rm -f "$RUN/fastcgi.sock"
 stop_pid "$RUN/license.pid"
 stop_pid "$RUN/dashboard.pid"
 
-# PostgreSQL: stopped here (after the web application) by the database work.
+OBNOLIX_RUN="$RUN" "$ROOT/database.sh" stop
 
 echo "Stopped."
