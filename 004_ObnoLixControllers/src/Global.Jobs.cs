@@ -5,6 +5,7 @@ using ServerLogic;
 using ServerLogic.Backup;
 using ServerLogic.Managers;
 using ServerLogic.SiteLicenseService;
+using ServerLogic.Utility;
 
 namespace ObnoLix
 {
@@ -22,7 +23,20 @@ namespace ObnoLix
             {
                 // Alarms are held back for the first 60 seconds after this time.
                 ConfigurationManager.UpTime = DateTime.Now;
-                ConfigurationManager.Instance.LoadConfiguration();
+                try
+                {
+                    ConfigurationManager.Instance.LoadConfiguration();
+                }
+                catch (Exception)
+                {
+                    // A database server without the program's database gets it through the
+                    // program's own creation path, the installer's work on the original host.
+                    string dbName = ConfigWrapper.Instance.Read(ConfigWrapper.DB_NAME);
+                    if (ConfigurationManager.Instance.GetDatabases().Exists(db => db.Name == dbName))
+                        throw;
+                    ConfigurationManager.Instance.CreateNewDatabase(dbName);
+                    ConfigurationManager.Instance.LoadConfiguration();
+                }
                 MapsManager.Instance.IsDebugLogEnabled = ConfigurationManager.Instance.IsDebugLogEnabled;
 
                 // Threads without a culture of their own (timers, pool threads) use the server
