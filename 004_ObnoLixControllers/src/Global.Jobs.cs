@@ -1,5 +1,6 @@
 using System;
 using System.Globalization;
+using System.Web;
 using CommonServersLib;
 using ServerLogic;
 using ServerLogic.Backup;
@@ -31,11 +32,14 @@ namespace ObnoLix
                 {
                     // A database server without the program's database gets it through the
                     // program's own creation path, the installer's work on the original host.
+                    // The failed first use of the database stays in this application domain, so
+                    // the application restarts and the next request finds the database.
                     string dbName = ConfigWrapper.Instance.Read(ConfigWrapper.DB_NAME);
                     if (ConfigurationManager.Instance.GetDatabases().Exists(db => db.Name == dbName))
                         throw;
                     ConfigurationManager.Instance.CreateNewDatabase(dbName);
-                    ConfigurationManager.Instance.LoadConfiguration();
+                    HttpRuntime.UnloadAppDomain();
+                    return;
                 }
                 MapsManager.Instance.IsDebugLogEnabled = ConfigurationManager.Instance.IsDebugLogEnabled;
 
