@@ -36,11 +36,12 @@ namespace BackEnd.Tests
             return "http://127.0.0.1:" + HttpPort + "/" + path;
         }
 
-        /// <summary>Status code and body of a request.</summary>
-        public Tuple<HttpStatusCode, string, WebHeaderCollection> Send(string method, string url)
+        /// <summary>Status code and body of a request, sent with the session cookie when given.</summary>
+        public Tuple<HttpStatusCode, string, WebHeaderCollection> Send(string method, string url, CookieContainer session = null)
         {
             var request = (HttpWebRequest)WebRequest.Create(url);
             request.Method = method;
+            request.CookieContainer = session;
             request.AllowAutoRedirect = false;
             request.Timeout = 120000;
             if (method != "GET")
@@ -67,6 +68,7 @@ namespace BackEnd.Tests
             info.EnvironmentVariables["OBNOLIX_PORT"] = HttpsPort.ToString();
             info.EnvironmentVariables["OBNOLIX_HTTP_PORT"] = HttpPort.ToString();
             info.EnvironmentVariables["OBNOLIX_RUN"] = m_run;
+            info.EnvironmentVariables["SQLSTANDIN_PGPORT"] = "55442";
             using (Process process = Process.Start(info))
             {
                 process.WaitForExit(300000);

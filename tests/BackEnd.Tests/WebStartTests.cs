@@ -31,6 +31,24 @@ namespace BackEnd.Tests
         }
 
         [Fact]
+        public void TheAdministratorSignsInSeesPermissionsAndSignsOut()
+        {
+            var session = new CookieContainer();
+            Assert.Equal("false", m_program.Send("POST", m_program.Https("api/Authentication/login?loginName=admin&password=wrong"), session).Item2);
+            Assert.Equal("false", m_program.Send("GET", m_program.Https("api/authentication"), session).Item2);
+
+            Assert.Equal("true", m_program.Send("POST", m_program.Https("api/Authentication/login?loginName=admin&password=admin"), session).Item2);
+            Assert.Equal("true", m_program.Send("GET", m_program.Https("api/authentication"), session).Item2);
+            var permissions = m_program.Send("GET", m_program.Https("api/Authentication/permissions"), session);
+            Assert.Equal(HttpStatusCode.OK, permissions.Item1);
+            Assert.Contains("\"Configuration.Edit\"", permissions.Item2);
+
+            m_program.Send("POST", m_program.Https("api/Authentication/logout"), session);
+            Assert.Equal("false", m_program.Send("GET", m_program.Https("api/authentication"), session).Item2);
+            Assert.Equal(HttpStatusCode.Unauthorized, m_program.Send("GET", m_program.Https("api/Authentication/permissions"), session).Item1);
+        }
+
+        [Fact]
         public void RequireHttpsActionsRefusePlainHttpAndSignedOutCallersAreRefused()
         {
             var brand = m_program.Send("GET", m_program.Https("api/configuration/brand"));
