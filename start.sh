@@ -47,15 +47,16 @@ export SQLSTANDIN_PGPORT="${SQLSTANDIN_PGPORT:-55432}"
 OBNOLIX_RUN="$RUN" "$ROOT/database.sh" start
 
 # Stand-ins of the licence server (always refuses) and the dashboard server, on 127.0.0.1. The
-# licence server's port is the one SiteLicenseIP in Configuration.xml names; a dashboard added with
-# Url 127.0.0.1:8092 reaches the dashboard stand-in, which keeps what it gets in $RUN/dashboard.
+# licence server's port (OBNOLIX_LICENSE_PORT, default 8091) is the one SiteLicenseIP in
+# Configuration.xml names; a dashboard added with Url 127.0.0.1:8092 (OBNOLIX_DASHBOARD_PORT)
+# reaches the dashboard stand-in, which keeps what it gets in $RUN/dashboard.
 if ! alive "$RUN/license.pid"; then
-    nohup mono "$ROOT/stubs/LicenseServer/bin/Debug/LicenseServer.exe" 8091 > "$RUN/license.log" 2>&1 &
+    nohup mono "$ROOT/stubs/LicenseServer/bin/Debug/LicenseServer.exe" "${OBNOLIX_LICENSE_PORT:-8091}" > "$RUN/license.log" 2>&1 &
     echo $! > "$RUN/license.pid"
 fi
 if ! alive "$RUN/dashboard.pid"; then
     mkdir -p "$RUN/dashboard"
-    nohup mono "$ROOT/stubs/DashboardServer/bin/Debug/DashboardServer.exe" 8092 "$RUN/dashboard" > "$RUN/dashboard.log" 2>&1 &
+    nohup mono "$ROOT/stubs/DashboardServer/bin/Debug/DashboardServer.exe" "${OBNOLIX_DASHBOARD_PORT:-8092}" "$RUN/dashboard" > "$RUN/dashboard.log" 2>&1 &
     echo $! > "$RUN/dashboard.pid"
 fi
 
