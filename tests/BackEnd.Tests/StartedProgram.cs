@@ -2,9 +2,19 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Net;
+using Xunit;
 
 namespace BackEnd.Tests
 {
+    /// <summary>
+    /// The test classes that use the started program: one program for all of them, and they run
+    /// one after another.
+    /// </summary>
+    [CollectionDefinition("Started program")]
+    public class StartedProgramCollection : ICollectionFixture<StartedProgram>
+    {
+    }
+
     /// <summary>
     /// The program started by the README's start script (start.sh) on test ports, stopped by
     /// stop.sh when the tests of the class are done.

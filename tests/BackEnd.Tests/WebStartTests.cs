@@ -3,7 +3,8 @@ using Xunit;
 
 namespace BackEnd.Tests
 {
-    public class WebStartTests : IClassFixture<StartedProgram>
+    [Collection("Started program")]
+    public class WebStartTests
     {
         private readonly StartedProgram m_program;
 
