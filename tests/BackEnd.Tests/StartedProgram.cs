@@ -21,8 +21,10 @@ namespace BackEnd.Tests
     /// </summary>
     public class StartedProgram : IDisposable
     {
-        public const int HttpsPort = 18443;
-        public const int HttpPort = 18080;
+        // OBNOLIX_TEST_PORT_OFFSET moves every port, so that several checkouts can test at once.
+        private static readonly int Offset = int.Parse(Environment.GetEnvironmentVariable("OBNOLIX_TEST_PORT_OFFSET") ?? "0");
+        public static readonly int HttpsPort = 18443 + Offset;
+        public static readonly int HttpPort = 18080 + Offset;
         private readonly string m_root;
         private readonly string m_run;
 
@@ -78,7 +80,12 @@ namespace BackEnd.Tests
             info.EnvironmentVariables["OBNOLIX_PORT"] = HttpsPort.ToString();
             info.EnvironmentVariables["OBNOLIX_HTTP_PORT"] = HttpPort.ToString();
             info.EnvironmentVariables["OBNOLIX_RUN"] = m_run;
-            info.EnvironmentVariables["SQLSTANDIN_PGPORT"] = "55442";
+            info.EnvironmentVariables["SQLSTANDIN_PGPORT"] = (55442 + Offset).ToString();
+            if (Offset != 0)
+            {
+                info.EnvironmentVariables["OBNOLIX_LICENSE_PORT"] = (8091 + Offset).ToString();
+                info.EnvironmentVariables["OBNOLIX_DASHBOARD_PORT"] = (8092 + Offset).ToString();
+            }
             using (Process process = Process.Start(info))
             {
                 process.WaitForExit(300000);
