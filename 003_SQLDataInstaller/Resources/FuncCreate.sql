@@ -59,7 +59,7 @@ $$;
 create or replace function dbo."PasswordGet"("UserID" integer)
 returns table ("Password" text) language sql stable as $$
     select case when u."Password" is null then null
-                else public.pgp_sym_decrypt(u."Password", (select k."Value" from dbo."EncryptionKey" k where k."Id" = 1)) end
+                else public.pgp_sym_decrypt(decode(u."Password", 'base64'), (select k."Value" from dbo."EncryptionKey" k where k."Id" = 1)) end
     from dbo."User" u where u."UserID" = $1
 $$;
 

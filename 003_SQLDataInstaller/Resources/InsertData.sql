@@ -62,7 +62,7 @@ select 'System', 'Administrator', 'admin', 'Default administrator', true, false,
        (select min("GrpID") from dbo."PermGroup" where "Type" = 1)
 where not exists (select 1 from dbo."User" where "Login" = 'admin' and not "IsActiveDirectoryUser");
 update dbo."User"
-set "Password" = public.pgp_sym_encrypt('admin', (select "Value" from dbo."EncryptionKey" where "Id" = 1))
+set "Password" = encode(public.pgp_sym_encrypt('admin', (select "Value" from dbo."EncryptionKey" where "Id" = 1)), 'base64')
 where "Login" = 'admin' and not "IsActiveDirectoryUser" and "Password" is null;
 
 -- One schedule per timed job (TimedJob reads its row by JobName). Type is SchedulingType:

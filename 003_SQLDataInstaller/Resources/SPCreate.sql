@@ -289,13 +289,14 @@ $$;
 
 -- Users and settings ------------------------------------------------------------------------
 
--- Stores a local user's password encrypted with the database's key; null removes it.
+-- Stores a local user's password encrypted with the database's key (base64 text, as the model's
+-- Password column is text); null removes it. PasswordGet gives it back for the sign-in compare.
 create or replace function dbo."PasswordSet"("UserID" integer, "Password" text)
 returns void language plpgsql as $$
 begin
     update dbo."User" u
     set "Password" = case when $2 is null then null
-                          else public.pgp_sym_encrypt($2, (select k."Value" from dbo."EncryptionKey" k where k."Id" = 1)) end
+                          else encode(public.pgp_sym_encrypt($2, (select k."Value" from dbo."EncryptionKey" k where k."Id" = 1)), 'base64') end
     where u."UserID" = $1;
 end
 $$;
