@@ -124,7 +124,9 @@ returns table ("Name" text, "Value" integer) language sql stable as $$
     counted (kind, value, n) as (
         select 'Alarms', a."Status", count(*) from dbo."Alarm" a
         where ($1 is null or a."LocationID" in (select "LocationID" from places)
-               or a."RackEquipmentID" in (select "EquipID" from equipment))
+               or a."RackEquipmentID" in (select "EquipID" from equipment)
+               or a."ScannerID" in (select "EquipID" from equipment)
+               or a."PortID" in (select p."PortId" from dbo."Port" p where p."RackEquipmentID" in (select "EquipID" from equipment)))
           and ($3 is null or a."CategoryID"::text = $3
                or a."CategoryID" in (select id from alarm_category where lower(name) = lower($3)))
         group by a."Status"

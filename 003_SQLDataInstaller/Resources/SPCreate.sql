@@ -28,11 +28,13 @@ end
 $$;
 
 -- Deletes a location with its address and floor links; its picture too when no other location
--- shows it. Its own rows in the typed tables go with it (cascade).
+-- shows it. Its own rows in the typed tables go with it (cascade); its ports and alarms stay,
+-- without the location.
 create or replace function dbo."LocationDelete"("LocationID" integer, "PictureID" integer)
 returns void language plpgsql as $$
 begin
     delete from dbo."Address" a where a."LocationID" = $1;
+    update dbo."Port" p set "LocationID" = null where p."LocationID" = $1;
     delete from dbo."FloorChildren" f where f."BuildingID" = $1 or f."FloorID" = $1;
     delete from dbo."LocationDashboardTemplate" t where t."LocationID" = $1;
     update dbo."Alarm" a set "LocationID" = null where a."LocationID" = $1;
@@ -154,11 +156,9 @@ begin
 end
 $$;
 
--- An outlet's ports go with it.
 create or replace function dbo."OutletDelete"("OutletID" integer, "PictureID" integer)
 returns void language plpgsql as $$
 begin
-    update dbo."Port" p set "LocationID" = null where p."LocationID" = $1;
     perform dbo."LocationDelete"($1, $2);
 end
 $$;
@@ -196,7 +196,6 @@ $$;
 create or replace function dbo."DeviceDelete"("DeviceID" integer, "PictureID" integer)
 returns void language plpgsql as $$
 begin
-    update dbo."Port" p set "LocationID" = null where p."LocationID" = $1;
     perform dbo."LocationDelete"($1, $2);
 end
 $$;
@@ -478,17 +477,21 @@ begin
 end
 $$;
 
--- Forgets what the scanners found on the given panels: their attached connections become
--- detached (patch cords no longer connected).
+-- Forgets what the scanners sensed on the given panels: the patch cords on their ports are no
+-- longer connected, and a cord that was only sensed (not designed) is detached.
 create or replace function dbo."ClearScannedPorts"("IDs" integer[])
 returns void language plpgsql as $$
+declare
+    v_cords integer[];
 begin
-    with ports as (select p."PortId" from dbo."Port" p where p."RackEquipmentID" = any($1)),
-    cleared as (
-        update dbo."PortConnection" c set "Status" = 1
-        where c."Status" = 0 and (c."Port1ID" in (select "PortId" from ports) or c."Port2ID" in (select "PortId" from ports))
-        returning c."Id")
-    update dbo."PatchCord" pc set "IsConnected" = false where pc."Id" in (select "Id" from cleared);
+    select array_agg(pc."Id") into v_cords
+    from dbo."PatchCord" pc join dbo."PortConnection" c on c."Id" = pc."Id"
+    where exists (select 1 from dbo."Port" p
+                  where p."RackEquipmentID" = any($1) and p."PortId" in (c."Port1ID", c."Port2ID"));
+    update dbo."PortConnection" c set "Status" = 1
+    from dbo."PatchCord" pc
+    where pc."Id" = c."Id" and c."Id" = any(v_cords) and c."Status" = 0 and not pc."IsDesigned";
+    update dbo."PatchCord" pc set "IsConnected" = false where pc."Id" = any(v_cords) and pc."IsConnected";
 end
 $$;
 
