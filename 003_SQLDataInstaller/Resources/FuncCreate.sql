@@ -85,6 +85,8 @@ $$;
 --   Alarms: New, Open, Closed, Archived (category1, when given, the alarm category's name or number);
 --   Work Orders: Prospective, Current, PastDue, Done, Cancelled;
 --   Devices: Other, PC, Laptop, Printer, VoIP Phone;
+--   Channels (smart panel ports by channel state): Unused, Undetected, Detected, Partial, FullChannel,
+--   Unstable, Undefined;
 --   Smart Ports, Passive Ports, Contact Ports, Server Ports, Switch Ports, Scanner Ports:
 --   Connected, Disconnected.
 create or replace function dbo."CollectDataByObjectId"("objectId" integer, "objectType" text, "category1" text, "category2" text)
@@ -103,6 +105,8 @@ returns table ("Name" text, "Value" integer) language sql stable as $$
         ('Work Orders', 'Done', 3), ('Work Orders', 'Cancelled', 4),
         ('Devices', 'Other', 0), ('Devices', 'PC', 1), ('Devices', 'Laptop', 2), ('Devices', 'Printer', 3),
         ('Devices', 'VoIP Phone', 4),
+        ('Channels', 'Unused', -1), ('Channels', 'Undetected', 0), ('Channels', 'Detected', 1), ('Channels', 'Partial', 2),
+        ('Channels', 'FullChannel', 3), ('Channels', 'Unstable', 4), ('Channels', 'Undefined', 255),
         ('Ports', 'Connected', 1), ('Ports', 'Disconnected', 0)),
     port_kinds (kind, tab) as (values ('Smart Ports', 'SmartPanelPort'), ('Passive Ports', 'PassivePort'),
         ('Contact Ports', 'ContactPanelPort'), ('Server Ports', 'ServerPort'), ('Switch Ports', 'SwitchPort')),
@@ -141,6 +145,9 @@ returns table ("Name" text, "Value" integer) language sql stable as $$
         union all
         select k.kind, case when p.connected then 1 else 0 end, count(*) from ports p join port_kinds k on k.tab = p.tab
         group by k.kind, p.connected
+        union all
+        select 'Channels', sm."ChannelState", count(*) from dbo."SmartPanelPort" sm join ports p on p."PortId" = sm."PortId"
+        group by sm."ChannelState"
         union all
         select 'Scanner Ports', case when sp."IsConnected" then 1 else 0 end, count(*) from dbo."ScannerPort" sp
         where $1 is null or sp."ScannerID" in (select "EquipID" from equipment)

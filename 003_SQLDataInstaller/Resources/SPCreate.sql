@@ -581,7 +581,7 @@ begin
     values ('Scanners', 'Online', coalesce($1, 0), v_now), ('Scanners', 'Offline', coalesce($2, 0), v_now);
     insert into dbo."DataHistory" ("ObjectType", "State", "Value", "Date")
     select t.object_type, d."Name", coalesce(d."Value", 0), v_now
-    from unnest(array['Alarms', 'Work Orders', 'Devices', 'Smart Ports', 'Passive Ports', 'Contact Ports',
+    from unnest(array['Alarms', 'Work Orders', 'Devices', 'Channels', 'Smart Ports', 'Passive Ports', 'Contact Ports',
                       'Server Ports', 'Switch Ports', 'Scanner Ports']) as t(object_type)
     cross join lateral dbo."CollectDataByObjectId"(null, t.object_type, null, null) d;
 end
