@@ -59,7 +59,7 @@ $$;
 create or replace function dbo."PasswordGet"("UserID" integer)
 returns table ("Password" text) language sql stable as $$
     select case when u."Password" is null then null
-                else public.pgp_sym_decrypt(u."Password", (select k."Value" from dbo."EncryptionKey" k where k."Id" = 1)) end
+                else public.pgp_sym_decrypt(decode(u."Password", 'base64'), (select k."Value" from dbo."EncryptionKey" k where k."Id" = 1)) end
     from dbo."User" u where u."UserID" = $1
 $$;
 
@@ -85,6 +85,8 @@ $$;
 --   Alarms: New, Open, Closed, Archived (category1, when given, the alarm category's name or number);
 --   Work Orders: Prospective, Current, PastDue, Done, Cancelled;
 --   Devices: Other, PC, Laptop, Printer, VoIP Phone;
+--   Channels (smart panel ports by channel state): Unused, Undetected, Detected, Partial, FullChannel,
+--   Unstable, Undefined;
 --   Smart Ports, Passive Ports, Contact Ports, Server Ports, Switch Ports, Scanner Ports:
 --   Connected, Disconnected.
 create or replace function dbo."CollectDataByObjectId"("objectId" integer, "objectType" text, "category1" text, "category2" text)
@@ -103,6 +105,8 @@ returns table ("Name" text, "Value" integer) language sql stable as $$
         ('Work Orders', 'Done', 3), ('Work Orders', 'Cancelled', 4),
         ('Devices', 'Other', 0), ('Devices', 'PC', 1), ('Devices', 'Laptop', 2), ('Devices', 'Printer', 3),
         ('Devices', 'VoIP Phone', 4),
+        ('Channels', 'Unused', -1), ('Channels', 'Undetected', 0), ('Channels', 'Detected', 1), ('Channels', 'Partial', 2),
+        ('Channels', 'FullChannel', 3), ('Channels', 'Unstable', 4), ('Channels', 'Undefined', 255),
         ('Ports', 'Connected', 1), ('Ports', 'Disconnected', 0)),
     port_kinds (kind, tab) as (values ('Smart Ports', 'SmartPanelPort'), ('Passive Ports', 'PassivePort'),
         ('Contact Ports', 'ContactPanelPort'), ('Server Ports', 'ServerPort'), ('Switch Ports', 'SwitchPort')),
@@ -124,7 +128,9 @@ returns table ("Name" text, "Value" integer) language sql stable as $$
     counted (kind, value, n) as (
         select 'Alarms', a."Status", count(*) from dbo."Alarm" a
         where ($1 is null or a."LocationID" in (select "LocationID" from places)
-               or a."RackEquipmentID" in (select "EquipID" from equipment))
+               or a."RackEquipmentID" in (select "EquipID" from equipment)
+               or a."ScannerID" in (select "EquipID" from equipment)
+               or a."PortID" in (select p."PortId" from dbo."Port" p where p."RackEquipmentID" in (select "EquipID" from equipment)))
           and ($3 is null or a."CategoryID"::text = $3
                or a."CategoryID" in (select id from alarm_category where lower(name) = lower($3)))
         group by a."Status"
@@ -139,6 +145,9 @@ returns table ("Name" text, "Value" integer) language sql stable as $$
         union all
         select k.kind, case when p.connected then 1 else 0 end, count(*) from ports p join port_kinds k on k.tab = p.tab
         group by k.kind, p.connected
+        union all
+        select 'Channels', sm."ChannelState", count(*) from dbo."SmartPanelPort" sm join ports p on p."PortId" = sm."PortId"
+        group by sm."ChannelState"
         union all
         select 'Scanner Ports', case when sp."IsConnected" then 1 else 0 end, count(*) from dbo."ScannerPort" sp
         where $1 is null or sp."ScannerID" in (select "EquipID" from equipment)

@@ -28,11 +28,13 @@ end
 $$;
 
 -- Deletes a location with its address and floor links; its picture too when no other location
--- shows it. Its own rows in the typed tables go with it (cascade).
+-- shows it. Its own rows in the typed tables go with it (cascade); its ports and alarms stay,
+-- without the location.
 create or replace function dbo."LocationDelete"("LocationID" integer, "PictureID" integer)
 returns void language plpgsql as $$
 begin
     delete from dbo."Address" a where a."LocationID" = $1;
+    update dbo."Port" p set "LocationID" = null where p."LocationID" = $1;
     delete from dbo."FloorChildren" f where f."BuildingID" = $1 or f."FloorID" = $1;
     delete from dbo."LocationDashboardTemplate" t where t."LocationID" = $1;
     update dbo."Alarm" a set "LocationID" = null where a."LocationID" = $1;
@@ -154,11 +156,9 @@ begin
 end
 $$;
 
--- An outlet's ports go with it.
 create or replace function dbo."OutletDelete"("OutletID" integer, "PictureID" integer)
 returns void language plpgsql as $$
 begin
-    update dbo."Port" p set "LocationID" = null where p."LocationID" = $1;
     perform dbo."LocationDelete"($1, $2);
 end
 $$;
@@ -196,7 +196,6 @@ $$;
 create or replace function dbo."DeviceDelete"("DeviceID" integer, "PictureID" integer)
 returns void language plpgsql as $$
 begin
-    update dbo."Port" p set "LocationID" = null where p."LocationID" = $1;
     perform dbo."LocationDelete"($1, $2);
 end
 $$;
@@ -289,13 +288,14 @@ $$;
 
 -- Users and settings ------------------------------------------------------------------------
 
--- Stores a local user's password encrypted with the database's key; null removes it.
+-- Stores a local user's password encrypted with the database's key (base64 text, as the model's
+-- Password column is text); null removes it. PasswordGet gives it back for the sign-in compare.
 create or replace function dbo."PasswordSet"("UserID" integer, "Password" text)
 returns void language plpgsql as $$
 begin
     update dbo."User" u
     set "Password" = case when $2 is null then null
-                          else public.pgp_sym_encrypt($2, (select k."Value" from dbo."EncryptionKey" k where k."Id" = 1)) end
+                          else encode(public.pgp_sym_encrypt($2, (select k."Value" from dbo."EncryptionKey" k where k."Id" = 1)), 'base64') end
     where u."UserID" = $1;
 end
 $$;
@@ -477,17 +477,21 @@ begin
 end
 $$;
 
--- Forgets what the scanners found on the given panels: their attached connections become
--- detached (patch cords no longer connected).
+-- Forgets what the scanners sensed on the given panels: the patch cords on their ports are no
+-- longer connected, and a cord that was only sensed (not designed) is detached.
 create or replace function dbo."ClearScannedPorts"("IDs" integer[])
 returns void language plpgsql as $$
+declare
+    v_cords integer[];
 begin
-    with ports as (select p."PortId" from dbo."Port" p where p."RackEquipmentID" = any($1)),
-    cleared as (
-        update dbo."PortConnection" c set "Status" = 1
-        where c."Status" = 0 and (c."Port1ID" in (select "PortId" from ports) or c."Port2ID" in (select "PortId" from ports))
-        returning c."Id")
-    update dbo."PatchCord" pc set "IsConnected" = false where pc."Id" in (select "Id" from cleared);
+    select array_agg(pc."Id") into v_cords
+    from dbo."PatchCord" pc join dbo."PortConnection" c on c."Id" = pc."Id"
+    where exists (select 1 from dbo."Port" p
+                  where p."RackEquipmentID" = any($1) and p."PortId" in (c."Port1ID", c."Port2ID"));
+    update dbo."PortConnection" c set "Status" = 1
+    from dbo."PatchCord" pc
+    where pc."Id" = c."Id" and c."Id" = any(v_cords) and c."Status" = 0 and not pc."IsDesigned";
+    update dbo."PatchCord" pc set "IsConnected" = false where pc."Id" = any(v_cords) and pc."IsConnected";
 end
 $$;
 
@@ -577,7 +581,7 @@ begin
     values ('Scanners', 'Online', coalesce($1, 0), v_now), ('Scanners', 'Offline', coalesce($2, 0), v_now);
     insert into dbo."DataHistory" ("ObjectType", "State", "Value", "Date")
     select t.object_type, d."Name", coalesce(d."Value", 0), v_now
-    from unnest(array['Alarms', 'Work Orders', 'Devices', 'Smart Ports', 'Passive Ports', 'Contact Ports',
+    from unnest(array['Alarms', 'Work Orders', 'Devices', 'Channels', 'Smart Ports', 'Passive Ports', 'Contact Ports',
                       'Server Ports', 'Switch Ports', 'Scanner Ports']) as t(object_type)
     cross join lateral dbo."CollectDataByObjectId"(null, t.object_type, null, null) d;
 end
