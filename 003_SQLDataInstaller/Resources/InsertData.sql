@@ -82,3 +82,19 @@ from (values
     (2, 1, 1, 'SwitchDiscovery')
 ) as v (type, frequency, hour, job)
 where not exists (select 1 from dbo."ScheduledBackup" s where s."JobName" = v.job);
+
+-- One status row per StatusLogCategory (the ID is the enum value): StatusLogManager marks it raised
+-- or cleared while the work it names runs.
+insert into dbo."StatusLog" ("StatusLogID", "Message")
+select v.id, v.message
+from (values
+    (1, 'Database backup in progress'),
+    (2, 'Switch discovery in progress'),
+    (3, 'Global discovery in progress'),
+    (4, 'Adding a scanner licence'),
+    (5, 'Uploading a map'),
+    (6, 'Validating the site licence'),
+    (7, 'Synchronizing the dashboards')
+) as v (id, message)
+where not exists (select 1 from dbo."StatusLog" s where s."StatusLogID" = v.id);
+select setval(pg_get_serial_sequence('dbo."StatusLog"', 'StatusLogID'), greatest(max("StatusLogID"), 1)) from dbo."StatusLog";
