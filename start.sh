@@ -60,6 +60,14 @@ if ! alive "$RUN/dashboard.pid"; then
     echo $! > "$RUN/dashboard.pid"
 fi
 
+# A mail sink in place of the SMTP server (stubs/SmtpSink): an SMTP configuration of 127.0.0.1 and
+# $OBNOLIX_SMTP_PORT (default 2525) delivers each e-mail as a file into $RUN/mail.
+if ! alive "$RUN/smtp.pid"; then
+    mkdir -p "$RUN/mail"
+    nohup mono "$ROOT/stubs/SmtpSink/bin/Debug/SmtpSink.exe" "${OBNOLIX_SMTP_PORT:-2525}" "$RUN/mail" > "$RUN/smtp.log" 2>&1 &
+    echo $! > "$RUN/smtp.pid"
+fi
+
 # Self-signed certificate for 127.0.0.1 and localhost, made once.
 if [ ! -f "$RUN/server.crt" ] || [ ! -f "$RUN/server.key" ]; then
     openssl req -x509 -newkey rsa:2048 -nodes -days 3650 \

@@ -23,6 +23,7 @@ stop_pid "$RUN/fastcgi.pid"
 rm -f "$RUN/fastcgi.sock"
 stop_pid "$RUN/license.pid"
 stop_pid "$RUN/dashboard.pid"
+stop_pid "$RUN/smtp.pid"
 
 OBNOLIX_RUN="$RUN" "$ROOT/database.sh" stop
 
