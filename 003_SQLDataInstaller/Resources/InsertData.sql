@@ -82,3 +82,14 @@ from (values
     (2, 1, 1, 'SwitchDiscovery')
 ) as v (type, frequency, hour, job)
 where not exists (select 1 from dbo."ScheduledBackup" s where s."JobName" = v.job);
+
+-- One status row per StatusLogCategory, its ID the enum value (StatusLogManager updates the row
+-- and never adds one); the message names the category.
+insert into dbo."StatusLog" ("StatusLogID", "Message")
+select v.id, v.message
+from (values
+    (1, 'DBBackup'), (2, 'SwitchDiscovery'), (3, 'GlobalDiscovery'), (4, 'ScannerLicense'),
+    (5, 'UploadMap'), (6, 'ValidateLicense'), (7, 'SyncDashboard')
+) as v (id, message)
+where not exists (select 1 from dbo."StatusLog" s where s."StatusLogID" = v.id);
+select setval(pg_get_serial_sequence('dbo."StatusLog"', 'StatusLogID'), greatest(max("StatusLogID"), 1)) from dbo."StatusLog";
