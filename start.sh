@@ -34,12 +34,19 @@ command -v nginx >/dev/null 2>&1 || missing="$missing nginx"
 command -v fastcgi-mono-server4 >/dev/null 2>&1 || missing="$missing mono-fastcgi-server4"
 command -v openssl >/dev/null 2>&1 || missing="$missing openssl"
 command -v curl >/dev/null 2>&1 || missing="$missing curl"
+command -v cc >/dev/null 2>&1 || missing="$missing gcc libc6-dev"
 if [ -n "$missing" ]; then
     export DEBIAN_FRONTEND=noninteractive
     apt-get install -y $missing || { apt-get update && apt-get install -y $missing; }
 fi
 
 mkdir -p "$RUN/tmp"
+
+# The kernel32 stand-in (GetTimeZoneInformation from this machine's zone): bin/ObnoLix.dll.config
+# maps "kernel32.dll" to libkernel32.so, found through LD_LIBRARY_PATH (the application runs
+# shadow-copied).
+mkdir -p "$ROOT/stubs/Kernel32/bin"
+cc -shared -fPIC -O2 -o "$ROOT/stubs/Kernel32/bin/libkernel32.so" "$ROOT/stubs/Kernel32/kernel32.c"
 
 # PostgreSQL in place of SQL Server (database.sh); the SQL Server stand-in finds it through
 # SQLSTANDIN_PGPORT.
@@ -70,7 +77,8 @@ fi
 
 # The web application: ASP.NET on Mono, reached by nginx through a unix socket.
 rm -f "$RUN/fastcgi.sock"
-nohup fastcgi-mono-server4 --applications="/:$WEB" --socket=unix --filename="$RUN/fastcgi.sock" \
+LD_LIBRARY_PATH="$ROOT/stubs/Kernel32/bin${LD_LIBRARY_PATH:+:$LD_LIBRARY_PATH}" \
+    nohup fastcgi-mono-server4 --applications="/:$WEB" --socket=unix --filename="$RUN/fastcgi.sock" \
     --logfile="$RUN/fastcgi.log" --loglevels=Standard > "$RUN/fastcgi.out" 2>&1 &
 echo $! > "$RUN/fastcgi.pid"
 
