@@ -82,3 +82,18 @@ from (values
     (2, 1, 1, 'SwitchDiscovery')
 ) as v (type, frequency, hour, job)
 where not exists (select 1 from dbo."ScheduledBackup" s where s."JobName" = v.job);
+
+-- One status row per StatusLogCategory (its ID is the enum value); StatusLogManager raises and
+-- clears the message by touching the row, which must exist.
+insert into dbo."StatusLog" ("StatusLogID", "Message")
+select v.id, v.message
+from (values
+    (1, 'Database backup in progress'),
+    (2, 'Switch discovery in progress'),
+    (3, 'Global discovery in progress'),
+    (4, 'Adding a scanner licence'),
+    (5, 'Uploading a map'),
+    (6, 'Validating the site licence'),
+    (7, 'Synchronizing the dashboard')
+) as v (id, message)
+where not exists (select 1 from dbo."StatusLog" s where s."StatusLogID" = v.id);
