@@ -82,3 +82,18 @@ from (values
     (2, 1, 1, 'SwitchDiscovery')
 ) as v (type, frequency, hour, job)
 where not exists (select 1 from dbo."ScheduledBackup" s where s."JobName" = v.job);
+
+-- The status messages (StatusLogManager raises and clears them by id, StatusLogCategory): one
+-- fixed row per category.
+insert into dbo."StatusLog" ("StatusLogID", "Message")
+select v.id, v.message
+from (values
+    (1, 'DBBackup'),
+    (2, 'SwitchDiscovery'),
+    (3, 'GlobalDiscovery'),
+    (4, 'ScannerLicense'),
+    (5, 'UploadMap'),
+    (6, 'ValidateLicense'),
+    (7, 'SyncDashboard')
+) as v (id, message)
+where not exists (select 1 from dbo."StatusLog" s where s."StatusLogID" = v.id);
