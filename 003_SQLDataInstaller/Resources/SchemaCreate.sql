@@ -757,7 +757,7 @@ do $$ begin if not exists (select 1 from pg_constraint where conname = 'FK_Locat
     alter table "dbo"."Location" add constraint "FK_Location_Picture" foreign key ("PictureID") references "dbo"."Picture" ("ID");
 end if; end $$;
 do $$ begin if not exists (select 1 from pg_constraint where conname = 'LocationDashboardTemplateDashboardTemplate') then
-    alter table "dbo"."LocationDashboardTemplate" add constraint "LocationDashboardTemplateDashboardTemplate" foreign key ("DashboardTemplateID") references "dbo"."DashboardTemplate" ("DashboardTemplateId");
+    alter table "dbo"."LocationDashboardTemplate" add constraint "LocationDashboardTemplateDashboardTemplate" foreign key ("DashboardTemplateID") references "dbo"."DashboardTemplate" ("DashboardTemplateId") on delete cascade;
 end if; end $$;
 do $$ begin if not exists (select 1 from pg_constraint where conname = 'FK_Log_User') then
     alter table "dbo"."Log" add constraint "FK_Log_User" foreign key ("UserID") references "dbo"."User" ("UserID");
