@@ -14,11 +14,14 @@ returns table ("LocationID" integer, "Depth" integer) language sql stable as $$
 $$;
 
 -- The locations under ParentID, down to Level levels (children are level 1); all levels when
--- Level is null.
+-- Level is null. ParentID 0 is the top, above the locations without a parent (level 1).
 create or replace function dbo."GetLocationByParentID"("ParentID" integer, "Level" integer)
 returns setof dbo."Location" language sql stable as $$
     select l.* from dbo."Location" l
-    join dbo."LocationTree"($1) t on t."LocationID" = l."LocationID"
+    join (select t."LocationID", t."Depth" from dbo."LocationTree"($1) t
+          union all
+          select t."LocationID", t."Depth" + 1 from dbo."Location" r cross join lateral dbo."LocationTree"(r."LocationID") t
+          where $1 = 0 and r."ParentID" is null) t on t."LocationID" = l."LocationID"
     where t."Depth" between 1 and coalesce($2, 100)
     order by t."Depth", l."ParentID", l."SequentialNum", l."LocationID"
 $$;
