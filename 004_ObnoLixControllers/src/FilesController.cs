@@ -51,10 +51,10 @@ namespace ObnoLix.Controllers
                     helpPath = "/Help/index.html";
                 }
             }
-            // Swaps the /Files/help/{lang} segment of the request path for helpPath, so the link
-            // keeps the request's scheme, host and application root. GetLeftPart drops the query
-            // string.
-            return Request.RequestUri.GetLeftPart(System.UriPartial.Path).Replace("/Files/help/"+ lang, helpPath);
+            // Swaps the /Files/help/{lang} segment of the request path for helpPath (from the site
+            // root, as the brand's path has no leading slash), so the link keeps the request's
+            // scheme, host and application root. GetLeftPart drops the query string.
+            return Request.RequestUri.GetLeftPart(System.UriPartial.Path).Replace("/Files/help/"+ lang, "/" + helpPath.TrimStart('/'));
         }
 
         [HttpGet]
