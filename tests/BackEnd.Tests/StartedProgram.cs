@@ -36,6 +36,8 @@ namespace BackEnd.Tests
                 m_root = Path.GetDirectoryName(m_root.TrimEnd('/'));
             m_run = Path.Combine(Path.GetTempPath(), "obnolix-test-" + Guid.NewGuid().ToString("N"));
             Run("start.sh");
+            // The program's classes used by the tests themselves reach the same database.
+            Environment.SetEnvironmentVariable("SQLSTANDIN_PGPORT", (55442 + Offset).ToString());
         }
 
         public string Https(string path)
