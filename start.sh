@@ -46,6 +46,11 @@ mkdir -p "$RUN/tmp"
 export SQLSTANDIN_PGPORT="${SQLSTANDIN_PGPORT:-55432}"
 OBNOLIX_RUN="$RUN" "$ROOT/database.sh" start
 
+# The database server writes the backups into the web application's Backup folder (the Backup
+# function runs pg_dump), as SQL Server did: its user, postgres, may write there.
+mkdir -p "$WEB/Backup"
+chown postgres "$WEB/Backup"
+
 # Stand-ins of the licence server (always refuses) and the dashboard server, on 127.0.0.1. The
 # licence server's port (OBNOLIX_LICENSE_PORT, default 8091) is the one SiteLicenseIP in
 # Configuration.xml names; a dashboard added with Url 127.0.0.1:8092 (OBNOLIX_DASHBOARD_PORT)

@@ -307,46 +307,26 @@ begin
 end
 $$;
 
--- Writes the database to the file path as a SQL script that fills an empty database made by
--- the installer scripts again (psql -f). name must be this database. The file is written by the
--- database server: its role needs the right to write server files (superuser or lo_export
--- granted) and the server's user the right to write to the folder.
+-- Writes a backup of the database to the file path, as SQL Server's BACKUP DATABASE does: pg_dump
+-- in its custom format (pg_restore reads it back), run by the database server itself (COPY TO
+-- PROGRAM) and connected back to it as the current role. name must be this database. The role
+-- must be a superuser (or hold pg_execute_server_program), and the server's operating-system user
+-- must be able to write to the folder.
 create or replace function dbo."Backup"("name" text, "path" text)
 returns void language plpgsql as $$
 declare
-    v_script text;
-    v_table record;
-    v_rows text;
-    v_oid oid;
+    v_args text[];
+    v_command text;
 begin
     if $1 is distinct from current_database() then
         raise exception 'Database "%" is not the current database "%"', $1, current_database();
     end if;
-    v_script := format(E'-- Backup of database %s, %s\nbegin;\nset session_replication_role = replica;\n',
-                       current_database(), to_char(localtimestamp, 'YYYY-MM-DD HH24:MI:SS'));
-    for v_table in select c.oid, c.relname from pg_class c join pg_namespace n on n.oid = c.relnamespace
-                   where n.nspname = 'dbo' and c.relkind = 'r' order by c.relname loop
-        execute format('select json_agg(t)::text from dbo.%I t', v_table.relname) into v_rows;
-        if v_rows is not null then
-            v_script := v_script || format(E'insert into dbo.%I select * from json_populate_recordset(null::dbo.%I, %L);\n',
-                                           v_table.relname, v_table.relname, v_rows);
-        end if;
-    end loop;
-    for v_table in select c.relname as tab, a.attname as col from pg_class c
-                   join pg_namespace n on n.oid = c.relnamespace join pg_attribute a on a.attrelid = c.oid
-                   where n.nspname = 'dbo' and a.attidentity <> '' order by c.relname loop
-        v_script := v_script || format(E'select setval(pg_get_serial_sequence(%L, %L), coalesce(max(%I), 0) + 1, false) from dbo.%I;\n',
-                                       'dbo.' || quote_ident(v_table.tab), v_table.col, v_table.col, v_table.tab);
-    end loop;
-    v_script := v_script || E'commit;\n';
-    v_oid := lo_from_bytea(0, convert_to(v_script, 'UTF8'));
-    begin
-        perform lo_export(v_oid, $2);
-    exception when others then
-        perform lo_unlink(v_oid);
-        raise;
-    end;
-    perform lo_unlink(v_oid);
+    v_args := array[(select c.setting from pg_config c where c.name = 'BINDIR') || '/pg_dump', '--format=custom', '--no-password',
+                    '--host=' || coalesce(host(inet_server_addr()), '127.0.0.1'), '--port=' || current_setting('port'),
+                    '--username=' || current_user, '--file=' || $2, '--dbname=' || current_database()];
+    -- Each argument in single quotes for the shell; a quote inside is written as '\''.
+    select string_agg('''' || replace(a, '''', '''\''''') || '''', ' ') into v_command from unnest(v_args) a;
+    execute format('copy (select 1) to program %L', v_command);
 end
 $$;
 
