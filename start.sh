@@ -51,6 +51,13 @@ OBNOLIX_RUN="$RUN" "$ROOT/database.sh" start
 mkdir -p "$WEB/Backup"
 chown postgres "$WEB/Backup"
 
+# Debian's slapd in place of Active Directory (directory.sh: the group ObnoLixUsers with two users)
+# on 127.0.0.1:$OBNOLIX_LDAP_PORT (default 8389); ADDomain in Configuration.xml, when it names a
+# directory on 127.0.0.1, is pointed at it.
+export OBNOLIX_LDAP_PORT="${OBNOLIX_LDAP_PORT:-8389}"
+OBNOLIX_RUN="$RUN" "$ROOT/directory.sh" start
+sed -i "s#<ADDomain>127\.0\.0\.1:[0-9]*</ADDomain>#<ADDomain>127.0.0.1:$OBNOLIX_LDAP_PORT</ADDomain>#" "$WEB/Configuration.xml"
+
 # Stand-ins of the licence server (always refuses) and the dashboard server, on 127.0.0.1. The
 # licence server's port (OBNOLIX_LICENSE_PORT, default 8091) is the one SiteLicenseIP in
 # Configuration.xml names; a dashboard added with Url 127.0.0.1:8092 (OBNOLIX_DASHBOARD_PORT)

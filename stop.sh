@@ -25,6 +25,7 @@ stop_pid "$RUN/license.pid"
 stop_pid "$RUN/dashboard.pid"
 stop_pid "$RUN/smtp.pid"
 
+OBNOLIX_RUN="$RUN" "$ROOT/directory.sh" stop
 OBNOLIX_RUN="$RUN" "$ROOT/database.sh" stop
 
 echo "Stopped."

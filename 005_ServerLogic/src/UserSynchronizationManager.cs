@@ -69,8 +69,10 @@ namespace ServerLogic
             try
             {
                 string currentDomainName = "";
-                //use to get domain that the host is connected to
-                currentDomainName = System.DirectoryServices.ActiveDirectory.Domain.GetComputerDomain().Name.Replace(".com", string.Empty);
+                //the domain named by the ADDomain setting (host[:port] of a directory server), else the domain that the host is connected to
+                currentDomainName = ConfigWrapper.Instance.Read("ADDomain");
+                if (currentDomainName == "")
+                    currentDomainName = System.DirectoryServices.ActiveDirectory.Domain.GetComputerDomain().Name.Replace(".com", string.Empty);
 
                 //if the server works alone - return do not connect to AD at all
                 if (Environment.MachineName.ToUpper() == currentDomainName)
