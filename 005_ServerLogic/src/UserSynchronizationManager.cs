@@ -257,8 +257,9 @@ namespace ServerLogic
             // Bit 2 of useraccountcontrol is the account-disabled flag. For example, 514 (512 | 2)
             // gives an inactive user and 512 gives an active one.
             user.Active = !((userAccountStatus & 2) == 2);
-            user.Email = props["mail"].Count <= 0 ? "" : props["mail"][0].ToString();
-            user.Phone = props["telephonenumber"].Count <= 0 ? "" : props["telephonenumber"][0].ToString();
+            // Contains first: Mono's collection gives null, not an empty list, for a property the entry lacks.
+            user.Email = !props.Contains("mail") || props["mail"].Count <= 0 ? "" : props["mail"][0].ToString();
+            user.Phone = !props.Contains("telephonenumber") || props["telephonenumber"].Count <= 0 ? "" : props["telephonenumber"][0].ToString();
             user.Login = props["samaccountname"][0].ToString();
             user.FirstName = props.Contains("givenName") ? props["givenName"][0].ToString(): "";
             user.LastName = props.Contains("sn") ? props["sn"][0].ToString()  : "";
