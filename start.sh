@@ -55,7 +55,7 @@ chown postgres "$WEB/Backup"
 # on 127.0.0.1:$OBNOLIX_LDAP_PORT (default 8389); ADDomain in Configuration.xml, when it names a
 # directory on 127.0.0.1, is pointed at it.
 export OBNOLIX_LDAP_PORT="${OBNOLIX_LDAP_PORT:-8389}"
-OBNOLIX_RUN="$RUN" "$ROOT/directory.sh" start
+OBNOLIX_RUN="$RUN" "$ROOT/directory.sh" start || echo "The directory (slapd) did not start; directory synchronization fails." >&2
 sed -i "s#<ADDomain>127\.0\.0\.1:[0-9]*</ADDomain>#<ADDomain>127.0.0.1:$OBNOLIX_LDAP_PORT</ADDomain>#" "$WEB/Configuration.xml"
 
 # Stand-ins of the licence server (always refuses) and the dashboard server, on 127.0.0.1. The

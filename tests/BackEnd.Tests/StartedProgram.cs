@@ -25,6 +25,8 @@ namespace BackEnd.Tests
         private static readonly int Offset = int.Parse(Environment.GetEnvironmentVariable("OBNOLIX_TEST_PORT_OFFSET") ?? "0");
         public static readonly int HttpsPort = 18443 + Offset;
         public static readonly int HttpPort = 18080 + Offset;
+        /// <summary>The port of the SMTP sink (stubs/SmtpSink), which keeps the mails in RunFolder/mail.</summary>
+        public static readonly int SmtpPort = 2525 + Offset;
         private readonly string m_root;
         private readonly string m_run;
 
@@ -36,6 +38,12 @@ namespace BackEnd.Tests
                 m_root = Path.GetDirectoryName(m_root.TrimEnd('/'));
             m_run = Path.Combine(Path.GetTempPath(), "obnolix-test-" + Guid.NewGuid().ToString("N"));
             Run("start.sh");
+        }
+
+        /// <summary>The run folder of start.sh (OBNOLIX_RUN).</summary>
+        public string RunFolder
+        {
+            get { return m_run; }
         }
 
         public string Https(string path)
@@ -85,6 +93,8 @@ namespace BackEnd.Tests
             {
                 info.EnvironmentVariables["OBNOLIX_LICENSE_PORT"] = (8091 + Offset).ToString();
                 info.EnvironmentVariables["OBNOLIX_DASHBOARD_PORT"] = (8092 + Offset).ToString();
+                info.EnvironmentVariables["OBNOLIX_SMTP_PORT"] = SmtpPort.ToString();
+                info.EnvironmentVariables["OBNOLIX_LDAP_PORT"] = (8389 + Offset).ToString();
             }
             using (Process process = Process.Start(info))
             {
