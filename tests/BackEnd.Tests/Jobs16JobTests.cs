@@ -203,6 +203,35 @@ namespace BackEnd.Tests
             Assert.DoesNotContain("\"Ip\":\"" + other + "\"", list);
         }
 
+        [Fact]
+        public void SslMailRecipientFiltersAndUnknownDatabasesFollowTheirRules()
+        {
+            var admin = SignIn("admin", "admin");
+            string tag = Guid.NewGuid().ToString("N").Substring(0, 8);
+
+            // The sink has no TLS: a configuration with SSL gives the sender's error, not success.
+            Send("PUT", "api/smtp", admin, "{\"Id\":0,\"ServerAddress\":\"127.0.0.1\",\"SmtpPort\":" + StartedProgram.SmtpPort
+                + ",\"AccountUsername\":\"ssl" + tag + "\",\"AccountPassword\":\"secret\",\"EnableSsl\":true,\"FromAddress\":\"ssl" + tag + "@example.org\"}");
+            Send("POST", "api/users", admin, "{\"user\":{\"Login\":\"ssl" + tag + "\",\"FirstName\":\"Ssl\",\"LastName\":\"Test\",\"Email\":\"ssl" + tag
+                + "@example.org\",\"Active\":true},\"password\":\"pw" + tag + "\",\"filter\":{}}");
+            var failed = Send("PUT", "api/smtp/test", SignIn("ssl" + tag, "pw" + tag));
+            Assert.Equal(HttpStatusCode.OK, failed.Item1);
+            Assert.NotEqual("null", failed.Item2);
+            Send("DELETE", "api/smtp", admin);
+
+            // A recipient changed from scanner to licensing alarms gets the licensing alarm.
+            string ip = UniqueIp();
+            string id = AddTrapRecipient(admin, ip, "Scanner");
+            var updated = Send("PUT", "api/snmp", admin, "{\"trapClient\":{\"Id\":" + id + ",\"Ip\":\"" + ip + "\",\"IsEnabled\":true},\"trapFilter\":{\"TrapTypes\":[\"Licensing\"]}}");
+            Assert.Contains("\"TrapTypes\":[\"Licensing\"]", updated.Item2);
+            Send("PUT", "api/configuration/validateLicense", admin);
+            Assert.True(WaitFor(() => TrapsLog().Contains(" " + ip + ":162")), "the updated recipient got no licensing alarm");
+            Send("DELETE", "api/snmp/" + id, admin);
+
+            // Deleting a database the server does not have is refused.
+            Assert.Equal(HttpStatusCode.InternalServerError, Send("DELETE", "api/configuration/databases/nodb_" + tag, admin).Item1);
+        }
+
         private string AddTrapRecipient(CookieContainer session, string ip, string trapType)
         {
             var added = Send("PUT", "api/snmp", session, "{\"trapClient\":{\"Id\":0,\"Ip\":\"" + ip + "\",\"IsEnabled\":true},\"trapFilter\":{\"TrapTypes\":[\"" + trapType + "\"]}}");
