@@ -53,6 +53,18 @@ cc -shared -fPIC -O2 -o "$ROOT/stubs/Kernel32/bin/libkernel32.so" "$ROOT/stubs/K
 export SQLSTANDIN_PGPORT="${SQLSTANDIN_PGPORT:-55432}"
 OBNOLIX_RUN="$RUN" "$ROOT/database.sh" start
 
+# The database server writes the backups into the web application's Backup folder (the Backup
+# function runs pg_dump), as SQL Server did: its user, postgres, may write there.
+mkdir -p "$WEB/Backup"
+chown postgres "$WEB/Backup"
+
+# Debian's slapd in place of Active Directory (directory.sh: the group ObnoLixUsers with two users)
+# on 127.0.0.1:$OBNOLIX_LDAP_PORT (default 8389); ADDomain in Configuration.xml, when it names a
+# directory on 127.0.0.1, is pointed at it.
+export OBNOLIX_LDAP_PORT="${OBNOLIX_LDAP_PORT:-8389}"
+OBNOLIX_RUN="$RUN" "$ROOT/directory.sh" start || echo "The directory (slapd) did not start; directory synchronization fails." >&2
+sed -i "s#<ADDomain>127\.0\.0\.1:[0-9]*</ADDomain>#<ADDomain>127.0.0.1:$OBNOLIX_LDAP_PORT</ADDomain>#" "$WEB/Configuration.xml"
+
 # Stand-ins of the licence server (always refuses) and the dashboard server, on 127.0.0.1. The
 # licence server's port (OBNOLIX_LICENSE_PORT, default 8091) is the one SiteLicenseIP in
 # Configuration.xml names; a dashboard added with Url 127.0.0.1:8092 (OBNOLIX_DASHBOARD_PORT)
