@@ -51,7 +51,7 @@ namespace ExampleScanner
             if (PrepareScanner(id, key, rackId))
                 Console.WriteLine("Scanner {0} is licensed and created", id);
             else
-                Console.WriteLine("Scanner {0} has no licence: the service answers as for an unknown scanner", id);
+                Console.WriteLine("Scanner {0} was not created (no licence): the service answers as for an unknown scanner", id);
 
             // 48-port cross-connect scanner: both property bits are zero.
             string props = "CrossConnect Size48";
@@ -106,31 +106,29 @@ namespace ExampleScanner
 
         /// <summary>
         /// The licence for the hardware id (asked for when missing, then awaited for 10 s), and the
-        /// scanner in the given rack when there is none yet. True when the scanner exists.
+        /// scanner in the given rack when there is none yet (the server refuses it without the
+        /// licence). True when the scanner exists.
         /// </summary>
         static bool PrepareScanner(short id, Guid key, int? rackId)
         {
-            for (int i = 0; i <= 20; i++)
+            string licence = "\"ScannerHWID\":" + id + ",";
+            string licences = Api("GET", "api/scannerLicenses", null);
+            if (!licences.Contains(licence))
             {
-                string licences = Api("GET", "api/scannerLicenses", null, i == 0 || i == 20);
-                int at = licences.IndexOf("\"ScannerHWID\":" + id + ",", StringComparison.Ordinal);
-                if (at >= 0)
+                Api("POST", string.Format("api/scannerLicenses?hwid={0}&description=Example%20scanner%20{0}", id), key.ToString());
+                for (int i = 0; i < 20 && !licences.Contains(licence); i++)
                 {
-                    int next = licences.IndexOf("\"ScannerHWID\":", at + 1, StringComparison.Ordinal);
-                    string licence = next < 0 ? licences.Substring(at) : licences.Substring(at, next - at);
-                    if (licence.Contains("\"Scanner\":{"))
-                        return true;
-                    if (rackId == null)
-                        return false;
-                    Api("POST", string.Format("api/equipScanners?rackId={0}&scannerId={1}", rackId, id),
-                        string.Format("{{\"Name\":\"Example scanner {0}\",\"NumOfPorts\":48,\"Architecture\":0}}", id));
-                    return Api("GET", "api/scannerLicenses", null).Contains("\"ScannerHWID\":" + id + ",\"Scanner\":{");
+                    Thread.Sleep(500);
+                    licences = Api("GET", "api/scannerLicenses", null, i == 19);
                 }
-                if (i == 0)
-                    Api("POST", string.Format("api/scannerLicenses?hwid={0}&description=Example%20scanner%20{0}", id), key.ToString());
-                Thread.Sleep(500);
             }
-            return false;
+            if (licences.Contains(licence + "\"Scanner\":{"))
+                return true;
+            if (rackId == null)
+                return false;
+            Api("POST", string.Format("api/equipScanners?rackId={0}&objCount=1&startUnum=1&startIndex=1&scannerId={1}", rackId, id),
+                string.Format("{{\"Name\":\"Example scanner {0}\",\"NumOfPorts\":48,\"Architecture\":0}}", id));
+            return Api("GET", "api/scannerLicenses", null).Contains(licence + "\"Scanner\":{");
         }
 
         static XElement[] Id(short id, Guid key)
