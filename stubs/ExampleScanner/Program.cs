@@ -1,8 +1,8 @@
 // Example scanner client: plays a hardware scanner (none can be had here) against the server's
 // scanner service, ScannerService.asmx, with SOAP 1.1 over HTTPS, as a scanner would. It signs in
 // to the Web API as the web client does, asks for the scanner's licence (POST api/scannerLicenses,
-// which the licence server must grant) and, once the licence and a rack are there, creates the
-// scanner (POST api/equipScanners). Then it polls as a scanner: server time and zone, state and
+// which the licence server must grant) and, when a rack is given, creates the scanner there
+// (POST api/equipScanners, refused without the licence). Then it polls as a scanner: server time and zone, state and
 // MAC, keep-alive, waiting commands (each acknowledged), resend, reports, full resync, and last a
 // keep-alive with a wrong activation key. Everything it gets is printed.
 // Usage: mono ExampleScanner.exe <server, e.g. https://127.0.0.1:8443/> <scanner hardware id>
