@@ -2,9 +2,10 @@
 // scanner service, ScannerService.asmx, with SOAP 1.1 over HTTPS, as a scanner would. It signs in
 // to the Web API as the web client does, asks for the scanner's licence (POST api/scannerLicenses,
 // which the licence server must grant) and, when a rack is given, creates the scanner there
-// (POST api/equipScanners, refused without the licence). Then it polls as a scanner: server time and zone, state and
-// MAC, keep-alive, waiting commands (each acknowledged), resend, reports, full resync, and last a
-// keep-alive with a wrong activation key. Everything it gets is printed.
+// (POST api/equipScanners, refused without the licence). Then it polls as a scanner: server time
+// and zone, state and MAC, keep-alive, waiting commands (each acknowledged as received, then as
+// succeeded), resend, reports, full resync, and last a keep-alive with a wrong activation key.
+// Everything it gets is printed.
 // Usage: mono ExampleScanner.exe <server, e.g. https://127.0.0.1:8443/> <scanner hardware id>
 //        [activation key] [rack id] [keep-alive polls, 5 s apart]
 using System;
@@ -68,6 +69,8 @@ namespace ExampleScanner
             {
                 string commandId = (string)command.Element(Tns + "m_commandID");
                 Console.WriteLine("  command {0} {1}", (string)command.Attribute(Xsi + "type"), commandId);
+                // Received when taken (the server moves it to its sent list), Succeeded when done.
+                Call("CommandAck", Id(id, key).Concat(new[] { E("commandID", commandId), E("status", "Received"), E("connectType", props) }));
                 Call("CommandAck", Id(id, key).Concat(new[] { E("commandID", commandId), E("status", "Succeeded"), E("connectType", props) }));
             }
             // A refused scanner has no commands; its acknowledgement is refused as well.
