@@ -127,6 +127,28 @@ namespace BackEnd.Tests
         }
 
         [Fact]
+        public void TheServiceDescribesEveryCommandTheRemoteControlQueuesForTheScanner()
+        {
+            XDocument wsdl = XDocument.Parse(m_program.Send("GET", m_program.Https("ScannerService.asmx?wsdl")).Item2);
+            XNamespace xs = "http://www.w3.org/2001/XMLSchema";
+            // Each type and the type it extends; a command is any type that leads to ScannerCommand.
+            var bases = wsdl.Descendants(xs + "complexType").Where(t => t.Attribute("name") != null && t.Descendants(xs + "extension").Any())
+                .ToDictionary(t => (string)t.Attribute("name"), t => ((string)t.Descendants(xs + "extension").First().Attribute("base")).Substring(4));
+            var commands = bases.Keys.Where(name =>
+            {
+                while (bases.ContainsKey(name))
+                    name = bases[name];
+                return name == "ScannerCommand";
+            }).ToList();
+            foreach (string command in new[] { "PanelScanCommand", "PatchCordScanCommand", "SetScannerStateCommand",
+                "RescanScannerPatchCordsCommand", "RescanPanelPatchCordsCommand", "SetScannerPortLedCommand",
+                "ScannerPortActivateCommand", "PanelLedCommand", "SetPortLedCommand", "RescanOutletCommand" })
+            {
+                Assert.Contains(command, commands);
+            }
+        }
+
+        [Fact]
         public void ScannerLicencesAreRefusedByTheLicenceServerSoNoScannerCanBeCreated()
         {
             CookieContainer session = SignIn();
