@@ -14,6 +14,7 @@ using System.Linq;
 using System.Net;
 using System.Text;
 using System.Threading;
+using System.Web.Script.Serialization;
 using System.Xml.Linq;
 
 namespace ExampleScanner
@@ -39,7 +40,7 @@ namespace ExampleScanner
             }
             s_server = args[0].TrimEnd('/') + "/";
             short id = short.Parse(args[1]);
-            Guid key = args.Length > 2 ? Guid.Parse(args[2]) : Guid.NewGuid();
+            Guid key = args.Length > 2 && args[2] != "" ? Guid.Parse(args[2]) : Guid.NewGuid();
             int? rackId = args.Length > 3 ? int.Parse(args[3]) : (int?)null;
             int polls = args.Length > 4 ? int.Parse(args[4]) : 0;
 
@@ -114,24 +115,34 @@ namespace ExampleScanner
         /// </summary>
         static bool PrepareScanner(short id, Guid key, int? rackId)
         {
-            string licence = "\"ScannerHWID\":" + id + ",";
-            string licences = Api("GET", "api/scannerLicenses", null);
-            if (!licences.Contains(licence))
+            bool licensed = IsLicensed(Api("GET", "api/scannerLicenses", null), id);
+            if (!licensed)
             {
                 Api("POST", string.Format("api/scannerLicenses?hwid={0}&description=Example%20scanner%20{0}", id), key.ToString());
-                for (int i = 0; i < 20 && !licences.Contains(licence); i++)
+                for (int i = 0; i < 20 && !licensed; i++)
                 {
                     Thread.Sleep(500);
-                    licences = Api("GET", "api/scannerLicenses", null, i == 19);
+                    licensed = IsLicensed(Api("GET", "api/scannerLicenses", null, i == 19), id);
                 }
             }
-            if (licences.Contains(licence + "\"Scanner\":{"))
+            // A licence with a scanner is no longer free.
+            if (licensed && !IsLicensed(Api("GET", "api/scanners/free", null), id))
                 return true;
             if (rackId == null)
                 return false;
             Api("POST", string.Format("api/equipScanners?rackId={0}&objCount=1&startUnum=1&startIndex=1&scannerId={1}", rackId, id),
                 string.Format("{{\"Name\":\"Example scanner {0}\",\"NumOfPorts\":48,\"Architecture\":0}}", id));
-            return Api("GET", "api/scannerLicenses", null).Contains(licence + "\"Scanner\":{");
+            return licensed && !IsLicensed(Api("GET", "api/scanners/free", null), id);
+        }
+
+        /// <summary>
+        /// Whether the hardware id is in the JSON list: licences (api/scannerLicenses) or ids of
+        /// free licences (api/scanners/free).
+        /// </summary>
+        static bool IsLicensed(string json, short id)
+        {
+            var list = new JavaScriptSerializer().DeserializeObject(json) as object[];
+            return list != null && list.Any(l => Convert.ToInt32(l is Dictionary<string, object> ? ((Dictionary<string, object>)l)["ScannerHWID"] : l) == id);
         }
 
         static XElement[] Id(short id, Guid key)
