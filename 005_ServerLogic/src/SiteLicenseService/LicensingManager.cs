@@ -237,6 +237,8 @@ namespace ServerLogic.SiteLicenseService
             StatusLogManager.AddMessage(StatusLogCategory.ValidateLicense);
             statusLogCounter++;
             var t = new Timer(1);
+            // Fires once: an auto-reset 1 ms timer can elapse again before the handler stops it.
+            t.AutoReset = false;
             t.Elapsed += (sender, e) =>
             {
                 ((Timer)sender).Enabled = false;
@@ -364,6 +366,8 @@ namespace ServerLogic.SiteLicenseService
             var context = HttpContext.Current;
             string serverVersion = ConfigWrapper.Instance.Read("ServerVersion");
             var t = new Timer(1);
+            // Fires once: an auto-reset 1 ms timer can elapse again before the handler stops it.
+            t.AutoReset = false;
             t.Elapsed += new ElapsedEventHandler((sender, e) =>
             {
                 ((Timer)sender).Enabled = false;
@@ -391,6 +395,8 @@ namespace ServerLogic.SiteLicenseService
         public void RemoveScannerLicense(int scannerId)
         {
             var t = new Timer(1);
+            // Fires once: an auto-reset 1 ms timer can elapse again before the handler stops it.
+            t.AutoReset = false;
             t.Elapsed += new ElapsedEventHandler((sender, e) =>
             {
                 ((Timer)sender).Enabled = false;
