@@ -31,8 +31,10 @@ if [ ! -f "$DATA/PG_VERSION" ]; then
     runuser -u postgres -- "$BIN/initdb" -D "$DATA" -A trust -U postgres > "$RUN/initdb.log"
 fi
 if ! runuser -u postgres -- "$BIN/pg_ctl" -D "$DATA" status > /dev/null 2>&1; then
+    # No JIT: the Entity Framework's queries over the port and equipment hierarchies are cheap
+    # to run but estimated so costly that compiling them took seconds.
     runuser -u postgres -- "$BIN/pg_ctl" -D "$DATA" -l "$DATA/server.log" -w \
-        -o "-p $PORT -c listen_addresses=127.0.0.1 -c unix_socket_directories=''" start > /dev/null
+        -o "-p $PORT -c listen_addresses=127.0.0.1 -c unix_socket_directories='' -c jit=off" start > /dev/null
 fi
 ROLE="${SQLSTANDIN_PGUSER:-$(id -un)}"
 "$BIN/psql" -h 127.0.0.1 -p "$PORT" -U postgres -d postgres -tAq \
