@@ -77,6 +77,10 @@ namespace BackEnd.Tests
             var detached = JArray.Parse(Ok("POST", "api/portConnections/detach?createdUserId=1&assignedUserId=1&details=direct&isWo=false",
                 Pairs(site.DevicePorts[1], site.OutletPorts[1], false)))[0];
             Assert.Equal((int)again["Id"], (int)detached["Id"]);
+            // A disconnection work order leaves the cable attached until it is carried out.
+            var toDetach = JArray.Parse(Ok("POST", "api/portConnections/detach?createdUserId=1&assignedUserId=1&details=later&isWo=true",
+                Pairs(site.DevicePorts[0], site.OutletPorts[0], true)))[0];
+            Assert.Equal((int)direct["Id"], (int)toDetach["Id"]);
 
             var connections = JArray.Parse(Ok("GET", "api/portconnections"));
             Assert.Equal(0, Status(connections, (int)direct["Id"]));
@@ -87,6 +91,9 @@ namespace BackEnd.Tests
                 Pairs(site.DevicePorts[0], site.OutletPorts[1], false));
             Assert.Equal(HttpStatusCode.InternalServerError, busy.Item1);
             Assert.Contains("Port " + site.DevicePorts[0] + " is already attached.", busy.Item2);
+            var notAttached = Send("POST", "api/portConnections/detach?createdUserId=1&assignedUserId=1&details=x&isWo=false",
+                Pairs(site.DevicePorts[1], site.OutletPorts[1], false));
+            Assert.Contains("Port " + site.DevicePorts[1] + " is not attached to port " + site.OutletPorts[1] + ".", notAttached.Item2);
         }
 
         [Fact]
