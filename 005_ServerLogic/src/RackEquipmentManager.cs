@@ -81,8 +81,12 @@ namespace ServerLogic
                     RackEquipment equip = CloneManager.ShallowCopy(context, equipment, false);
                     equip.EquipName = equipment.EquipName + (startIndex + i);
                     equip.Unum = positions[i];
-                    equip.Rack = rack;
+                    // Each copy gets its own copies of the posted cassettes, which decide its ports.
+                    foreach (Cassette cassette in equipment.Cassettes)
+                        equip.Cassettes.Add(CloneManager.ShallowCopy(context, cassette, false));
 
+                    // The panel is registered before it joins the rack: the licence reply is saved
+                    // through this thread's shared context, which would store a refused panel too.
                     BasePanel panel = equip as BasePanel;
                     if (panel != null)
                     {
@@ -94,6 +98,7 @@ namespace ServerLogic
                         if (panelLicenseId != -1)
                             panel.PanelIDInSiteLicense = panelLicenseId;
                     }
+                    equip.Rack = rack;
 
                     if (scanner != null)
                     {
