@@ -44,6 +44,24 @@ begin
 end
 $$;
 
+-- A deleted location takes the locations below it along (DeleteLocation has already cleared
+-- their ports, equipment and work orders), with their addresses and floor links; ports and
+-- alarms stay, without the location.
+create or replace function dbo."LocationDeleteChildren"()
+returns trigger language plpgsql as $$
+begin
+    delete from dbo."Location" l where l."ParentID" = old."LocationID";
+    delete from dbo."Address" a where a."LocationID" = old."LocationID";
+    update dbo."Port" p set "LocationID" = null where p."LocationID" = old."LocationID";
+    delete from dbo."FloorChildren" f where f."BuildingID" = old."LocationID" or f."FloorID" = old."LocationID";
+    delete from dbo."LocationDashboardTemplate" t where t."LocationID" = old."LocationID";
+    update dbo."Alarm" a set "LocationID" = null where a."LocationID" = old."LocationID";
+    return old;
+end
+$$;
+create or replace trigger "TR_Location_DeleteChildren" before delete on dbo."Location"
+for each row execute function dbo."LocationDeleteChildren"();
+
 create or replace function dbo."BuildingInsert"("Name" text, "ParentID" integer, "Type" integer, "SequentialNum" integer,
     "X" double precision, "Y" double precision, "PictureID" integer, "NumOfFloors" integer)
 returns table ("LocationID" integer) language plpgsql as $$
