@@ -706,7 +706,7 @@ do $$ begin if not exists (select 1 from pg_constraint where conname = 'FK_Build
     alter table "dbo"."Building" add constraint "FK_Building_Location" foreign key ("LocationID") references "dbo"."Location" ("LocationID") on delete cascade;
 end if; end $$;
 do $$ begin if not exists (select 1 from pg_constraint where conname = 'FK_Cassette_RackEquipment') then
-    alter table "dbo"."Cassette" add constraint "FK_Cassette_RackEquipment" foreign key ("RackEquipmentID") references "dbo"."RackEquipment" ("EquipID");
+    alter table "dbo"."Cassette" add constraint "FK_Cassette_RackEquipment" foreign key ("RackEquipmentID") references "dbo"."RackEquipment" ("EquipID") on delete cascade;
 end if; end $$;
 do $$ begin if not exists (select 1 from pg_constraint where conname = 'FK_ScannerCommands_Scanner') then
     alter table "dbo"."Command" add constraint "FK_ScannerCommands_Scanner" foreign key ("ScannerID") references "dbo"."Scanner" ("EquipID");
@@ -763,7 +763,7 @@ do $$ begin if not exists (select 1 from pg_constraint where conname = 'FK_Log_U
     alter table "dbo"."Log" add constraint "FK_Log_User" foreign key ("UserID") references "dbo"."User" ("UserID");
 end if; end $$;
 do $$ begin if not exists (select 1 from pg_constraint where conname = 'FK_MPO_Cassette') then
-    alter table "dbo"."MPO" add constraint "FK_MPO_Cassette" foreign key ("CassetteID") references "dbo"."Cassette" ("Id");
+    alter table "dbo"."MPO" add constraint "FK_MPO_Cassette" foreign key ("CassetteID") references "dbo"."Cassette" ("Id") on delete cascade;
 end if; end $$;
 do $$ begin if not exists (select 1 from pg_constraint where conname = 'FK_Outlet_Location') then
     alter table "dbo"."Outlet" add constraint "FK_Outlet_Location" foreign key ("LocationID") references "dbo"."Location" ("LocationID") on delete cascade;
