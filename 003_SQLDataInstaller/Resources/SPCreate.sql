@@ -562,6 +562,23 @@ begin
 end
 $$;
 
+-- Two threads may record the same change at once (ChangeMonitor looks for it in its own context
+-- only): the later insert replaces the row the other stored, so the change keeps the newest time
+-- stamp instead of failing on the key. The lock waits for the other insert to be committed.
+create or replace function dbo."ChangeReplace"()
+returns trigger language plpgsql as $$
+begin
+    perform pg_advisory_xact_lock(hashtext(concat_ws('|', new."EntityType", new."EntityID", new."ParentEntityType",
+                                                     new."ParentID", new."OldParentID", new."Status")));
+    delete from dbo."Change" c
+    where c."EntityType" = new."EntityType" and c."EntityID" = new."EntityID" and c."ParentEntityType" = new."ParentEntityType"
+      and c."ParentID" = new."ParentID" and c."OldParentID" = new."OldParentID" and c."Status" = new."Status";
+    return new;
+end
+$$;
+create or replace trigger "TR_Change_Replace" before insert on dbo."Change"
+for each row execute function dbo."ChangeReplace"();
+
 create or replace function dbo."DashboardAlarmsDeleteByStatus"("Status" integer)
 returns void language plpgsql as $$
 begin
