@@ -44,6 +44,24 @@ begin
 end
 $$;
 
+-- A deleted location takes the locations below it along (DeleteLocation has already cleared
+-- their ports, equipment and work orders), with their addresses and floor links; ports and
+-- alarms stay, without the location.
+create or replace function dbo."LocationDeleteChildren"()
+returns trigger language plpgsql as $$
+begin
+    delete from dbo."Location" l where l."ParentID" = old."LocationID";
+    delete from dbo."Address" a where a."LocationID" = old."LocationID";
+    update dbo."Port" p set "LocationID" = null where p."LocationID" = old."LocationID";
+    delete from dbo."FloorChildren" f where f."BuildingID" = old."LocationID" or f."FloorID" = old."LocationID";
+    delete from dbo."LocationDashboardTemplate" t where t."LocationID" = old."LocationID";
+    update dbo."Alarm" a set "LocationID" = null where a."LocationID" = old."LocationID";
+    return old;
+end
+$$;
+create or replace trigger "TR_Location_DeleteChildren" before delete on dbo."Location"
+for each row execute function dbo."LocationDeleteChildren"();
+
 create or replace function dbo."BuildingInsert"("Name" text, "ParentID" integer, "Type" integer, "SequentialNum" integer,
     "X" double precision, "Y" double precision, "PictureID" integer, "NumOfFloors" integer)
 returns table ("LocationID" integer) language plpgsql as $$
@@ -523,6 +541,23 @@ begin
     delete from dbo."Change" c where c."TimeStamp" < $1;
 end
 $$;
+
+-- Two threads may record the same change at once (ChangeMonitor looks for it in its own context
+-- only): the later insert replaces the row the other stored, so the change keeps the newest time
+-- stamp instead of failing on the key. The lock waits for the other insert to be committed.
+create or replace function dbo."ChangeReplace"()
+returns trigger language plpgsql as $$
+begin
+    perform pg_advisory_xact_lock(hashtext(concat_ws('|', new."EntityType", new."EntityID", new."ParentEntityType",
+                                                     new."ParentID", new."OldParentID", new."Status")));
+    delete from dbo."Change" c
+    where c."EntityType" = new."EntityType" and c."EntityID" = new."EntityID" and c."ParentEntityType" = new."ParentEntityType"
+      and c."ParentID" = new."ParentID" and c."OldParentID" = new."OldParentID" and c."Status" = new."Status";
+    return new;
+end
+$$;
+create or replace trigger "TR_Change_Replace" before insert on dbo."Change"
+for each row execute function dbo."ChangeReplace"();
 
 create or replace function dbo."DashboardAlarmsDeleteByStatus"("Status" integer)
 returns void language plpgsql as $$
