@@ -14,14 +14,6 @@ insert into dbo."Location" ("LocationID", "Name", "ParentID", "Type", "Sequentia
 select 1, 'Company', null, 1, 1 where not exists (select 1 from dbo."Location" where "Type" = 1);
 select setval(pg_get_serial_sequence('dbo."Location"', 'LocationID'), greatest(max("LocationID"), 1)) from dbo."Location";
 
--- One status row per StatusLogCategory (StatusLogManager finds it by the enum value).
-insert into dbo."StatusLog" ("StatusLogID", "Message")
-select v.id, v.message
-from (values (1, 'DBBackup'), (2, 'SwitchDiscovery'), (3, 'GlobalDiscovery'), (4, 'ScannerLicense'),
-             (5, 'UploadMap'), (6, 'ValidateLicense'), (7, 'SyncDashboard')) as v (id, message)
-where not exists (select 1 from dbo."StatusLog" s where s."StatusLogID" = v.id);
-select setval(pg_get_serial_sequence('dbo."StatusLog"', 'StatusLogID'), greatest(max("StatusLogID"), 1)) from dbo."StatusLog";
-
 -- The built-in permission groups (PermGroupType): Administrators may do everything, ReadOnly
 -- may look.
 insert into dbo."PermGroup" ("Name", "Description", "Type")
