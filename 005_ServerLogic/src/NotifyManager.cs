@@ -1102,19 +1102,9 @@ namespace ServerLogic
                     if (oldAlarm.Date.ToShortDateString() == DateTime.Now.Date.ToShortDateString())
                     {
                         oldAlarm.Date = DateTime.Now;
-                        try
-                        {
-                            ChangeMonitor.Instance.SetChange(context, oldAlarm, ChangeStatus.Delete);
-                            ChangeMonitor.Instance.SetChange(context, oldAlarm, ChangeStatus.Insert);
-                            context.SaveChanges();
-                        }
-                        catch (Exception)
-                        {
-                            // Another thread stored the same change meanwhile (refusals answered
-                            // at once): that row is kept and the new date saved.
-                            ChangeMonitor.Instance.DeleteDuplicateChanges(context);
-                            context.SaveChanges();
-                        }
+                        ChangeMonitor.Instance.SetChange(context, oldAlarm, ChangeStatus.Delete);
+                        ChangeMonitor.Instance.SetChange(context, oldAlarm, ChangeStatus.Insert);
+                        context.SaveChanges();
                         TrapsManager.Instance.SendTrap(oldAlarm);
                         return;
                     }

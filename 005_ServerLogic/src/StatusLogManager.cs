@@ -24,7 +24,7 @@ namespace ServerLogic
 				// The message is raised or cleared by which change status is sent, Insert here and
 				// Delete in ClearMessage, and not by adding or removing rows.
 				ChangeMonitor.Instance.SetChange(context, statusLog, ChangeStatus.Insert);
-				SaveChange(context);
+				context.SaveChanges();
 			}
 		}
 
@@ -37,23 +37,6 @@ namespace ServerLogic
 				statusLog.Timestamp = DateTime.Now.ToUniversalTime();
 				context.SaveChanges();
 				ChangeMonitor.Instance.SetChange(context, statusLog, ChangeStatus.Delete);
-				SaveChange(context);
-			}
-		}
-
-		/// <summary>
-		/// Two threads may raise or clear the same message at once (the licence checks complete
-		/// together); the Change row the other one stored meanwhile then only gets the new time.
-		/// </summary>
-		private static void SaveChange(WebEntities context)
-		{
-			try
-			{
-				context.SaveChanges();
-			}
-			catch (UpdateException)
-			{
-				ChangeMonitor.Instance.DeleteDuplicateChanges(context);
 				context.SaveChanges();
 			}
 		}
