@@ -64,7 +64,7 @@ namespace ServerLogic
                 cmd.CommandText = "WebEntities.Backup";
                 cmd.CommandType = CommandType.StoredProcedure;
                 cmd.Parameters.AddWithValue("name", ConfigurationManager.Instance.DbName);
-                string backupPath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Backup\\");
+                string backupPath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Backup") + Path.DirectorySeparatorChar;
                 if (!Directory.Exists(backupPath))
                 {
                     Directory.CreateDirectory(backupPath);

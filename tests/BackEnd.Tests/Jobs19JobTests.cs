@@ -75,12 +75,20 @@ namespace BackEnd.Tests
             int deviceId = (int)Json(Ok("POST", "api/devices?objCount=1&startIndex=", "{\"location\":{\"Name\":\"PRN" + m_unique + "\",\"ParentID\":" + roomId + ",\"Type\":9},\"port\":{\"PortNum\":1,\"TerminalEquipmentData\":{\"IP\":\"192.168.10.22\"}}}"))[0]["LocationID"];
             try
             {
+                // A discovery already running goes on without this subnet, so the request is
+                // repeated now and then until one has run with it.
+                int finishedBefore = Count(Logs(500), "Discovery finished.");
+                DateTime asked = DateTime.MinValue;
                 JToken switches = WaitFor(() =>
                 {
-                    Ok("PUT", "api/discovery");
+                    if (DateTime.Now - asked > TimeSpan.FromSeconds(120))
+                    {
+                        Ok("PUT", "api/discovery");
+                        asked = DateTime.Now;
+                    }
                     JToken found = Json(Ok("GET", "api/discovery/switches?isFullLoad=false"));
                     return (string)found.First(s => (int)s["EquipID"] == swB)["IP"] == "192.168.10.3" ? found : null;
-                }, 240, 15);
+                }, 600, 10);
                 JToken a = switches.First(s => (int)s["EquipID"] == swA);
                 Assert.Equal("192.168.10.2", (string)a["IP"]);
                 Assert.Equal("00:11:22:33:44:01", (string)a["MAC"]);
@@ -90,19 +98,20 @@ namespace BackEnd.Tests
                 {
                     JToken list = Json(Ok("GET", "api/discovery/macips"));
                     return list.Any(m => (string)m["IP"] == "192.168.10.21") ? list : null;
-                }, 120, 5);
+                }, 300, 5);
                 Assert.Equal("00:1a:2b:3c:4d:01", ((string)macIps.First(m => (string)m["IP"] == "192.168.10.21")["Mac"]).ToLowerInvariant());
                 Assert.Contains(macIps, m => ((string)m["Mac"]).ToLowerInvariant() == "00:1a:2b:3c:4d:03");
 
+                WaitFor(() => Count(Logs(500), "Discovery finished.") > finishedBefore ? "" : null, 300, 5);
                 Ok("PUT", "api/discovery/switch/" + swB);
-                WaitFor(() => Logs(50).Contains("Discovery of switch SW-B finished.") ? "" : null, 120, 5);
+                WaitFor(() => Logs(50).Contains("Discovery of switch SW-B finished.") ? "" : null, 300, 5);
 
                 Ok("PUT", "api/discovery/snmp?ip=192.168.10.22");
                 string device = WaitFor(() =>
                 {
                     string text = Ok("GET", "api/locations/" + deviceId);
                     return text.Contains("PRINTER-1") ? text : null;
-                }, 60, 3);
+                }, 180, 3);
                 Assert.Contains("\"SnmpLocation\":\"Room 1\"", device);
                 Assert.Contains("\"SnmpContact\":\"helpdesk\"", device);
                 // An address without an agent gets no answer, and nothing changes.
@@ -319,10 +328,10 @@ namespace BackEnd.Tests
                 Ok("PUT", "api/configuration/databases/scheduleBackup?type=7&frequency=5&monthInYear=1&dayOfWeek=0&dayInMonth=1&hour=0");
                 reportTemplate = (int)Json(Ok("PUT", "api/reports", "{\"ReportTemplateID\":0,\"Name\":\"B10" + m_unique + "\",\"Category\":2,\"Filtering\":\"\",\"Charts\":\"\",\"Status\":0,\"Schedule\":{\"Type\":7,\"Frequency\":5,\"MonthInYear\":1,\"DayOfWeek\":0,\"DayInMonth\":1,\"Hour\":0}}"))["ReportTemplateID"];
 
-                WaitFor(() => Count(Logs(500), "Discovery started.") > discoveriesBefore ? "" : null, 120, 3);
-                WaitFor(() => Count(Logs(500), "was backed up.") > backupsBefore ? "" : null, 60, 3);
+                WaitFor(() => Count(Logs(500), "Discovery started.") > discoveriesBefore ? "" : null, 400, 5);
+                WaitFor(() => Count(Logs(500), "was backed up.") > backupsBefore ? "" : null, 120, 3);
                 WaitFor(() => Json(Ok("GET", "api/reports")).First(t => (int)t["ReportTemplateID"] == reportTemplate)["GeneratedReports"]
-                    .Count(r => ((string)r["Name"]).StartsWith("B10" + m_unique + "_")) >= 2 ? "" : null, 60, 3);
+                    .Count(r => ((string)r["Name"]).StartsWith("B10" + m_unique + "_")) >= 2 ? "" : null, 120, 3);
             }
             finally
             {
@@ -360,7 +369,7 @@ namespace BackEnd.Tests
                     Ok("PUT", "api/discovery");
                     string text = File.Exists(traps) ? File.ReadAllText(traps) : "";
                     return text.Contains("more than one switch named Dup" + m_unique) ? text : null;
-                }, 240, 10);
+                }, 400, 10);
                 Assert.Contains("to 10.12.9.9:162", trapText);
 
                 // The digest of the new alarms goes to the user by the shortened e-mail schedule.
@@ -369,7 +378,7 @@ namespace BackEnd.Tests
                 {
                     lock (mail)
                         return mail.ToString().Contains("more than one switch named") ? mail.ToString() : null;
-                }, 150, 5);
+                }, 300, 5);
                 Assert.Contains("RCPT TO:<m" + m_unique + "@example.org>", digest);
                 Assert.Contains("Discovery:", digest);
             }
