@@ -24,16 +24,7 @@ namespace ServerLogic
 				// The message is raised or cleared by which change status is sent, Insert here and
 				// Delete in ClearMessage, and not by adding or removing rows.
 				ChangeMonitor.Instance.SetChange(context, statusLog, ChangeStatus.Insert);
-				try
-				{
-					context.SaveChanges();
-				}
-				catch (UpdateException)
-				{
-					// Another thread stored the same change meanwhile; it gets the new time stamp.
-					ChangeMonitor.Instance.DeleteDuplicateChanges(context);
-					context.SaveChanges();
-				}
+				context.SaveChanges();
 			}
 		}
 
@@ -46,16 +37,7 @@ namespace ServerLogic
 				statusLog.Timestamp = DateTime.Now.ToUniversalTime();
 				context.SaveChanges();
 				ChangeMonitor.Instance.SetChange(context, statusLog, ChangeStatus.Delete);
-				try
-				{
-					context.SaveChanges();
-				}
-				catch (UpdateException)
-				{
-					// Another thread stored the same change meanwhile; it gets the new time stamp.
-					ChangeMonitor.Instance.DeleteDuplicateChanges(context);
-					context.SaveChanges();
-				}
+				context.SaveChanges();
 			}
 		}
 	}
