@@ -17,12 +17,17 @@ namespace CrystalDecisions.Web
         public object ReportSource { get; set; }
 
         /// <summary>
+        /// The ID of the page's report source control, when the markup names it.
+        /// </summary>
+        public string ReportSourceID { get; set; }
+
+        /// <summary>
         /// Writes the report as HTML.
         /// </summary>
         protected override void RenderContents(HtmlTextWriter writer)
         {
             ReportDocument report = ReportSource as ReportDocument;
-            CrystalReportSource source = ReportSource as CrystalReportSource;
+            CrystalReportSource source = (ReportSource ?? (ReportSourceID == null ? null : NamingContainer.FindControl(ReportSourceID))) as CrystalReportSource;
             if (report == null && source != null)
                 report = source.ReportDocument;
             if (report != null)
