@@ -1,5 +1,6 @@
 using System;
 using System.Data;
+using System.Data.Objects.DataClasses;
 using System.Linq;
 using System.Threading;
 using System.Xml.Serialization;
@@ -86,6 +87,27 @@ namespace ServerLogic
         {
             m_number = (byte)portNum;
             m_scannerPortType = portType;
+        }
+
+        /// <summary>
+        /// Loads the command's scanner port of the scanner, makes the change and, when the change
+        /// gives the entity it changed, records and saves it. Nothing happens without the port.
+        /// </summary>
+        protected void UpdatePort(int scannerEquipId, Func<Models.ScannerPort, EntityObject> change)
+        {
+            using (var webEntities = new Models.WebEntityWrapper())
+            {
+                var context = webEntities.Context;
+                Models.ScannerPort port = Models.ScannerPort.GetScannerPort(m_number, (byte)m_scannerPortType, scannerEquipId, context);
+                if (port == null)
+                    return;
+
+                EntityObject changed = change(port);
+                if (changed == null)
+                    return;
+                ChangeMonitor.Instance.SetChange(context, changed, Models.ChangeStatus.Update);
+                context.SaveChanges();
+            }
         }
     }
 
@@ -209,19 +231,13 @@ namespace ServerLogic
 
         private void SetAttached(int scannerEquipId, bool isAttached)
         {
-            using (var webEntities = new Models.WebEntityWrapper())
+            UpdatePort(scannerEquipId, port =>
             {
-                var context = webEntities.Context;
-                Models.ScannerPort port = Models.ScannerPort.GetScannerPort(m_number, (byte)m_scannerPortType, scannerEquipId, context);
-                if (port == null)
-                    return;
-
                 port.IsAttached = isAttached;
                 if (!isAttached)
                     port.IsActive = false;
-                ChangeMonitor.Instance.SetChange(context, port, Models.ChangeStatus.Update);
-                context.SaveChanges();
-            }
+                return port;
+            });
         }
 
         /// <summary>
@@ -264,17 +280,11 @@ namespace ServerLogic
 
         public override void Execute(int scannerEquipId)
         {
-            using (var webEntities = new Models.WebEntityWrapper())
+            UpdatePort(scannerEquipId, port =>
             {
-                var context = webEntities.Context;
-                Models.ScannerPort port = Models.ScannerPort.GetScannerPort(m_number, (byte)m_scannerPortType, scannerEquipId, context);
-                if (port == null)
-                    return;
-
                 port.IsActive = m_isActive;
-                ChangeMonitor.Instance.SetChange(context, port, Models.ChangeStatus.Update);
-                context.SaveChanges();
-            }
+                return port;
+            });
         }
     }
 
@@ -334,17 +344,11 @@ namespace ServerLogic
 
         public override void Execute(int scannerEquipId)
         {
-            using (var webEntities = new Models.WebEntityWrapper())
+            UpdatePort(scannerEquipId, port =>
             {
-                var context = webEntities.Context;
-                Models.ScannerPort port = Models.ScannerPort.GetScannerPort(m_number, (byte)m_scannerPortType, scannerEquipId, context);
-                if (port == null)
-                    return;
-
                 port.LedStatus = m_ledState;
-                ChangeMonitor.Instance.SetChange(context, port, Models.ChangeStatus.Update);
-                context.SaveChanges();
-            }
+                return port;
+            });
         }
     }
 
@@ -368,17 +372,13 @@ namespace ServerLogic
 
         public override void Execute(int scannerEquipId)
         {
-            using (var webEntities = new Models.WebEntityWrapper())
+            UpdatePort(scannerEquipId, port =>
             {
-                var context = webEntities.Context;
-                Models.ScannerPort port = Models.ScannerPort.GetScannerPort(m_number, (byte)m_scannerPortType, scannerEquipId, context);
-                if (port == null || port.BasePanel == null)
-                    return;
-
+                if (port.BasePanel == null)
+                    return null;
                 port.BasePanel.LedStatus = m_ledState;
-                ChangeMonitor.Instance.SetChange(context, port.BasePanel, Models.ChangeStatus.Update);
-                context.SaveChanges();
-            }
+                return port.BasePanel;
+            });
         }
     }
 
