@@ -358,37 +358,9 @@ namespace BackEnd.Tests
         /// <summary>Status code and body of a request with an optional JSON body.</summary>
         private Tuple<HttpStatusCode, string> Send(string method, string path, JToken body, CookieContainer session)
         {
-            var request = (HttpWebRequest)WebRequest.Create(m_program.Https(path));
-            request.Method = method;
-            request.CookieContainer = session;
-            request.AllowAutoRedirect = false;
-            request.Timeout = 120000;
-            if (body != null)
-            {
-                byte[] bytes = Encoding.UTF8.GetBytes(body.ToString(Newtonsoft.Json.Formatting.None));
-                request.ContentType = "application/json";
-                request.ContentLength = bytes.Length;
-                using (Stream stream = request.GetRequestStream())
-                    stream.Write(bytes, 0, bytes.Length);
-            }
-            else if (method != "GET")
-            {
-                request.ContentLength = 0;
-            }
-            HttpWebResponse response;
-            try
-            {
-                response = (HttpWebResponse)request.GetResponse();
-            }
-            catch (WebException e) when (e.Response != null)
-            {
-                response = (HttpWebResponse)e.Response;
-            }
-            using (response)
-            using (var reader = new StreamReader(response.GetResponseStream()))
-            {
-                return Tuple.Create(response.StatusCode, reader.ReadToEnd());
-            }
+            var answer = m_program.Send(method, m_program.Https(path), session,
+                body == null ? null : Encoding.UTF8.GetBytes(body.ToString(Newtonsoft.Json.Formatting.None)), "application/json");
+            return Tuple.Create(answer.Item1, answer.Item2);
         }
     }
 }

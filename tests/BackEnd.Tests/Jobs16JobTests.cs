@@ -277,32 +277,8 @@ namespace BackEnd.Tests
 
         private Tuple<HttpStatusCode, string> Send(string method, string path, CookieContainer session, string json = null)
         {
-            if (json == null)
-            {
-                var answer = m_program.Send(method, m_program.Https(path), session);
-                return Tuple.Create(answer.Item1, answer.Item2);
-            }
-            var request = (HttpWebRequest)WebRequest.Create(m_program.Https(path));
-            request.Method = method;
-            request.CookieContainer = session;
-            request.Timeout = 120000;
-            request.ContentType = "application/json";
-            byte[] body = Encoding.UTF8.GetBytes(json);
-            request.ContentLength = body.Length;
-            using (Stream stream = request.GetRequestStream())
-                stream.Write(body, 0, body.Length);
-            HttpWebResponse response;
-            try
-            {
-                response = (HttpWebResponse)request.GetResponse();
-            }
-            catch (WebException e) when (e.Response != null)
-            {
-                response = (HttpWebResponse)e.Response;
-            }
-            using (response)
-            using (var reader = new StreamReader(response.GetResponseStream()))
-                return Tuple.Create(response.StatusCode, reader.ReadToEnd());
+            var answer = m_program.Send(method, m_program.Https(path), session, json == null ? null : Encoding.UTF8.GetBytes(json), "application/json");
+            return Tuple.Create(answer.Item1, answer.Item2);
         }
     }
 }

@@ -286,32 +286,8 @@ namespace BackEnd.Tests
 
         private Tuple<HttpStatusCode, string> Send(string method, string path, byte[] body, string contentType)
         {
-            var request = (HttpWebRequest)WebRequest.Create(m_program.Https(path));
-            request.Method = method;
-            request.CookieContainer = m_session;
-            request.Timeout = 180000;
-            request.ReadWriteTimeout = 180000;
-            if (body != null)
-            {
-                request.ContentType = contentType;
-                request.ContentLength = body.Length;
-                using (Stream stream = request.GetRequestStream())
-                    stream.Write(body, 0, body.Length);
-            }
-            else if (method != "GET")
-                request.ContentLength = 0;
-            HttpWebResponse response;
-            try
-            {
-                response = (HttpWebResponse)request.GetResponse();
-            }
-            catch (WebException e) when (e.Response != null)
-            {
-                response = (HttpWebResponse)e.Response;
-            }
-            using (response)
-            using (var reader = new StreamReader(response.GetResponseStream()))
-                return Tuple.Create(response.StatusCode, reader.ReadToEnd());
+            var answer = m_program.Send(method, m_program.Https(path), m_session, body, contentType);
+            return Tuple.Create(answer.Item1, answer.Item2);
         }
     }
 }

@@ -219,32 +219,8 @@ namespace BackEnd.Tests
         /// <summary>A request with a JSON body (or none) and the session cookie.</summary>
         private Tuple<HttpStatusCode, string> Send(string method, string path, string json = null)
         {
-            if (json == null)
-            {
-                var plain = m_program.Send(method, m_program.Https(path), m_session);
-                return Tuple.Create(plain.Item1, plain.Item2);
-            }
-            var request = (HttpWebRequest)WebRequest.Create(m_program.Https(path));
-            request.Method = method;
-            request.CookieContainer = m_session;
-            request.Timeout = 120000;
-            request.ContentType = "application/json";
-            byte[] body = Encoding.UTF8.GetBytes(json);
-            request.ContentLength = body.Length;
-            using (var stream = request.GetRequestStream())
-                stream.Write(body, 0, body.Length);
-            HttpWebResponse response;
-            try
-            {
-                response = (HttpWebResponse)request.GetResponse();
-            }
-            catch (WebException e) when (e.Response != null)
-            {
-                response = (HttpWebResponse)e.Response;
-            }
-            using (response)
-            using (var reader = new StreamReader(response.GetResponseStream()))
-                return Tuple.Create(response.StatusCode, reader.ReadToEnd());
+            var answer = m_program.Send(method, m_program.Https(path), m_session, json == null ? null : Encoding.UTF8.GetBytes(json), "application/json");
+            return Tuple.Create(answer.Item1, answer.Item2);
         }
     }
 }

@@ -232,11 +232,9 @@ namespace BackEnd.Tests
         {
             var envelope = new XElement(Soap + "Envelope", new XAttribute(XNamespace.Xmlns + "xsi", Xsi),
                 new XElement(Soap + "Body", new XElement(Tns + method, parameters)));
-            var request = (HttpWebRequest)WebRequest.Create(m_program.Https("ScannerService.asmx"));
-            request.Method = "POST";
-            request.ContentType = "text/xml; charset=utf-8";
-            request.Headers["SOAPAction"] = "\"http://localhost/ScannerWebService/" + method + "\"";
-            var reply = Read(request, envelope.ToString(SaveOptions.DisableFormatting));
+            var reply = m_program.Send("POST", m_program.Https("ScannerService.asmx"), null,
+                Encoding.UTF8.GetBytes(envelope.ToString(SaveOptions.DisableFormatting)), "text/xml; charset=utf-8",
+                "\"http://localhost/ScannerWebService/" + method + "\"");
             Assert.True(reply.Item1 == HttpStatusCode.OK, method + ": " + reply.Item2);
             return XDocument.Parse(reply.Item2);
         }
@@ -244,31 +242,8 @@ namespace BackEnd.Tests
         /// <summary>A Web API request with a JSON (or plain) body and the session cookie.</summary>
         private Tuple<HttpStatusCode, string> Send(string method, string path, string body, CookieContainer session)
         {
-            var request = (HttpWebRequest)WebRequest.Create(m_program.Https(path));
-            request.Method = method;
-            request.CookieContainer = session;
-            request.ContentType = "application/json";
-            return Read(request, body);
-        }
-
-        private static Tuple<HttpStatusCode, string> Read(HttpWebRequest request, string body)
-        {
-            request.Timeout = 120000;
-            byte[] bytes = Encoding.UTF8.GetBytes(body);
-            using (Stream stream = request.GetRequestStream())
-                stream.Write(bytes, 0, bytes.Length);
-            HttpWebResponse response;
-            try
-            {
-                response = (HttpWebResponse)request.GetResponse();
-            }
-            catch (WebException e) when (e.Response != null)
-            {
-                response = (HttpWebResponse)e.Response;
-            }
-            using (response)
-            using (var reader = new StreamReader(response.GetResponseStream()))
-                return Tuple.Create(response.StatusCode, reader.ReadToEnd());
+            var answer = m_program.Send(method, m_program.Https(path), session, Encoding.UTF8.GetBytes(body), "application/json");
+            return Tuple.Create(answer.Item1, answer.Item2);
         }
     }
 }

@@ -514,34 +514,8 @@ namespace BackEnd.Tests
         /// <summary>Status and body of a request with the session cookie and an optional JSON body.</summary>
         private Tuple<HttpStatusCode, string> Send(string method, string path, string json = null)
         {
-            var request = (HttpWebRequest)WebRequest.Create(m_program.Https(path));
-            request.Method = method;
-            request.CookieContainer = m_session;
-            request.Timeout = 180000;
-            if (json != null)
-            {
-                byte[] body = Encoding.UTF8.GetBytes(json);
-                request.ContentType = "application/json";
-                request.ContentLength = body.Length;
-                using (Stream stream = request.GetRequestStream())
-                    stream.Write(body, 0, body.Length);
-            }
-            else if (method != "GET")
-            {
-                request.ContentLength = 0;
-            }
-            HttpWebResponse response;
-            try
-            {
-                response = (HttpWebResponse)request.GetResponse();
-            }
-            catch (WebException e) when (e.Response != null)
-            {
-                response = (HttpWebResponse)e.Response;
-            }
-            using (response)
-            using (var reader = new StreamReader(response.GetResponseStream()))
-                return Tuple.Create(response.StatusCode, reader.ReadToEnd());
+            var answer = m_program.Send(method, m_program.Https(path), m_session, json == null ? null : Encoding.UTF8.GetBytes(json), "application/json");
+            return Tuple.Create(answer.Item1, answer.Item2);
         }
 
         /// <summary>The checkout that holds start.sh.</summary>

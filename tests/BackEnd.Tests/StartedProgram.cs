@@ -58,15 +58,29 @@ namespace BackEnd.Tests
             return "http://127.0.0.1:" + HttpPort + "/" + path;
         }
 
-        /// <summary>Status code and body of a request, sent with the session cookie when given.</summary>
-        public Tuple<HttpStatusCode, string, WebHeaderCollection> Send(string method, string url, CookieContainer session = null)
+        /// <summary>
+        /// Status code and body of a request, sent with the session cookie and the body (of the
+        /// content type, for a SOAP call with its action) when given.
+        /// </summary>
+        public Tuple<HttpStatusCode, string, WebHeaderCollection> Send(string method, string url, CookieContainer session = null,
+            byte[] body = null, string contentType = null, string soapAction = null)
         {
             var request = (HttpWebRequest)WebRequest.Create(url);
             request.Method = method;
             request.CookieContainer = session;
             request.AllowAutoRedirect = false;
-            request.Timeout = 120000;
-            if (method != "GET")
+            request.Timeout = 180000;
+            request.ReadWriteTimeout = 180000;
+            if (soapAction != null)
+                request.Headers["SOAPAction"] = soapAction;
+            if (body != null)
+            {
+                request.ContentType = contentType;
+                request.ContentLength = body.Length;
+                using (Stream stream = request.GetRequestStream())
+                    stream.Write(body, 0, body.Length);
+            }
+            else if (method != "GET")
                 request.ContentLength = 0;
             HttpWebResponse response;
             try
