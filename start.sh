@@ -113,7 +113,8 @@ while [ ! -S "$RUN/fastcgi.sock" ]; do
 done
 
 # nginx: TLS on 127.0.0.1, everything passed to the application. HTTPS "on" (TLS requests only) makes ASP.NET see
-# the request as https (RequireHttps). Workers run as root to reach the root-owned socket.
+# the request as https (RequireHttps). Workers run as root to reach the root-owned socket. nginx waits
+# for an answer as long as ASP.NET lets a request run (httpRuntime executionTimeout, 110 s).
 cat > "$RUN/nginx.conf" <<CONF
 user root;
 worker_processes 1;
@@ -136,6 +137,7 @@ http {
         ssl_certificate_key $RUN/server.key;
         location / {
             fastcgi_pass unix:$RUN/fastcgi.sock;
+            fastcgi_read_timeout 110s;
             fastcgi_param QUERY_STRING \$query_string;
             fastcgi_param REQUEST_METHOD \$request_method;
             fastcgi_param CONTENT_TYPE \$content_type;

@@ -62,6 +62,62 @@ $$;
 create or replace trigger "TR_Location_DeleteChildren" before delete on dbo."Location"
 for each row execute function dbo."LocationDeleteChildren"();
 
+-- The building a location is in (itself for a building), or null.
+create or replace function dbo."LocationBuilding"("LocationID" integer)
+returns integer language sql stable as $$
+    with recursive up ("LocationID", "ParentID", "Type") as (
+        select l."LocationID", l."ParentID", l."Type" from dbo."Location" l where l."LocationID" = $1
+        union all
+        select l."LocationID", l."ParentID", l."Type" from up u join dbo."Location" l on l."LocationID" = u."ParentID"
+        where u."Type" <> 3
+    )
+    select u."LocationID" from up u where u."Type" = 3;
+$$;
+
+-- The floor children of a building: one row per floor under it and type of the locations below
+-- that floor, Value their number. Recorded as a FloorChildren change of the building, which the
+-- change feed loads as that location.
+create or replace function dbo."FloorChildrenUpdate"("BuildingID" integer)
+returns void language plpgsql as $$
+begin
+    perform pg_advisory_xact_lock(hashtext('FloorChildren|' || $1));
+    delete from dbo."FloorChildren" f where f."BuildingID" = $1;
+    with recursive below ("FloorID", "LocationID", "Type") as (
+        select fl."LocationID", l."LocationID", l."Type"
+        from dbo."Location" fl join dbo."Location" l on l."ParentID" = fl."LocationID"
+        where fl."ParentID" = $1 and fl."Type" = 4
+        union all
+        select b."FloorID", l."LocationID", l."Type" from below b join dbo."Location" l on l."ParentID" = b."LocationID"
+    )
+    insert into dbo."FloorChildren" ("BuildingID", "FloorID", "Type", "Value")
+    select $1, b."FloorID", b."Type", count(*) from below b group by b."FloorID", b."Type";
+    insert into dbo."Change" ("EntityType", "EntityID", "ParentEntityType", "ParentID", "OldParentID", "Status", "TimeStamp")
+    values ('FloorChildren', $1, '', 0, 0, 1, localtimestamp);
+end
+$$;
+
+-- A location added, moved, retyped or deleted changes the floor children of its building (both
+-- buildings when it moves from one to another).
+create or replace function dbo."LocationFloorChildren"()
+returns trigger language plpgsql as $$
+declare
+    v_building integer;
+begin
+    if tg_op = 'UPDATE' and old."ParentID" is not distinct from new."ParentID" and old."Type" = new."Type" then
+        return null;
+    end if;
+    for v_building in
+        select distinct b from unnest(array[dbo."LocationBuilding"(old."ParentID"), dbo."LocationBuilding"(new."ParentID")]) b
+        where b is not null
+    loop
+        perform dbo."FloorChildrenUpdate"(v_building);
+    end loop;
+    return null;
+end
+$$;
+create or replace trigger "TR_Location_FloorChildren" after insert or delete or update of "ParentID", "Type" on dbo."Location"
+for each row execute function dbo."LocationFloorChildren"();
+
 create or replace function dbo."BuildingInsert"("Name" text, "ParentID" integer, "Type" integer, "SequentialNum" integer,
     "X" double precision, "Y" double precision, "PictureID" integer, "NumOfFloors" integer)
 returns table ("LocationID" integer) language plpgsql as $$

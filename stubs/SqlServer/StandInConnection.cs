@@ -161,6 +161,9 @@ namespace SqlServerStandIn
                 target.Pooling = bool.Parse(pooling);
             target.SearchPath = "dbo,public";
             target.Enlist = false;
+            // Statements that repeat are prepared once per connection instead of planned anew
+            // (the legacy EF's large queries take PostgreSQL long to plan).
+            target.MaxAutoPrepare = 100;
             return target.ConnectionString;
         }
 

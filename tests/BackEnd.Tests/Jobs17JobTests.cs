@@ -47,6 +47,11 @@ namespace BackEnd.Tests
             JToken device = Ok("POST", "api/devices?objCount=1&startIndex=", new JObject { ["location"] = new JObject { ["Name"] = "Dv" + u, ["Type"] = 9, ["ParentID"] = floor1, ["DeviceType"] = 1 }, ["port"] = NewPort() })[0];
             int deviceId = (int)device["LocationID"];
 
+            // The database counts the locations of each type on each floor of the building.
+            Func<string> floorChildren = () => String.Join(",", ((JArray)Ok("GET", "api/locations/getFloorChildren/" + buildingId))
+                .Select(c => c["FloorID"] + ":" + c["Type"] + "=" + c["Value"]).OrderBy(c => c));
+            Assert.Equal(floor1 + ":7=2," + floor1 + ":8=1," + floor1 + ":9=1", floorChildren());
+
             JArray below = (JArray)Ok("GET", "api/locations?parentId=" + buildingId + "&levels=3&asTree=false");
             Assert.Equal(new[] { floor1, floor2, rack1, rack2, outletId, deviceId }.OrderBy(i => i), below.Select(l => (int)l["LocationID"]).OrderBy(i => i));
             Assert.Equal(2, ((JArray)Ok("POST", "api/locations/getLocationsWithPorts", new JArray(outletId, deviceId))).Count);
@@ -71,13 +76,14 @@ namespace BackEnd.Tests
             JArray all = (JArray)Ok("GET", "api/locations");
             Assert.Equal("Tel Aviv", (string)all.Single(l => (int)l["LocationID"] == buildingId)["Address"]["City"]);
             Assert.Equal(10.5, (double)all.Single(l => (int)l["LocationID"] == rack1)["X"]);
-            Assert.IsType<JArray>(Ok("GET", "api/locations/getFloorChildren/" + buildingId));
+            Assert.Equal(floor1 + ":7=2," + floor1 + ":9=1," + floor2 + ":8=1", floorChildren());
 
             // Deleting the first floor takes its racks and device along; the moved outlet stays.
             Ok("DELETE", "api/locations", new JArray(floor1));
             foreach (int gone in new[] { floor1, rack1, rack2, deviceId })
                 AssertRefused(Send("GET", "api/locations/" + gone), gone + " does not exist");
             Assert.Equal(outletId, (int)Ok("GET", "api/locations/" + outletId)["LocationID"]);
+            Assert.Equal(floor2 + ":8=1", floorChildren());
 
             // Mistakes the code checks for.
             AssertRefused(Send("DELETE", "api/locations", new JArray(1)), "The company location cannot be deleted.");
@@ -153,14 +159,23 @@ namespace BackEnd.Tests
             sw["SerialNumber"] = "SN-" + u;
             Ok("PUT", "api/switches/" + switchId, sw);
             Assert.Equal("SN-" + u, (string)Ok("GET", "api/rackequipment/" + switchId)["SerialNumber"]);
+            // The common fields alone, through the route of any rack equipment.
+            Ok("PUT", "api/rackequipment/" + switchId, new JObject { ["EquipID"] = switchId, ["EquipName"] = "Sw" + u + "core", ["AssetTag"] = "AT-" + u });
+            JToken storedSwitch = Ok("GET", "api/rackequipment/" + switchId);
+            Assert.Equal("Sw" + u + "core", (string)storedSwitch["EquipName"]);
+            Assert.Equal("AT-" + u, (string)storedSwitch["AssetTag"]);
 
-            Assert.Equal(10, (int)Ok("PUT", "api/rackEquipment/" + server2 + "/move?newUnum=10"));
+            // A move answers the equipment's id, or 0 when there is no room.
+            Assert.Equal(server2, (int)Ok("PUT", "api/rackEquipment/" + server2 + "/move?newUnum=10"));
             Assert.Equal(10, (int)Ok("GET", "api/rackequipment/" + server2)["Unum"]);
-            AssertRefused(Send("PUT", "api/rackEquipment/" + server2 + "/move?newUnum=31"), "does not have enough free space.");
+            Assert.Equal(0, (int)Ok("PUT", "api/rackEquipment/" + server2 + "/move?newUnum=31"));
+            Assert.Equal(10, (int)Ok("GET", "api/rackequipment/" + server2)["Unum"]);
             AssertRefused(Send("POST", "api/equipScanners?rackId=" + rackId + "&objCount=1&startUnum=35&startIndex=1&scannerId=987654", new JObject { ["EquipType"] = 1, ["EquipName"] = "Sc" + u, ["Usize"] = 1, ["NumOfPorts"] = 8 }), "No licence for scanner");
 
             Ok("DELETE", "api/rackequipment", new JArray(server2, cableManager));
             Assert.Equal(new[] { server1, switchId }.OrderBy(i => i), ((JArray)Ok("GET", "api/rackequipment?rackId=" + rackId)).Select(e => (int)e["EquipID"]).OrderBy(i => i));
+            Ok("DELETE", "api/locations", new JArray(rackId));
+            Assert.DoesNotContain(((JArray)Ok("GET", "api/rackequipment")), e => (int)e["EquipID"] == switchId);
         }
 
         [Fact]

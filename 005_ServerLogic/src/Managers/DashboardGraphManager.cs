@@ -16,7 +16,8 @@ namespace ServerLogic.Managers
         public DashboardGraphManager() { }
 
         /// <summary>
-        /// get the graph configurations from DB , if id == null so get the global configuration
+        /// get the graph configurations from DB , if id == null so get the global configuration,
+        /// in the order of their ids (the flags of GetGraphs follow it)
         /// </summary>        
         /// <returns>the graph configurations</returns>
         public static List<GraphConfiguration> GetGraphConfigurationById(int? id)
@@ -24,7 +25,7 @@ namespace ServerLogic.Managers
             using (WebEntityWrapper wrapper = new WebEntityWrapper())
             {
                 WebEntities context = wrapper.Context;
-                return (id == null) ? context.GraphConfigurations.Where(config => config.ObjectId == null).ToList() : context.GraphConfigurations.Where(config => config.ObjectId == id).ToList();
+                return (id == null) ? context.GraphConfigurations.Where(config => config.ObjectId == null).OrderBy(config => config.ID).ToList() : context.GraphConfigurations.Where(config => config.ObjectId == id).OrderBy(config => config.ID).ToList();
             }
         }
 
