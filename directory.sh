@@ -3,7 +3,8 @@
 # when missing) with a small directory of its own in $OBNOLIX_RUN/ldap (default .run/ldap), on
 # 127.0.0.1:$OBNOLIX_LDAP_PORT (default 8389) only, readable without signing in. Made on first
 # start: the AD attributes and classes the user synchronization reads (ad.schema) and the group
-# ObnoLixUsers (ADGroup in Configuration.xml) with two users, alice (active) and bob (disabled).
+# ObnoLixUsers (ADGroup in Configuration.xml) with two users, alice (active, password alice) and bob
+# (disabled).
 # Used by start.sh and stop.sh:
 #   ./directory.sh start | stop
 set -e
@@ -85,6 +86,7 @@ sn: Smith
 givenName: Alice
 sAMAccountName: alice
 userAccountControl: 512
+userPassword: alice
 mail: alice@obnolix.local
 telephoneNumber: +1 555 0101
 

@@ -126,7 +126,8 @@ namespace ServerLogic
         }
 
         /// <summary>
-        /// Copies the common fields and hands the rest to the manager of the equipment's kind.
+        /// Copies the common fields and hands the rest to the manager of the equipment's kind when
+        /// the body is of that kind.
         /// </summary>
         public static RackEquipment UpdateRackEquipment(RackEquipment equipment)
         {
@@ -143,13 +144,13 @@ namespace ServerLogic
                 attached.ModelNumber = equipment.ModelNumber;
                 attached.SerialNumber = equipment.SerialNumber;
 
-                if (attached is Scanner)
+                if (attached is Scanner && equipment is Scanner)
                     ScannerManager.Instance.UpdateScanner(equipment as Scanner, attached as Scanner, context);
-                else if (attached is Switch)
+                else if (attached is Switch && equipment is Switch)
                     attached = SwitchManager.UpdateSwitch(equipment as Switch, attached as Switch, context);
-                else if (attached is Server)
+                else if (attached is Server && equipment is Server)
                     attached = ServerManager.UpdateServer(equipment as Server, attached as Server, context);
-                else if (attached is BasePanel)
+                else if (attached is BasePanel && equipment is BasePanel)
                     attached = GetPanelManager(attached as BasePanel).UpdatePanel(equipment as BasePanel, attached as BasePanel, context);
 
                 ChangeMonitor.Instance.SetChange(context, attached, ChangeStatus.Update);
@@ -197,7 +198,8 @@ namespace ServerLogic
         }
 
         /// <summary>
-        /// Moves the equipment to the free position at or below newUnum; returns the new unit.
+        /// Moves the equipment to the free position at or below newUnum; returns its id, 0 when
+        /// it does not exist or finds no room there.
         /// </summary>
         public static int MoveRackEquipment(int equipId, int newUnum)
         {
@@ -206,14 +208,21 @@ namespace ServerLogic
                 WebEntities context = wrapper.Context;
                 RackEquipment equipment = context.RackEquipment.Include("Rack").FirstOrDefault(eq => eq.EquipID == equipId);
                 if (equipment == null)
-                    throw new InvalidOperationException(string.Format(TranslationManager.GetException("RackEquip_NotExists"), equipId));
+                    return 0;
 
                 if (equipment.Usize == null)
                     equipment.Usize = 1;
-                int unum = equipment.Rack.CalculateFreePositions(equipment, 1, newUnum, true)[0];
+                try
+                {
+                    equipment.Rack.CalculateFreePositions(equipment, 1, newUnum, true);
+                }
+                catch (InvalidOperationException)
+                {
+                    return 0;
+                }
                 ChangeMonitor.Instance.SetChange(context, equipment, ChangeStatus.Update);
                 context.SaveChanges();
-                return unum;
+                return equipment.EquipID;
             }
         }
 

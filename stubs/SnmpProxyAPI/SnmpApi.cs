@@ -162,7 +162,7 @@ namespace SnmpProxyAPI
             Run(async () =>
             {
                 List<NetworkNode> answered = Network.Load().InRange(start, end).Where(n => n.AnswersIcmp).ToList();
-                await Task.Delay(SweepTime(start, end, answered.Count, timeout, retries));
+                await Task.Delay(WaitTime(timeout, retries));
                 Deliver(() => m_listener.OnIcmpDiscovery(Ips(answered), Macs(answered), requestId));
             });
             return 0;
@@ -197,7 +197,7 @@ namespace SnmpProxyAPI
                                                                       .Select(e => new SwitchPortData(e.Mac, IpOf(e.Mac, answered), e.Port))
                                                                       .ToArray()).ToArray();
 
-                await Task.Delay(SweepTime(start, end, answered.Count, timeout, retries));
+                await Task.Delay(WaitTime(timeout, retries));
                 Deliver(() => m_listener.OnIcmpDiscovery(Ips(answered), Macs(answered), requestId),
                         () => m_listener.OnSnmpDiscovery(Ips(agents), Macs(agents), systemGroups, requestId),
                         () => m_listener.OnSpecificPbDiscovery(Ips(switches), tables, requestId));
@@ -263,16 +263,11 @@ namespace SnmpProxyAPI
             }
         }
 
-        /// <summary>How long a request to a silent address waits: the timeout, once per try.</summary>
+        /// <summary>How long a request to a silent address waits: the timeout, once per try. A sweep
+        /// takes this time too, whether or not every address answered.</summary>
         private static int WaitTime(int timeout, int retries)
         {
             return Math.Max(0, timeout) * (Math.Max(0, retries) + 1);
-        }
-
-        /// <summary>A sweep ends at once when every address answered, else when the silent ones time out.</summary>
-        private static int SweepTime(uint start, uint end, int answered, int timeout, int retries)
-        {
-            return answered < (long)end - start + 1 ? WaitTime(timeout, retries) : 0;
         }
 
         /// <summary>The address that answered ping with this MAC, as the sweep learnt it; "" if none.</summary>

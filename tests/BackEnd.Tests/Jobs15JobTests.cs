@@ -45,6 +45,11 @@ namespace BackEnd.Tests
 
             Send("POST", "api/Authentication/logout", null, session);
             Assert.Equal("false", Send("GET", "api/authentication", null, session).Item2);
+
+            // A directory user signs in with the directory's password once the group is synchronized.
+            Assert.Equal(HttpStatusCode.OK, Send("PUT", "api/configuration/ad/sync", null, admin).Item1);
+            Assert.Equal("false", Send("POST", "api/Authentication/login?loginName=alice&password=wrong", null, new CookieContainer()).Item2);
+            Assert.Equal("true", Send("POST", "api/Authentication/login?loginName=alice&password=alice", null, new CookieContainer()).Item2);
         }
 
         [Fact]

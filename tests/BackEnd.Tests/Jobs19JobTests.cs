@@ -103,8 +103,6 @@ namespace BackEnd.Tests
                 Assert.Contains(macIps, m => ((string)m["Mac"]).ToLowerInvariant() == "00:1a:2b:3c:4d:03");
 
                 WaitFor(() => Count(Logs(500), "Discovery finished.") > finishedBefore ? "" : null, 300, 5);
-                Ok("PUT", "api/discovery/switch/" + swB);
-                WaitFor(() => Logs(50).Contains("Discovery of switch SW-B finished.") ? "" : null, 300, 5);
 
                 Ok("PUT", "api/discovery/snmp?ip=192.168.10.22");
                 string device = WaitFor(() =>
@@ -116,6 +114,14 @@ namespace BackEnd.Tests
                 Assert.Contains("\"SnmpContact\":\"helpdesk\"", device);
                 // An address without an agent gets no answer, and nothing changes.
                 Ok("PUT", "api/discovery/snmp?ip=192.168.10.250");
+
+                // In a range whose every address answers, the switch keeps its address.
+                Ok("PUT", "api/discovery/subnets", "{\"Id\":" + subnetId + ",\"Name\":\"J16" + m_unique + "\",\"StartIp\":\"192.168.10.2\",\"LastIp\":\"192.168.10.3\",\"Community\":\"public\",\"IsEnabled\":true,\"SwitchIds\":[" + swA + "," + swB + "]}");
+                Ok("PUT", "api/discovery/switch/" + swB);
+                WaitFor(() => Logs(50).Contains("Discovery of switch SW-B finished.") ? "" : null, 300, 5);
+                JToken b = Json(Ok("GET", "api/discovery/switches?isFullLoad=false")).First(s => (int)s["EquipID"] == swB);
+                Assert.Equal("192.168.10.3", (string)b["IP"]);
+                Assert.Equal("00:11:22:33:44:02", (string)b["MAC"]);
             }
             finally
             {
@@ -246,6 +252,16 @@ namespace BackEnd.Tests
             var again = Send("DELETE", "api/dashboard/deleteGraphConfigs/" + addedId);
             Assert.Equal(HttpStatusCode.InternalServerError, again.Item1);
             Assert.Contains("does not exist", again.Item2);
+
+            // The global graphs keep their places after updates, and each flag pulls its own graph.
+            var global = Json(Ok("GET", "api/dashboard/initGraphConfigs")).Select(g => (int)g["graphConfig"]["ID"]).ToList();
+            foreach (int id in global.Take(2))
+                Ok("PUT", "api/dashboard/updateGraphConfigs", "{\"ID\":" + id + ",\"Title\":\"G" + id + "\",\"GraphType\":\"pie\",\"ObjectType\":\"Scanners\",\"States\":\"Online,Offline\",\"Interval\":\"day\",\"Row\":1,\"Col\":1}");
+            Assert.Equal(global, Json(Ok("POST", "api/dashboard/getDashboardGraphs", flags)).Select(g => (int)g["graphConfig"]["ID"]));
+            string secondOnly = "[" + String.Join(",", global.Select((id, i) => i == 1 ? "true" : "false")) + "]";
+            JToken pulled = Json(Ok("POST", "api/dashboard/getDashboardGraphs", secondOnly));
+            Assert.Equal("G" + global[1], (string)pulled[1]["graphConfig"]["Title"]);
+            Assert.Equal(1, pulled.Count(g => g["graphConfig"] is JObject));
         }
 
         [Fact]
@@ -307,6 +323,9 @@ namespace BackEnd.Tests
                 Ok("DELETE", "api/reports/" + id);
             }
             Assert.DoesNotContain(Json(Ok("GET", "api/reports")), t => ((string)t["Name"]).EndsWith(m_unique));
+            var unknown = Send("DELETE", "api/reports?reportId=999999");
+            Assert.Equal(HttpStatusCode.InternalServerError, unknown.Item1);
+            Assert.Contains("Report 999999 does not exist.", unknown.Item2);
 
             // A second template of the same name is checked for.
             Ok("PUT", "api/reports", "{\"ReportTemplateID\":0,\"Name\":\"Dup" + m_unique + "\",\"Category\":2,\"Filtering\":\"\",\"Charts\":\"\",\"Status\":0}");

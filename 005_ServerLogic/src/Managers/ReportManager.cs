@@ -313,7 +313,7 @@ namespace ServerLogic.Managers
             if (context.ReportTemplates.Any(rt => rt.Name == reportTemplate.Name && rt.ReportTemplateID != reportTemplate.ReportTemplateID))
             {
                 throw new InvalidOperationException(
-                    String.Format(TranslationManager.GetException("Report_TemplateExists") ?? "Report template '{0}' already exists", reportTemplate.Name));
+                    String.Format(TranslationManager.GetException("Report_TemplateExists"), reportTemplate.Name));
             }
         }
 

@@ -89,10 +89,9 @@ namespace ServerLogic.Models
                 var context = wrapper.Context;
                 MPO dbMpo = context.MPOes.Include("Cassette").FirstOrDefault(m => m.Id == Id);
 
-                // The translation may lack this key; the English text then stands in.
                 if (dbMpo == null)
                 {
-                    throw new InvalidOperationException(string.Format(TranslationManager.GetException("MPO_NotExists") ?? "MPO {0} does not exist", Id));
+                    throw new InvalidOperationException(string.Format(TranslationManager.GetException("MPO_NotExists"), Id));
                 }
 
                 // Copies the received values onto the tracked MPO with the same key.
