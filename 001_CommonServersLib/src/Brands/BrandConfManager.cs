@@ -75,6 +75,7 @@ namespace CommonServersLib.Brands
             // then the only thing that keeps the return value non-null.
             if (!_brandConfDictionary.TryGetValue(elemName, out elementReq))
             {
+                elementReq = "";
                 if (_brandConfFileContent != null)
                 {
                     if (_brandConfFileContent.Root.Element(elemName) != null)
