@@ -296,7 +296,6 @@ namespace CommonServersLib
                         decompress.CopyTo(f_o);
                     }
                 }
-                throw new InvalidOperationException(TranslationManager.GetException("Dashboard_Map_ExtractFailed"));
             }
         }
 
@@ -457,6 +456,12 @@ namespace CommonServersLib
             }
         }
 
+        private static bool IsImageExtension(string extension)
+        {
+            string pattern = "*." + extension.ToUpperInvariant();
+            return ImageCodecInfo.GetImageDecoders().Any(codec => codec.FilenameExtension != null && codec.FilenameExtension.Split(';').Any(ext => ext.Trim().ToUpperInvariant() == pattern));
+        }
+
         private string GetIconName(IconMode mode, string fileExtention)
         {
             if (mode == IconMode.Normal)            
@@ -476,6 +481,7 @@ namespace CommonServersLib
         /// <returns></returns>
         public Dictionary<int, Uri> SetIcon(string fileName, byte[] binaryBuffer)
         {
+            string filePath = null;
             try
             {
                 if (binaryBuffer.Length > MAX_ICON_FILE_SIZE_IN_BYTES)
@@ -489,12 +495,12 @@ namespace CommonServersLib
                 
                 // 2 ----- prepare file name
                 string[] splitName = fileName.Split('.');
-                if (splitName.Count() < 2)
+                if (splitName.Count() < 2 || !IsImageExtension(splitName[splitName.Count() - 1]))
                 { throw new InvalidOperationException(TranslationManager.GetException("Dashboard_Map_BadFileFormat")); }
                 string icon_file_name = GetIconName(IconMode.Normal, splitName[splitName.Count() - 1]);
 
                 // 3 ---- prepare target path, delete if exists
-                string filePath = Path.Combine(strTargetFolder, icon_file_name);
+                filePath = Path.Combine(strTargetFolder, icon_file_name);
                 if (File.Exists(filePath))
                 {
                     File.Delete(filePath);
@@ -532,6 +538,8 @@ namespace CommonServersLib
             }
             catch (Exception)
             {               
+                if (filePath != null && File.Exists(filePath))
+                { File.Delete(filePath); }
                 throw new InvalidOperationException(TranslationManager.GetException("Dashboard_OperationFailed"));
             }
         }
