@@ -65,7 +65,11 @@ namespace CommonServersLib.Translations
                 return Enum.Parse(enumType, value);
             }
             string name = null;
-            foreach (TranslatedResource tr in TranslationManager._properties.Values.Where(p => p.Key.StartsWith(enumType.Name + "_")).ToList())
+            // A property lookup makes sure the translations are loaded.
+            TranslationManager.GetProperty(enumType.Name + "_" + value);
+            var properties = TranslationManager._properties;
+            if (properties != null)
+            foreach (TranslatedResource tr in properties.Values.Where(p => p.Key.StartsWith(enumType.Name + "_")).ToList())
             {
                 // If several keys share this value, the last match wins.
                 if (tr.Value != null && tr.Value == value)
