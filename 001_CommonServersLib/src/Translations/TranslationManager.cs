@@ -14,8 +14,8 @@ namespace CommonServersLib.Translations
     public class TranslationManager
     {
         /// <summary>
-        /// Lock object held only around the null check and load in GetResource. Lookups themselves
-        /// run outside it.
+        /// Lock object held around the null check, load and lookup in GetResource, and around
+        /// ClearResources.
         /// </summary>
         private static object _resourcesLoader = new object();
         private static Dictionary<string, TranslatedResource> _alarms = null;
@@ -33,14 +33,17 @@ namespace CommonServersLib.Translations
         /// </summary>
         public static void ClearResources()
         {
-            _alarms = null;
-            _captions = null;
-            _exceptions = null;
-            _messages = null;
-            _properties = null;
-            _logs = null;
-            _traps = null;
-            _smtps = null;
+            lock (_resourcesLoader)
+            {
+                _alarms = null;
+                _captions = null;
+                _exceptions = null;
+                _messages = null;
+                _properties = null;
+                _logs = null;
+                _traps = null;
+                _smtps = null;
+            }
         }
 
         /// <summary>
@@ -178,9 +181,9 @@ namespace CommonServersLib.Translations
                         // cleared by ClearResources before the next lookup.
                         LoadResources();
                     }
-                }
 
-                return dict[key].Value;
+                    return dict[key].Value;
+                }
             }
             catch (Exception)
             {
@@ -265,9 +268,8 @@ namespace CommonServersLib.Translations
 
         public static string GetSmtpFilePath(string language)
         {
-            // Passes the prefix "Smtps" where the loader uses "Smtp", so the returned folder and
-            // file names differ from the ones GetSmtp reads.
-            return GetTranslatedResourcesPath("Smtps", language);
+            // Uses the same "Smtp" prefix as the loader, so the path matches the file GetSmtp reads.
+            return GetTranslatedResourcesPath("Smtp", language);
         }
     }
 }
