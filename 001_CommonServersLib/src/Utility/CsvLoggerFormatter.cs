@@ -34,7 +34,7 @@ namespace CommonServersLib.Utility
             // and time.
             sb.Append(log.TimeStamp.ToString("yyyy-MM-dd-HH:mm:ss.fff"));
             sb.Append(",");
-            sb.Append(log.Message);
+            sb.Append((log.Message ?? string.Empty).Replace(",", ";").Replace("\r", " ").Replace("\n", " "));
             sb.Append(",");
             sb.Append(log.Severity.ToString());
             sb.Append(",");
