@@ -262,9 +262,8 @@ namespace SQLDataInstaller
                 int dbNameStartIdx = connectionString.ConnectionString.ToLower(new CultureInfo("en")).IndexOf("initial catalog=") + "Initial Catalog=".Length;
                 int dbNameEndIdx = connectionString.ConnectionString.ToLower(new CultureInfo("en")).IndexOf(";integrated");
                 string oldDbName = connectionString.ConnectionString.Substring(dbNameStartIdx, dbNameEndIdx - dbNameStartIdx);
-                // Replace swaps every occurrence of the old name anywhere in the string, not only
-                // the catalog value.
-                string newConnectionString = connectionString.ConnectionString.Replace(oldDbName, newDbName);
+                // Only the catalog value between the two markers is swapped for the new name.
+                string newConnectionString = connectionString.ConnectionString.Substring(0, dbNameStartIdx) + newDbName + connectionString.ConnectionString.Substring(dbNameEndIdx);
                 connectionString.ConnectionString = newConnectionString;
                 cfg.ConnectionStrings.ConnectionStrings.Remove(sectionName);
                 cfg.ConnectionStrings.ConnectionStrings.Add(connectionString);
