@@ -364,6 +364,7 @@ namespace ObnoLix.Controllers
     [HttpPut]
     [IsAuthenticated]
     [ResponseType(typeof(RackEquipment))]
+    [RequireHttps]
     public IHttpActionResult UpdateContactPanel(int id, ContactPanel equipment)
     {
       return Update(id, equipment);
@@ -414,6 +415,7 @@ namespace ObnoLix.Controllers
     [HttpPut]
     [IsAuthenticated]
     [ResponseType(typeof(RackEquipment))]
+    [RequireHttps]
     public IHttpActionResult UpdateServer(int id, Server equipment)
     {
       return Update(id, equipment);
@@ -431,6 +433,7 @@ namespace ObnoLix.Controllers
     [Route("api/rackEquipment/{id}/move")]
     [HttpPut]
     [IsAuthenticated]
+    [RequireHttps]
     public IHttpActionResult Move(int id, int newUnum)
     {
       try
@@ -448,6 +451,7 @@ namespace ObnoLix.Controllers
     [Route("api/panels/{id}/setLed")]
     [HttpPut]
     [IsAuthenticated]
+    [RequireHttps]
     public IHttpActionResult SetLed(int id, bool isOn)
     {
       try
