@@ -19,7 +19,7 @@ namespace ServerLogic.Backup
         public static DashboardAlarmCollector Instance { get { return m_Instanse; } }
 
         /// <summary>
-        /// Handed to each collection, then moved to the time that collection finished; the first
+        /// Handed to each collection, then moved to the time that collection started; the first
         /// run uses the creation time.
         /// </summary>
         private DateTime _lastUpdate = DateTime.Now;
@@ -44,10 +44,11 @@ namespace ServerLogic.Backup
 
                 using (var wrapper = new Models.WebEntityWrapper())
                 {
+                    var runStart = DateTime.Now;
                     wrapper.Context.CollectDashboardAlarms(_lastUpdate);
                     // Advanced only after collection succeeds, so a failed run leaves it for the
                     // next attempt.
-                    _lastUpdate = DateTime.Now;
+                    _lastUpdate = runStart;
                 }
 
                 // Sending runs on the thread pool; its exceptions are not caught here.
