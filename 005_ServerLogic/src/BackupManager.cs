@@ -70,9 +70,9 @@ namespace ServerLogic
                     Directory.CreateDirectory(backupPath);
                 }
 
-                // Month and day are not zero-padded, so 2024-1-12 and 2024-11-2 both give
-                // "2024112"; repeated runs on one day reuse the same name.
-                _fileName = backupPath + ConfigurationManager.Instance.DbName + "_" + DateTime.Now.Year + DateTime.Now.Month + DateTime.Now.Day + ".BAK";
+                // Month and day are zero-padded, so each date gives its own name; repeated runs
+                // on one day reuse the same name.
+                _fileName = backupPath + ConfigurationManager.Instance.DbName + "_" + DateTime.Now.Year + DateTime.Now.Month.ToString("00") + DateTime.Now.Day.ToString("00") + ".BAK";
 
                 cmd.Parameters.AddWithValue("path", _fileName);
                 try
