@@ -402,7 +402,7 @@ namespace ServerLogic
             //Check the database version, only a database with the same major version can be converted
             string[] currDbVersionSplit = GetDbVersion(dbName).Split('.');
             string[] newDbVersionSplit = GetCurrentDbVersion().Split('.');
-            if (currDbVersionSplit.Count() == 0 || newDbVersionSplit.Count() == 0)
+            if (currDbVersionSplit[0] == string.Empty || newDbVersionSplit[0] == string.Empty)
                 return null;
 
             if (int.Parse(currDbVersionSplit[0]) != int.Parse(newDbVersionSplit[0]))
