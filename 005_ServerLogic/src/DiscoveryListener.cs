@@ -518,7 +518,7 @@ namespace ServerLogic
                                     WriteToLog(file, sw);
                                     request.MapMacToIp(sw);
 
-                                    OnSwitchInClusterDiscovery(dbSwitch, sw.PortsData.ToArray(), RequestType.Scheduled);
+                                    OnSwitchInClusterDiscovery(dbSwitch, sw.PortsData.ToArray(), (request is SwitchRequest) ? (request as SwitchRequest).Type : RequestType.Scheduled);
 
                                     // Port data is cleared after it has been applied, so a later
                                     // pass over the same request object does not apply it twice.
