@@ -415,12 +415,18 @@ namespace ServerLogic {
                     return;
                 }
 
+                if (request.Type == RequestType.FromHw && string.IsNullOrEmpty(sw.IP))
+                {
+                    Instance.RemoveRequest(request);
+                    return;
+                }
+
                 // IsFinished compares the number of answered subnets with this value, so it has to
                 // match the number of queries sent.
                 request.SubnetsNum = relevantSubnets.Count;
                 sw.DiscoveryRunning = true;
-                // A FromHw request for a switch with no IP sends no queries, yet it stays queued
-                // with SubnetsNum set.
+                // A FromHw request for a switch with no IP was dropped above, so queries are sent
+                // here.
                 if (request.Type != RequestType.FromHw || (request.Type == RequestType.FromHw && !string.IsNullOrEmpty(sw.IP))) 
                 {
                     foreach (Subnet subnet in relevantSubnets)
