@@ -397,7 +397,7 @@ namespace ServerLogic.ExportImport
                         if (adjacentPort.Location != null)
                             exportFile.Worksheets[PANEL_PORTS_WS].Rows[r].Cells[3].Value = locationIDMap[adjacentPort.Location.LocationID];
                         else if (adjacentPort.RackEquipment != null)
-                            exportFile.Worksheets[PANEL_PORTS_WS].Rows[r].Cells[3].Value = locationIDMap[adjacentPort.RackEquipment.EquipID];
+                            exportFile.Worksheets[PANEL_PORTS_WS].Rows[r].Cells[3].Value = equipIDMap[adjacentPort.RackEquipment.EquipID];
                     }
                      
                     var attachedSwitchPort = panelPort.GetAttachedSwitchPort(false);
