@@ -827,6 +827,9 @@ namespace ServerLogic
                 foreach (Location l in locationsWithoutXY)
                 {
                     l.SetXYLocation(location, locationsWithoutXY);
+                    Location attachedChild = Location.GetLocationById(l.LocationID, context);
+                    attachedChild.X = l.X;
+                    attachedChild.Y = l.Y;
                     context.SaveChanges();
                 }
 
@@ -985,9 +988,9 @@ namespace ServerLogic
 
                 foreach (Device ldevice in ld)
                 {
-                    // Unlike outlets, every device loaded is put into the dictionary, so in the
-                    // case with 1000 or more ids, devices not asked for are added too.
-                    locationDict[ldevice.LocationID] = ldevice;
+                    // As with outlets, only devices already in the dictionary are replaced.
+                    if (locationDict.ContainsKey(ldevice.LocationID))
+                        locationDict[ldevice.LocationID] = ldevice;
                 }
             }
         }
