@@ -88,8 +88,15 @@ namespace ServerLogic.Managers
         {
             while (true)
             {
-                DetectPatchCords();
-                CleanPorts();
+                try
+                {
+                    DetectPatchCords();
+                    CleanPorts();
+                }
+                catch (Exception ex)
+                {
+                    CommonServersLib.LogDebug.Write(ConfigurationManager.Instance.IsDebugLogEnabled, ex);
+                }
                 Thread.Sleep(1000);
             }
         }
@@ -363,19 +370,19 @@ namespace ServerLogic.Managers
 
             public AutoDetectPort PPportCopper
             {
-                get { return PPports.FirstOrDefault(p => p.HwType == PanelHWType.Copper); }
+                get { return PPports.FirstOrDefault(p => !p.Removed && p.HwType == PanelHWType.Copper); }
             }
             public AutoDetectPort CCportCopper
             {
-                get { return CCports.FirstOrDefault(p => p.HwType == PanelHWType.Copper); }
+                get { return CCports.FirstOrDefault(p => !p.Removed && p.HwType == PanelHWType.Copper); }
             }
             public AutoDetectPort PPportFiber
             {
-                get { return PPports.FirstOrDefault(p => p.HwType == PanelHWType.FiberOptics); }
+                get { return PPports.FirstOrDefault(p => !p.Removed && p.HwType == PanelHWType.FiberOptics); }
             }
             public AutoDetectPort CCportFiber
             {
-                get { return CCports.FirstOrDefault(p => p.HwType == PanelHWType.FiberOptics); }
+                get { return CCports.FirstOrDefault(p => !p.Removed && p.HwType == PanelHWType.FiberOptics); }
             }
 
             public DetectedPorts()
