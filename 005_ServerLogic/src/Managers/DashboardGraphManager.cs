@@ -289,9 +289,10 @@ namespace ServerLogic.Managers
 
                     foreach (string state in statesList)
                     {
-                        // Matches a stored-procedure row by name; a state with no matching row
-                        // leaves entry null, and a null Value makes .Value throw.
+                        // Matches a stored-procedure row by name; a state with no matching row,
+                        // or with a null Value, is left out of the graph.
                         var entry = latestEntries.FirstOrDefault(dev => dev.Name == state);
+                        if (entry == null || !entry.Value.HasValue) continue;
                         graphValues[state] = new List<int>() { entry.Value.Value };
                     }
                 }
@@ -626,8 +627,8 @@ namespace ServerLogic.Managers
                     }
                 }
 
-                // The location link is only saved by SaveChanges, which runs on the add path; on
-                // the update path it rides on the context this method owns and is not saved here.
+                // The location link is saved by SaveChanges on the add path; on the update path it
+                // is saved after the configurations are updated.
                 AddToLocationDashboardTemplate(context, locationId, dashboardTemplateId);
 
                 if (existingConfigurations.Count == 0)
@@ -646,6 +647,7 @@ namespace ServerLogic.Managers
                         // template link is not removed.
                         UpdateGraphConfiguration(graphConfiguration, false);
                     }
+                    context.SaveChanges();
                 }
                 return dashboardTemplate;
             }
