@@ -216,7 +216,8 @@ namespace ServerLogic.Managers
                         }
                         finally
                         {
-                            svcClient.Close();
+                            try { svcClient.Close(); }
+                            catch (Exception) { svcClient.Abort(); }
 
                             if (addToStatusLog)
                                 StatusLogManager.ClearMessage(StatusLogCategory.SyncDashboard);
@@ -277,6 +278,8 @@ namespace ServerLogic.Managers
                                         // If the dashboard send back a succeded array, set messages status
                                         if(succededAlarms != null)
                                             UpdateAlarmsSendStatus(alarms.ToDictionary(a => a.Id).Keys.ToArray(), succededAlarms);
+                                        if (succededAlarms == null || succededAlarms.Length < alarms.Length)
+                                            break;
                                     }
                                 }
                             }
@@ -287,7 +290,8 @@ namespace ServerLogic.Managers
                             finally
                             {
                                 m_isSendingAlarmsInProgress = false;
-                                svcClient.Close();
+                                try { svcClient.Close(); }
+                                catch (Exception) { svcClient.Abort(); }
                             }
                         }
                     }
@@ -402,7 +406,7 @@ namespace ServerLogic.Managers
             List<ServerLogic.DashboardService.CollectionSeries> series = new List<ServerLogic.DashboardService.CollectionSeries>();
             using (WebEntityWrapper wrapper = new WebEntityWrapper())
             {
-                foreach (DashboardGraph dg in wrapper.Context.DashboardGraphs.ToList<DashboardGraph>())
+                foreach (DashboardGraph dg in wrapper.Context.DashboardGraphs.Where(g => g.Dashboard.Id == dashboard.Id).ToList<DashboardGraph>())
                 {
                     ServerLogic.DashboardService.CollectionSeries newSeries = new ServerLogic.DashboardService.CollectionSeries();
                     newSeries.ServerName = machineName;
