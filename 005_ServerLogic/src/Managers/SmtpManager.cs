@@ -126,12 +126,14 @@ namespace ServerLogic.Managers
 
             #endregion
 
+            DateTime runStartDate = DateTime.Now;
+
             using (var entities = new WebEntityWrapper())
             {
                 WebEntities dbEntities = entities.Context;
 
                 List<User> users = dbEntities.Users.Where(u => u.Email != "" && u.SendEmail == true).ToList();
-                List<Alarm> alarms = dbEntities.Alarms.Where(a => a.Date > m_lastSentDate).ToList();
+                List<Alarm> alarms = dbEntities.Alarms.Where(a => a.Date > m_lastSentDate && a.Date <= runStartDate).ToList();
 
                 if (users.Count == 0 || alarms.Count == 0) return;
 
@@ -144,8 +146,16 @@ namespace ServerLogic.Managers
                         FormatMail(alarm, true);
                         foreach (User user in users)
                         {
-                            if (!user.Filter.IsShouldSend(alarmFilter))
+                            try
+                            {
+                                if (!user.Filter.IsShouldSend(alarmFilter))
+                                    continue;
+                            }
+                            catch (Exception ex)
+                            {
+                                LogDebug.Write(ConfigurationManager.Instance.IsDebugLogEnabled, ex);
                                 continue;
+                            }
                             if (!dictAlarms.ContainsKey(user))
                                 dictAlarms.Add(user, new List<Alarm> { alarm });
                             else
@@ -193,7 +203,7 @@ namespace ServerLogic.Managers
 
             }
 
-            ConfigWrapper.Instance.Write("EmailSent", DateTime.Now.ToString());
+            ConfigWrapper.Instance.Write("EmailSent", runStartDate.ToString());
         }
 
         /// <summary>
