@@ -472,7 +472,7 @@ namespace ServerLogic.Models
 
             PortConnectionManager.DetachPorts(otherPortWrapper, context, isWo);
 
-            CompleteDataOnDetachBack(otherPort, Side.Back, context, isPreloaded);
+            CompleteDataOnDetachBack(otherPort, (Side)otherPortSide, context, isPreloaded);
             return otherPortWrapper;
         }
 
