@@ -458,10 +458,13 @@ namespace ServerLogic.Models
             // Next number is one past the highest among siblings with the same parent, and 1 when
             // there are none; siblings numbered 1, 2 and 5 give 6. A null parent counts root
             // locations. Two callers running at the same time can get the same value.
-            return context.Locations.Count(l => l.ParentID == parentId) == 0
+            var siblings = parentId == null
+                               ? context.Locations.Where(l => l.ParentID == null)
+                               : context.Locations.Where(l => l.ParentID == parentId);
+            return siblings.Count() == 0
                       ? 1
                       : 1 +
-                        context.Locations.Where(l => l.ParentID == parentId).Max(l1 => l1.SequentialNum);
+                        siblings.Max(l1 => l1.SequentialNum);
         }
 
         /// <summary>
