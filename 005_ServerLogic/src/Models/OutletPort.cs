@@ -138,9 +138,9 @@ namespace ServerLogic.Models
 			// Location is included so GetOutlet does not need a second round trip.
 			var port = context.Ports.OfType<OutletPort>().Include("Location")
 				.FirstOrDefault(s => s.PortId == portID);
-			// FirstOrDefault can return null for an unknown id, and the call on the next line then
-			// throws.
-			port.LoadRelativeScannerPort();
+			// FirstOrDefault can return null for an unknown id, and null is then returned as is.
+			if (port != null)
+				port.LoadRelativeScannerPort();
 			return port;
 		}
 
