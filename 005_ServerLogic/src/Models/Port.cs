@@ -953,8 +953,8 @@ namespace ServerLogic.Models
 
             if (panelPort is ContactPanelPort || panelPort is SmartPanelPort)
             {
-                // The query is built but never run, so this line loads nothing.
-                var temp = panelPort.RackEquipmentReference.CreateSourceQuery().Include(@"ScannerPort");
+                // ToList runs the include query so the ScannerPort reference is loaded.
+                var temp = panelPort.RackEquipmentReference.CreateSourceQuery().OfType<BasePanel>().Include(@"ScannerPort").ToList();
             }
         }
 
