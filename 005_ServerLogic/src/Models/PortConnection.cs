@@ -536,7 +536,7 @@ namespace ServerLogic.Models {
 						Helper.GetEnumValueName(EquipPortType.DefaultPort), panelPort.PortNum);
 				} else {
 					trapDetails.AppendFormat(TranslationManager.GetTrap("Trap_PC_UknownPort"), panelPort.PortNum,
-						Helper.GetEnumValueName((ScannerPortType)panelPort.GetPanel().PanelType));
+						string.Empty);
 				}
 
 				trapDetails.Append(", ");
