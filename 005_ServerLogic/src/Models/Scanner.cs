@@ -574,7 +574,8 @@ namespace ServerLogic.Models
                 var waitingCommandsInDB = context.Commands.Where(s => s.Scanner.EquipID == EquipID && s.Status == recieved).ToList();
                 foreach (Command cmdInDB in waitingCommandsInDB)
                 {
-                    m_waitingCommands.Add(cmdInDB.DeserializeCommand(cmdInDB.CommandXml));
+                    if (!m_sentCommands.Any(c => Command.GetId(c.m_commandID) == cmdInDB.ID && Command.GetTimeStamp(c.m_commandID) == cmdInDB.TimeStamp))
+                        m_waitingCommands.Add(cmdInDB.DeserializeCommand(cmdInDB.CommandXml));
                 }
 
                 // Add all "sent" commands at the begining of the queue
@@ -1008,7 +1009,7 @@ namespace ServerLogic.Models
             else if(state != ScannerState.Off)
             {
                 // nex state scanner is not in NI
-                if(state != ScannerState.NewInstallation || state != ScannerState.QuickNewInstallation)
+                if(state != ScannerState.NewInstallation && state != ScannerState.QuickNewInstallation)
                 {
                     PreviousNewInstall = false;
                 }
