@@ -517,12 +517,12 @@ namespace ServerLogic.Models
                 {
                     try
                     {
-                        // A failed save is swallowed after clearing duplicate change records; the
-                        // update is still logged and the state refreshed.
+                        // A failed save clears duplicate change records and saves again; a second
+                        // failure reaches the caller.
                         ChangeMonitor.Instance.SetChange(context, pp, ChangeStatus.Update);
                         context.SaveChanges();
                     }
-                    catch { ChangeMonitor.Instance.DeleteDuplicateChanges(context); }
+                    catch { ChangeMonitor.Instance.DeleteDuplicateChanges(context); context.SaveChanges(); }
                     LogManager.AddLog(Category.User, LogCategory.SmartPanelPort, 
                         string.Format(TranslationManager.GetLog("Log_PanelPortUpdated"), PortNum), UserManager.GetCurrentUser(context), TraceEventType.Information);
                 }
