@@ -7,13 +7,15 @@ namespace SnmpProxyAPI.MessageConstants
 {
     /// <summary>
     /// Syntax of a varbind value; the numbers are the ASN.1/SNMP tags, so the two spellings of
-    /// OCTET STRING are the same value.
+    /// OCTET STRING (and of INTEGER) are the same value.
     /// </summary>
     public enum SnmpType
     {
         Integer = 0x02,
+        ASN_INTEGER = 0x02,
         OctetString = 0x04,
         ASN_OCTET_STRING = 0x04,
+        ASN_OBJECT_ID = 0x06,
         ASN_TIMETICKS = 0x43
     }
 }

@@ -115,12 +115,12 @@ namespace ServerLogic.Models
             // at call time, and sysUpTime is always 0.
             return new SnmpVarBind[] {
                 new SnmpVarBind("1.3.6.1.2.1.1.1.0", SnmpType.ASN_OCTET_STRING, SysDescription),
-                new SnmpVarBind("1.3.6.1.2.1.1.2.0", SnmpType.ASN_OCTET_STRING, SysObjectId),
+                new SnmpVarBind("1.3.6.1.2.1.1.2.0", SnmpType.ASN_OBJECT_ID, SysObjectId),
                 new SnmpVarBind("1.3.6.1.2.1.1.3.0", SnmpType.ASN_TIMETICKS, 0),
                 new SnmpVarBind("1.3.6.1.2.1.1.4.0", SnmpType.ASN_OCTET_STRING, SysContact),
                 new SnmpVarBind("1.3.6.1.2.1.1.5.0", SnmpType.ASN_OCTET_STRING, SysName),
                 new SnmpVarBind("1.3.6.1.2.1.1.6.0", SnmpType.ASN_OCTET_STRING, SysLocation),
-                new SnmpVarBind("1.3.6.1.2.1.1.7.0", SnmpType.ASN_TIMETICKS, SysServices)};
+                new SnmpVarBind("1.3.6.1.2.1.1.7.0", SnmpType.ASN_INTEGER, SysServices)};
         }
     }
 }
