@@ -84,13 +84,14 @@ namespace ServerLogic.Models
         }
 
         /// <summary>
-        /// Unlike SmtpConfig, Timestamp here is a mapped column. Any timestamp carried in
-        /// deserialized data is replaced by the receiver's current UTC time.
+        /// Unlike SmtpConfig, Timestamp here is a mapped column. A timestamp missing from
+        /// deserialized data is filled with the receiver's current UTC time.
         /// </summary>
         [OnDeserialized]
         private void OnDeserialized(StreamingContext context)
         {
-            this.Timestamp = DateTime.Now.ToUniversalTime();
+            if (!this.Timestamp.HasValue)
+                this.Timestamp = DateTime.Now.ToUniversalTime();
         }
 
         public StatusLog()
