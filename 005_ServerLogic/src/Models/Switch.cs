@@ -361,7 +361,7 @@ namespace ServerLogic.Models
             else
             {
                 // we check if all switch ports has invalid poe mode
-                var count = Ports.OfType<SwitchPort>().Count(sp => sp.PoeType == (int)invalidPoE);
+                var count = Ports.OfType<SwitchPort>().Count(sp => sp.PoeType == (int)invalidPoE && sp.IsUplinkPort != true);
                 // It is allowed when either none or all of the ports have the opposite type.
                 // Example: 24 ports with 3 of the opposite type fails; with 0 or 24 it passes.
                 if (count != NumOfPorts && count > 0)
