@@ -176,12 +176,14 @@ namespace ServerLogic.Models
                         , this.PortId));
                 }
 
-                // PoeType.Value throws when the incoming PoeType is null while the stored one is
-                // set.
+                // A null incoming PoeType while the stored one is set clears PoE, sending Default
+                // to the scanner.
                 if (port.PoeType != this.PoeType)
                 {
-                    port.CheckPoE((PoeMode)(byte)this.PoeType.Value);
-                    port.SetPoE((PoeMode)(byte)this.PoeType.Value, false);
+                    var newMode = this.PoeType.HasValue ? (PoeMode)(byte)this.PoeType.Value : PoeMode.Default;
+                    port.CheckPoE(newMode);
+                    port.SetPoE(newMode, false);
+                    port.PoeType = this.PoeType;
                 }
 
                 // Hardware type may only change while nothing is attached on the front side.
@@ -410,8 +412,8 @@ namespace ServerLogic.Models
                 var copperPort = panelPort as CopperPort;
 
                 // Copper panels are checked against the PoE of the other switch ports sharing the
-                // panel. This needs PoeType to be set.
-                this.CheckPanelPoE(copperPort, (PoeMode)(byte)this.PoeType.Value);
+                // panel. An unset PoeType is treated as Default.
+                this.CheckPanelPoE(copperPort, this.PoeType.HasValue ? (PoeMode)(byte)this.PoeType.Value : PoeMode.Default);
             }
 
             var pc = PortConnectionManager.AttachPorts(this, Port.Side.Front, panelPort, portSide, isWo, false);
@@ -423,7 +425,7 @@ namespace ServerLogic.Models
 
             // After attaching, the stored mode is sent to the scanner that is now reachable
             // through the new front connection.
-            this.SetPoE((PoeMode)(byte)this.PoeType.Value, true);
+            this.SetPoE(this.PoeType.HasValue ? (PoeMode)(byte)this.PoeType.Value : PoeMode.Default, true);
             context.SaveChanges();
 
             return pc;
