@@ -130,11 +130,11 @@ namespace ServerLogic.Models
         private string _Login;
     
         /// <summary>
-        /// Password is internal, so only this assembly can read or write it, yet it still carries
-        /// DataMember and is part of the data contract.
+        /// Password is internal, so only this assembly can read or write it, and it is kept out of
+        /// the data contract.
         /// </summary>
         [EdmScalarPropertyAttribute(EntityKeyProperty=false, IsNullable=true)]
-        [DataMember]
+        [IgnoreDataMember]
         internal string Password
         {
             get
