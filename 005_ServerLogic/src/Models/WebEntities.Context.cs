@@ -494,7 +494,7 @@ namespace ServerLogic.Models
         private void FillChangesWithPermGroups(Dictionary<int, List<Change>> permGroupsDict, int[] groupIds)
         {
             var pGroups = this.PermGroup.Include("Members").Include("Permissions").Where(BuildContainsExpression<PermGroup, int>(gr => gr.GrpID, groupIds));
-            foreach (PermGroup group in PermGroup)
+            foreach (PermGroup group in pGroups)
             {
                 if (permGroupsDict.ContainsKey(group.GrpID))
                 {
@@ -798,8 +798,8 @@ namespace ServerLogic.Models
         {
             DateTime start = DateTime.Now;
             
-            // Any() on the ObjectSet queries the database, not just the context's tracked entries.
-            if (!this.Ports.Any())
+            // Only the context's tracked entries are checked here; the database is not queried.
+            if (!this.ObjectStateManager.GetObjectStateEntries(EntityState.Added | EntityState.Modified | EntityState.Unchanged | EntityState.Deleted).Any(e => e.Entity is Port))
               this.PortConnections.Include("Port1").Include("Port2").ToList<PortConnection>();
             var wos = this.WorkOrders.Include("PortConnection").Where(wo => workOrdersIds.Contains(wo.WoID));
             foreach (WorkOrder order in wos)
