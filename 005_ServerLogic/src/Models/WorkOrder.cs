@@ -759,7 +759,12 @@ namespace ServerLogic.Models
                 wo = context.WorkOrders.Include("AssignedUser").FirstOrDefault(wo1 => wo1.WoID == id);
             }
 
-            // A null wo falls through to the else branch and is dereferenced there.
+            // A null wo is returned as is, with nothing to load.
+            if (wo == null)
+            {
+                return null;
+            }
+
             if (wo is ScannerPortPanelWorkOrder)
             {
                 wo.ScannerPortReference.Load();
@@ -830,7 +835,7 @@ namespace ServerLogic.Models
 
             if (this.PortConnection == null && PortConnectionReference.EntityKey != null)
             {
-                this.PortConnectionReference.CreateSourceQuery().Include("Port1").Include("Port2");
+                this.PortConnectionReference.CreateSourceQuery().Include("Port1").Include("Port2").ToList();
             }
 
             if (this.PortConnection != null)
@@ -841,7 +846,7 @@ namespace ServerLogic.Models
 
             if (this.ScannerPort == null && ScannerPortReference.EntityKey != null)
             {
-                this.ScannerPortReference.CreateSourceQuery();
+                this.ScannerPortReference.CreateSourceQuery().ToList();
             }
 
             if (this.ScannerPort != null)
