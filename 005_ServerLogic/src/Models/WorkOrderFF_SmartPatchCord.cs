@@ -257,7 +257,8 @@ namespace ServerLogic.Models
                     WorkOrderFF_SmartPatchCord wo = null;
                     int current = (int)WoStatus.Current;
                     int prospective = (int)WoStatus.Prospective;
-                    wo = context.WorkOrders.OfType<WorkOrderFF_SmartPatchCord>().Include("PortConnection").FirstOrDefault(wob => (wob.GetPPPort().PortId == panelPort.PortId || wob.GetCCPort().PortId == panelPort.PortId) && 
+                    int portId = panelPort.PortId;
+                    wo = context.WorkOrders.OfType<WorkOrderFF_SmartPatchCord>().Include("PortConnection").FirstOrDefault(wob => (wob.PortConnection.Port1.PortId == portId || wob.PortConnection.Port2.PortId == portId) && 
                         (wob.Status == prospective || wob.Status == current || wob.Status == (int)WoStatus.PastDue) && wob.IsConnect == isConnected);
                     if (wo != null)
                     {
