@@ -39,15 +39,18 @@ namespace ServerLogic
         }
 
         /// <summary>
-        /// Stamps the alarm with the current time and New status, then stores it and sends a trap.
+        /// Stamps the alarm with the current time, unless a date is already set, and New status,
+        /// then stores it and sends a trap.
         /// An alarm whose Message is empty is neither stored nor trapped. A null Message is not
         /// empty, so it still goes ahead.
         /// </summary>
         private void AddAlarm(Alarm alarm, WebEntities context)
         {
-            // This overwrites any Date the caller set. RaiseGeneralAlarm sets its date afterwards,
-            // so its caller-supplied date is the one kept.
-            alarm.Date = DateTime.Now;
+            // A Date the caller already set is kept. Otherwise the alarm is stamped with now.
+            if (alarm.Date == default(DateTime))
+            {
+                alarm.Date = DateTime.Now;
+            }
             alarm.Status = (int)AlarmStatus.New;
 
             if (alarm.Message != "")
@@ -1193,8 +1196,8 @@ namespace ServerLogic
                     alarm.ResourceID = "General";
                 }
 
-                // This date is set after AddAlarm would normally stamp it, but AddAlarm sets Date
-                // again to now, so the date passed in here is replaced.
+                // This date is set before AddAlarm, which keeps it instead of stamping the
+                // current time.
                 alarm.Date = date;
                 alarm.Details = details;
                 AddAlarm(alarm, context);
