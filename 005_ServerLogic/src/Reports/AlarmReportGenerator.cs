@@ -169,15 +169,14 @@ namespace ServerLogic.Reports
             context.Users.ToList();
             context.RackEquipment.ToList();
 
-            // The Where clauses added below apply to the result of Take. They therefore narrow the
-            // newest 20000 alarms by Date, not the whole table.
-            var query = context.Alarms
+            // The Where clauses added below apply to the whole table. Ordering by Date and Take
+            // are applied afterwards, so the newest 20000 matching alarms are returned.
+            IQueryable<Alarm> query = context.Alarms
                 .Include("ScannerPort")
                 .Include("Port")
                 .Include("Location")
                 .Include("WorkOrder")
-                .Include("PortConnection")
-                .OrderByDescending(a => a.Date).Take(20000);
+                .Include("PortConnection");
 
             query = QueryBy(query, alarmFilters.OpenDateFrom, a => a.Date >= alarmFilters.OpenDateFrom);
             query = QueryBy(query, alarmFilters.OpenDateTo, a => a.Date <= alarmFilters.OpenDateTo);
@@ -252,7 +251,7 @@ namespace ServerLogic.Reports
                 }
             }
 
-            return query;
+            return query.OrderByDescending(a => a.Date).Take(20000);
         }
 
         /// <summary>
@@ -333,6 +332,8 @@ namespace ServerLogic.Reports
         private static string CreateFilterText(AlarmFilters alarmFilters, WebEntities context)
         {
             StringBuilder filterText = new StringBuilder();
+            if (alarmFilters == null)
+                return filterText.ToString();
 
             CreateFilterTextDate(filterText, TranslationManager.GetCaption("OPENDATE"), alarmFilters.OpenDateFrom, alarmFilters.OpenDateTo);
             CreateFilterTextDate(filterText, TranslationManager.GetCaption("COMPLETIONDATE"), alarmFilters.CompDateFrom, alarmFilters.CompDateTo);
