@@ -127,6 +127,15 @@ namespace CrystalDecisions.CrystalReports.Engine
         }
 
         /// <summary>
+        /// Closes the report: its rows are dropped.
+        /// </summary>
+        public void Close()
+        {
+            _columns.Clear();
+            _rows.Clear();
+        }
+
+        /// <summary>
         /// Exports the report into a new stream, positioned at its start.
         /// </summary>
         public Stream ExportToStream(ExportFormatType formatType)

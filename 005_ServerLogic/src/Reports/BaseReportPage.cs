@@ -88,6 +88,7 @@ namespace ServerLogic.Reports
             this.Title = String.Format("Report '{0}'", reportTemplateName);
 
             CrystalDecisions.CrystalReports.Engine.ReportDocument reportDocument = new CrystalDecisions.CrystalReports.Engine.ReportDocument();
+            this.Unload += (s, args) => { reportDocument.Close(); reportDocument.Dispose(); };
 
             // Only the CrystalReport format is shown in the viewer. Word, Excel and PDF are
             // streamed as a download. NoFormat, RichText and every other value return without
@@ -134,6 +135,7 @@ namespace ServerLogic.Reports
             }
 
             CrystalDecisions.CrystalReports.Engine.ReportDocument reportDocument = new CrystalDecisions.CrystalReports.Engine.ReportDocument();
+            this.Unload += (s, args) => { reportDocument.Close(); reportDocument.Dispose(); };
 
             // On the first request the report is built from the category and filters and stored
             // under the GUID. On postbacks, such as viewer paging, the report is rebuilt from that
