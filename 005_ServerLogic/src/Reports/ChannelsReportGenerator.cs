@@ -45,7 +45,7 @@ namespace ServerLogic.Reports
             ChannelsFilters channelsFilters = ParseFilters(filters);
 
             //*********************************************QUERY******************************************************
-            List<Channel> reportList = ChannelManager.GetReportChannels(channelsFilters);
+            List<Channel> reportList = channelsFilters == null ? new List<Channel>() : ChannelManager.GetReportChannels(channelsFilters);
 
             // Sorting by scanner, rack end device, hardware type and status gives the order rows
             // are printed in.
@@ -121,6 +121,8 @@ namespace ServerLogic.Reports
         private string CreateFilterText(ChannelsFilters channelsFilters)
         {
             StringBuilder filterText = new StringBuilder();
+            if (channelsFilters == null)
+                return filterText.ToString();
 
             CreateFilterTextEnum(filterText, Translations.TranslationManager.GetCaption("PANELHWTYPE"), channelsFilters.HWTypes, typeof(PanelHWType));
             CreateFilterTextEnum(filterText, Translations.TranslationManager.GetCaption("STATUSES"), channelsFilters.StatusIds, typeof(OutletServerStatus));
