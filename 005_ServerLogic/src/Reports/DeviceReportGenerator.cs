@@ -174,6 +174,10 @@ namespace ServerLogic.Reports
             {
                 _deviceReportDocument.ReportHeaderStatisticsSection.SectionFormat.EnableSuppress = true;
             }
+            else
+            {
+                _deviceReportDocument.ReportHeaderStatisticsSection.SectionFormat.EnableSuppress = false;
+            }
         }
         
         private void SetDeviceLocationPath(DeviceReportEntry deviceEntry, Location deviceParent)
@@ -342,14 +346,15 @@ namespace ServerLogic.Reports
 
             switch (charts["DistributionByLocationsAndConnectionStatusChartType"])
             {
-                // Only the unused variant is suppressed, and the chosen one is never un-suppressed
-                // here, so it stays visible only if the report file or an earlier run left it
-                // enabled.
+                // The unused variant is suppressed and the chosen one is shown, so a section
+                // suppressed by an earlier run becomes visible again.
                 case "Relative":
                     _deviceReportDocument.SectionDeviceByTypesAndStatusesAbsolute.SectionFormat.EnableSuppress = true;
+                    _deviceReportDocument.SectionDeviceByTypesAndStatusesRelative.SectionFormat.EnableSuppress = false;
                     break;
                 case "Absolute":
                     _deviceReportDocument.SectionDeviceByTypesAndStatusesRelative.SectionFormat.EnableSuppress = true;
+                    _deviceReportDocument.SectionDeviceByTypesAndStatusesAbsolute.SectionFormat.EnableSuppress = false;
                     break;
             }
             _areGraphsShown = true;
