@@ -97,16 +97,14 @@ namespace ServerLogic.Reports
             if (woFilters == null) return context.WorkOrders.Where(wo => wo.WoID == -1);
             // Loads all rack equipment into this context before the work order query runs.
             context.RackEquipment.ToList();
-            // Take(20000) is applied before the filters below, so the filters only narrow the
-            // newest 20000 orders by WoID, not the whole table.
+            // Take(20000) is applied after the filters below, so the report holds at most the
+            // newest 20000 matching orders by WoID.
             IQueryable<WorkOrder> query = context.WorkOrders
                 .Include("ScannerPort")
                 .Include("PortConnection.Port1")
                 .Include("PortConnection.Port2")
                 .Include("CreatedUser")
-                .Include("AssignedUser")
-                .OrderByDescending(wo => wo.WoID)
-                .Take(20000);
+                .Include("AssignedUser");
             query = QueryBy(query, woFilters.StartDateFrom, wo => wo.StartDate >= woFilters.StartDateFrom.Value);
             query = QueryBy(query, woFilters.StartDateTo, wo => wo.StartDate <= woFilters.StartDateTo);
             query = QueryBy(query, woFilters.CompDateFrom, wo => wo.CompletionDate != null && wo.CompletionDate >= woFilters.CompDateFrom);
@@ -171,11 +169,13 @@ namespace ServerLogic.Reports
                 }
                 if (typePredicate != null) query = query.Where(typePredicate);
             }
+            query = query.OrderByDescending(wo => wo.WoID).Take(20000);
             return query;
         }
 
         private static string CreateFilterText(WorkOrderFilters woFilters, WebEntities context)
         {
+            if (woFilters == null) return string.Empty;
             var sb = new StringBuilder();
             CreateFilterTextDate(sb, TranslationManager.GetCaption("STARTDATE"), woFilters.StartDateFrom, woFilters.StartDateTo);
             CreateFilterTextDate(sb, TranslationManager.GetCaption("COMPLETIONDATE"), woFilters.CompDateFrom, woFilters.CompDateTo);
