@@ -122,6 +122,8 @@ namespace ServerLogic.ScannerSync
                             (port.PanelHWID == null) ||
                             (port.PanelHW == null) ||
                             (port.PanelFW == null) ||
+                            (port.PanelVersion == null) ||
+                            (port.PanelHWType == null) ||
                             ((port.BasePanel == null) && (port.IsConnected.Value != true)))
                         {
                             continue;
@@ -151,8 +153,7 @@ namespace ServerLogic.ScannerSync
                         newRow[5] = (port.IsConnected.Value) ? 1 : 0;
 
                         // These support checks dereference PanelVersion.Value and
-                        // PanelHWType.Value, which the skip filter above does not cover. A null in
-                        // either throws, and the catch then makes the whole method return null.
+                        // PanelHWType.Value, which the skip filter above ensures are set.
                         if (BasePanel.IsPortUseSupported((PanelVersion)port.PanelVersion.Value, (PanelHWType)port.PanelHWType.Value) == true)
                         {
                             // Column 6 (connect_type) may be overwritten by the outlet-scan block
@@ -413,12 +414,12 @@ namespace ServerLogic.ScannerSync
                                 }
                                 else
                                 {
-                                    // Unlike the copper query, this one does not filter on
-                                    // AwaitingExecution, so the fibre half may come from a work
-                                    // order in another status.
+                                    // Like the copper query, this one filters on
+                                    // Current, so the fibre half comes from a pending
+                                    // work order.
                                     var smWO = db.WorkOrders.OfType<WorkOrderFF_SmartPatchCord>()
                                                        .Include("PortConnection")
-                                                       .FirstOrDefault(wo => (wo.Scanner.EquipID == scannerID) && ((wo.PortConnection.Port1.RackEquipment.EquipID == port.BasePanel.EquipID) || (wo.PortConnection.Port2.RackEquipment.EquipID == port.BasePanel.EquipID)) && (wo.StatusInScanner == 1));
+                                                       .FirstOrDefault(wo => (wo.Scanner.EquipID == scannerID) && ((wo.PortConnection.Port1.RackEquipment.EquipID == port.BasePanel.EquipID) || (wo.PortConnection.Port2.RackEquipment.EquipID == port.BasePanel.EquipID)) && (wo.Status == (int)WoStatus.Current) && (wo.StatusInScanner == 1));
 
                                     if (smWO != null)
                                     {
