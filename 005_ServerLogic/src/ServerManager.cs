@@ -44,6 +44,10 @@ namespace ServerLogic
                 }
                 
                 attachedServer.HwType = serverToUpdate.HwType;
+                if (attachedServer.HwType == 0)
+                {
+                    attachedServer.ConnectorType = 0;
+                }
                 context.SaveChanges();
             }
             
