@@ -70,7 +70,15 @@ namespace ServerLogic
                     ThreadPool.QueueUserWorkItem(state =>
                     {
                         ConfigurationManager.Instance.SetCulture(Thread.CurrentThread);
-                        Execute();
+                        try
+                        {
+                            Execute();
+                        }
+                        catch (Exception ex)
+                        {
+                            CommonServersLib.LogDebug.Write(ConfigurationManager.Instance.IsDebugLogEnabled, ex);
+                            return;
+                        }
                         // Rescheduling happens only if Execute returns; an exception escaping
                         // Execute leaves the job stopped.
                         StartScheduler();
