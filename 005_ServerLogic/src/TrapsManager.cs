@@ -145,9 +145,16 @@ namespace ServerLogic
                 {
                     foreach (var tc in trapClients)
                     {
-                        if (tc.Filter.IsShouldSend(alarmFilter))
+                        try
                         {
-                            ips.Add(tc.Ip);
+                            if (tc.Filter.IsShouldSend(alarmFilter))
+                            {
+                                ips.Add(tc.Ip);
+                            }
+                        }
+                        catch (Exception ex)
+                        {
+                            LogDebug.Write(ConfigurationManager.Instance.IsDebugLogEnabled, ex);
                         }
                     }
                 }
