@@ -75,7 +75,7 @@ namespace ServerLogic
                     currentDomainName = System.DirectoryServices.ActiveDirectory.Domain.GetComputerDomain().Name.Replace(".com", string.Empty);
 
                 //if the server works alone - return do not connect to AD at all
-                if (Environment.MachineName.ToUpper() == currentDomainName)
+                if (string.Equals(Environment.MachineName, currentDomainName, StringComparison.OrdinalIgnoreCase))
                 {
                     // A host whose machine name equals its domain name is treated as standalone.
                     // Nothing is synchronized and no error is reported.
