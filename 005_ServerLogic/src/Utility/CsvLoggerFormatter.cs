@@ -26,7 +26,7 @@ namespace ServerLogic.Utility
             StringBuilder sb = new StringBuilder();
             sb.Append(log.TimeStamp.ToString("yyyy-MM-dd-HH:mm:ss.fff"));
             sb.Append(",");
-            sb.Append(log.Message);
+            sb.Append((log.Message ?? string.Empty).Replace(",", ";").Replace("\r", " ").Replace("\n", " "));
             sb.Append(",");
             sb.Append(log.Severity.ToString());
             sb.Append(",");
