@@ -356,7 +356,7 @@ namespace ServerLogic
                 }
                 else
                 {
-                    woData = context.WorkOrders.Where(a => a.WoID < startId).OrderByDescending(a
+                    woData = context.WorkOrders.Include("Scanner").Where(a => a.WoID < startId).OrderByDescending(a
                                         => a.WoID).Take(int.Parse(ConfigWrapper.Instance.Read(WO_COUNT))).ToList();
                 }
                 var Count = GetWorkOrdersNum();
@@ -449,8 +449,9 @@ namespace ServerLogic
                 {
                     throw new InvalidOperationException(TranslationManager.GetException("WO_CannotDeleteCurrent"));
                 }
-                // The order's connection is used here without a null check.
-                delt.PortConnection.LoadPorts();
+                // Orders without a connection, such as scanner-port orders, have no ports to load.
+                if (delt.PortConnection != null)
+                    delt.PortConnection.LoadPorts();
 
                 // Alarms are deleted and saved before the order itself, so no alarm row is left
                 // pointing at a deleted order. Each deletion is also recorded through
