@@ -213,10 +213,10 @@ namespace ServerLogic.Reports
         {
             var filterText = new StringBuilder();
             CreateFilterTextLocation(filterText, _ancestor);
-            // CreateFilterText dereferences equipFilters. Invalid filtering returns null from
-            // ParseFilters, and this call would then throw.
-            CreateFilterTextEnum(filterText, TranslationManager.GetCaption("RACKEQTYPE"), equipFilters.EquipTypeIds,
-                typeof(EquipmentType));
+            // Invalid filtering returns null from ParseFilters, and then no type filter is written.
+            if (equipFilters != null)
+                CreateFilterTextEnum(filterText, TranslationManager.GetCaption("RACKEQTYPE"), equipFilters.EquipTypeIds,
+                    typeof(EquipmentType));
             return filterText.ToString();
         }
 
