@@ -193,6 +193,7 @@ namespace BackEnd.Tests
             JToken firstLog = page["Logs"].First(l => (string)l["Message"] == "User " + first + " was added.");
             JToken secondLog = page["Logs"].First(l => (string)l["Message"] == "User " + second + " was added.");
             Assert.Equal("admin", (string)Deref(page, firstLog["User"])["Login"]);
+            Assert.Null(Deref(page, firstLog["User"])["Password"]);
             Assert.True(count >= 2);
 
             // The page below a record holds older records only.
@@ -225,6 +226,7 @@ namespace BackEnd.Tests
             JToken userChange = changes.Single(c => (string)c["EntityType"] == "User" && (int)c["EntityID"] == userId);
             Assert.Equal(0, (int)userChange["Status"]);
             Assert.Equal(userId, (int)Deref(changes, userChange["RelatedObject"])["UserID"]);
+            Assert.Null(Deref(changes, userChange["RelatedObject"])["Password"]);
             Assert.Contains(changes, c => (string)c["EntityType"] == "PermGroup" && (int)c["EntityID"] == groupId);
 
             // Objects of other types see none of these; a later request time sees none at all.

@@ -151,6 +151,8 @@ namespace BackEnd.Tests
             server["EquipID"] = server1;
             server["Manufacturer"] = "Acme";
             Ok("PUT", "api/servers/" + server1, server);
+            // Over plain HTTP an update is refused, even with the session.
+            Assert.Equal(HttpStatusCode.Forbidden, m_program.Send("PUT", m_program.Http("api/servers/" + server1), m_session, Encoding.UTF8.GetBytes(server.ToString()), "application/json").Item1);
             JToken storedServer = Ok("GET", "api/rackequipment/" + server1);
             Assert.Equal("Sv" + u + "db", (string)storedServer["EquipName"]);
             Assert.Equal("Acme", (string)storedServer["Manufacturer"]);
@@ -204,6 +206,10 @@ namespace BackEnd.Tests
             Assert.Equal(1, (int)stored["PoeType"]);
             Assert.Equal(10, (int)stored["Vlan"]);
             Assert.Equal(3.5, (double)stored["CableLength"]);
+            // Sending no PoE type clears it.
+            port["PoeType"] = null;
+            Ok("PUT", "api/switchPort/" + switchPort, port);
+            Assert.Equal(JTokenType.Null, Ok("GET", "api/ports/" + switchPort)["PoeType"].Type);
 
             port["PortId"] = serverPort;
             port["CableColor"] = 3;

@@ -322,6 +322,13 @@ namespace BackEnd.Tests
                 Assert.Empty(Json(Ok("GET", "api/reports")).First(t => (int)t["ReportTemplateID"] == id)["GeneratedReports"]);
                 Ok("DELETE", "api/reports/" + id);
             }
+            // A filter key that the generator doesn't know gives an empty report.
+            foreach (int category in new[] { 0, 1, 3, 6 })
+            {
+                int id = (int)Json(Ok("PUT", "api/reports", "{\"ReportTemplateID\":0,\"Name\":\"U" + category + m_unique + "\",\"Category\":" + category + ",\"Filtering\":\"Bogus=1;\",\"Charts\":\"\",\"Status\":0}"))["ReportTemplateID"];
+                Ok("DELETE", "api/reports?reportId=" + (int)Json(Ok("POST", "api/reports/" + id))["GeneratedReportID"]);
+                Ok("DELETE", "api/reports/" + id);
+            }
             Assert.DoesNotContain(Json(Ok("GET", "api/reports")), t => ((string)t["Name"]).EndsWith(m_unique));
             var unknown = Send("DELETE", "api/reports?reportId=999999");
             Assert.Equal(HttpStatusCode.InternalServerError, unknown.Item1);
