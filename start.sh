@@ -2,13 +2,13 @@
 # Starts the program on this machine and prints its address:
 #   nginx (HTTPS on 127.0.0.1:$OBNOLIX_PORT, default 8443, self-signed certificate made on first run;
 #   plain HTTP on $OBNOLIX_HTTP_PORT, default 8080, where the RequireHttps actions refuse)
-#   in front of fastcgi-mono-server4, which runs the web application of 004_ObnoLixControllers.
+#   in front of fastcgi-mono-server4, which runs the web application of ObnoLix.
 # Build first (dotnet build BackEnd.slnx). Stop with ./stop.sh. Run files, logs and the
 # certificate are kept in $OBNOLIX_RUN (default .run/ beside this script).
 set -e
 
 ROOT=$(cd "$(dirname "$0")" && pwd)
-WEB="$ROOT/004_ObnoLixControllers"
+WEB="$ROOT/ObnoLix"
 RUN="${OBNOLIX_RUN:-$ROOT/.run}"
 PORT="${OBNOLIX_PORT:-8443}"
 HTTP_PORT="${OBNOLIX_HTTP_PORT:-8080}"

@@ -1,7 +1,7 @@
 // Stand-in for the dashboard server of the original installation (DashboardServer.Web, not to be
 // had). It hosts the dashboard service the server's DashboardServiceClient calls, on
 // http://127.0.0.1:<port>/<virtual path>/DashboardService.svc, over the binding of the client
-// endpoint 'CustomBinding_DashboardService' (004_ObnoLixControllers/ServiceModel.config). What it
+// endpoint 'CustomBinding_DashboardService' (ObnoLix/ServiceModel.config). What it
 // receives is appended to JSON-lines files in the data folder, and the graphs it hands out are read
 // from configuration.json there (DashboardService.cs).
 // Usage: mono DashboardServer.exe <port> <data folder> [<virtual path>, default DashboardServer]

@@ -1,7 +1,7 @@
 // Stand-in for the site licence server of the original installation (SiteLicenseServer, not to be
 // had). It hosts the licence service the server's LicenseServiceClient calls, on
 // http://127.0.0.1:<port>/SiteLicenseServer/LicenseService.svc, over the binding of the client
-// endpoint 'CustomBinding_LicenseService' (004_ObnoLixControllers/ServiceModel.config). It holds no
+// endpoint 'CustomBinding_LicenseService' (ObnoLix/ServiceModel.config). It holds no
 // licence: every request is refused (LicenseService.cs); each one is written to the console.
 // Usage: mono LicenseServer.exe <port>
 using System;

@@ -25,7 +25,7 @@ namespace BackEnd.Tests
             string root = AppDomain.CurrentDomain.BaseDirectory;
             while (!File.Exists(Path.Combine(root, "start.sh")))
                 root = Path.GetDirectoryName(root.TrimEnd('/'));
-            m_web = Path.Combine(root, "004_ObnoLixControllers");
+            m_web = Path.Combine(root, "ObnoLix");
         }
 
         [Fact]

@@ -268,7 +268,7 @@ namespace BackEnd.Tests
         public void J14MapTilesAreServedFromTheTileFolder()
         {
             int x = 100000 + Math.Abs(m_unique.GetHashCode() % 100000);
-            string tile = Path.Combine(Root(), "004_ObnoLixControllers", "Maps", "Tiles", "os_" + x + "_7_12.png");
+            string tile = Path.Combine(Root(), "ObnoLix", "Maps", "Tiles", "os_" + x + "_7_12.png");
             byte[] bytes = Encoding.ASCII.GetBytes("\u0089PNG tile " + m_unique);
             File.WriteAllBytes(tile, bytes);
             try
@@ -389,7 +389,7 @@ namespace BackEnd.Tests
                 Ok("POST", "api/users", "{\"user\":{\"FirstName\":\"Mail\",\"LastName\":\"Reader\",\"Login\":\"m" + m_unique + "\",\"Email\":\"m" + m_unique + "@example.org\",\"SendEmail\":true,\"ShowAlarm\":true,\"Active\":true,\"PermGroup\":{\"GrpID\":1}},\"password\":\"Pass19!x\",\"filter\":{\"TrapTypes\":[\"Discovery\",\"Licensing\",\"General\"]}}");
 
                 // Two switches named alike raise a discovery alarm, sent as a trap to the client.
-                string traps = Path.Combine(Root(), "004_ObnoLixControllers", "Logs", "traps.log");
+                string traps = Path.Combine(Root(), "ObnoLix", "Logs", "traps.log");
                 string trapText = WaitFor(() =>
                 {
                     Ok("PUT", "api/discovery");

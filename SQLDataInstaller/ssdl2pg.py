@@ -2,7 +2,7 @@
 """Turns the SQL Server SSDL of the EF model into the PostgreSQL SchemaCreate.sql (tables, keys,
 identity columns, foreign keys) and prints the store functions with their parameters, to check
 them against SPCreate.sql and FuncCreate.sql.
-Usage: python3 ssdl2pg.py ../005_ServerLogic/src/Models/DatabaseModel.ssdl Resources/SchemaCreate.sql"""
+Usage: python3 ssdl2pg.py ../ServerLogic/src/Models/DatabaseModel.ssdl Resources/SchemaCreate.sql"""
 import sys, xml.etree.ElementTree as ET
 
 ssdl, out = sys.argv[1], sys.argv[2]
@@ -59,9 +59,9 @@ for s in t(container, 'EntitySet'):
 types = {e.get('Name'): e for e in t(root, 'EntityType')}
 byType = {v[2]: v for v in sets.values()}
 
-lines = ['-- The tables of the model (005_ServerLogic/src/Models/DatabaseModel.ssdl) in schema dbo, named as the',
+lines = ['-- The tables of the model (ServerLogic/src/Models/DatabaseModel.ssdl) in schema dbo, named as the',
          '-- model spells them, with their keys, identity columns and foreign keys. Made from the SSDL by',
-         '-- 003_SQLDataInstaller/ssdl2pg.py (python3 ssdl2pg.py <ssdl> Resources/SchemaCreate.sql); run it again when',
+         '-- SQLDataInstaller/ssdl2pg.py (python3 ssdl2pg.py <ssdl> Resources/SchemaCreate.sql); run it again when',
          '-- the model changes. Runs again on an existing database: what exists is kept.',
          'create extension if not exists citext;', 'create schema if not exists dbo;', '']
 for name, (schema, table, et) in sets.items():

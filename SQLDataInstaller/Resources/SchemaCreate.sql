@@ -1,6 +1,6 @@
--- The tables of the model (005_ServerLogic/src/Models/DatabaseModel.ssdl) in schema dbo, named as the
+-- The tables of the model (ServerLogic/src/Models/DatabaseModel.ssdl) in schema dbo, named as the
 -- model spells them, with their keys, identity columns and foreign keys. Made from the SSDL by
--- 003_SQLDataInstaller/ssdl2pg.py (python3 ssdl2pg.py <ssdl> Resources/SchemaCreate.sql); run it again when
+-- SQLDataInstaller/ssdl2pg.py (python3 ssdl2pg.py <ssdl> Resources/SchemaCreate.sql); run it again when
 -- the model changes. Runs again on an existing database: what exists is kept.
 create extension if not exists citext;
 create schema if not exists dbo;

@@ -1,1 +1,0 @@
-<%@ WebService Language="C#" CodeBehind="../002_part/src/ScannerService.asmx.cs" Class="ScannerService" %>

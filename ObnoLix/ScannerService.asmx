@@ -1,0 +1,1 @@
+<%@ WebService Language="C#" CodeBehind="src/ScannerService.asmx.cs" Class="ScannerService" %>
