@@ -9,17 +9,17 @@ using Xunit;
 namespace BackEnd.Tests
 {
     /// <summary>
-    /// The jobs of issue 16 through the started program: site licence, SNMP agent, directory sync,
+    /// The server's services through the started program: site licence, SNMP agent, directory sync,
     /// databases, backup, e-mail and trap recipients.
     /// </summary>
     [Collection("Started program")]
-    public class Jobs16JobTests
+    public class ServerServicesJobTests
     {
         private static readonly int Offset = int.Parse(Environment.GetEnvironmentVariable("OBNOLIX_TEST_PORT_OFFSET") ?? "0");
         private readonly StartedProgram m_program;
         private readonly string m_web;
 
-        public Jobs16JobTests(StartedProgram program)
+        public ServerServicesJobTests(StartedProgram program)
         {
             m_program = program;
             string root = AppDomain.CurrentDomain.BaseDirectory;

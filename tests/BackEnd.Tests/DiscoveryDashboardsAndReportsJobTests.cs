@@ -17,13 +17,13 @@ namespace BackEnd.Tests
     /// dashboards, map tiles, reports and the scheduled work, through the started program's API.
     /// </summary>
     [Collection("Started program")]
-    public class Jobs19JobTests
+    public class DiscoveryDashboardsAndReportsJobTests
     {
         private readonly StartedProgram m_program;
         private readonly CookieContainer m_session = new CookieContainer();
         private readonly string m_unique = Guid.NewGuid().ToString("N").Substring(0, 6);
 
-        public Jobs19JobTests(StartedProgram program)
+        public DiscoveryDashboardsAndReportsJobTests(StartedProgram program)
         {
             m_program = program;
             Assert.Equal("true", m_program.Send("POST", m_program.Https("api/Authentication/login?loginName=admin&password=admin"), m_session).Item2);

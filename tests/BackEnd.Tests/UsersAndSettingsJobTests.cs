@@ -13,11 +13,11 @@ namespace BackEnd.Tests
     /// them: JSON bodies and the session cookie after sign-in.
     /// </summary>
     [Collection("Started program")]
-    public class Jobs15JobTests
+    public class UsersAndSettingsJobTests
     {
         private readonly StartedProgram m_program;
 
-        public Jobs15JobTests(StartedProgram program)
+        public UsersAndSettingsJobTests(StartedProgram program)
         {
             m_program = program;
         }

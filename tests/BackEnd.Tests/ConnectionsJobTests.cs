@@ -17,12 +17,12 @@ namespace BackEnd.Tests
     /// the licence server). The site here is a floor with outlets and the devices plugged into them.
     /// </summary>
     [Collection("Started program")]
-    public class Jobs17bJobTests
+    public class ConnectionsJobTests
     {
         private readonly StartedProgram m_program;
         private readonly CookieContainer m_session = new CookieContainer();
 
-        public Jobs17bJobTests(StartedProgram program)
+        public ConnectionsJobTests(StartedProgram program)
         {
             m_program = program;
             Assert.Equal("true", m_program.Send("POST", m_program.Https("api/Authentication/login?loginName=admin&password=admin"), m_session).Item2);

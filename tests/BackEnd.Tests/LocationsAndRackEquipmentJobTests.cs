@@ -13,7 +13,7 @@ namespace BackEnd.Tests
     /// through the started program as the web client uses them.
     /// </summary>
     [Collection("Started program")]
-    public class Jobs17JobTests
+    public class LocationsAndRackEquipmentJobTests
     {
         // Two small PNG images, 5x3 and 4x2 pixels.
         private const string Png5x3 = "iVBORw0KGgoAAAANSUhEUgAAAAUAAAADCAIAAADUVFKvAAAALElEQVR4nA3HMQEAMAzDMMMpiIAonJyGUqibPgEOLhYPIU7c2Hj5r1O3tl59Qr8PtaAOQJcAAAAASUVORK5CYII=";
@@ -23,7 +23,7 @@ namespace BackEnd.Tests
         private readonly CookieContainer m_session = new CookieContainer();
         private readonly string m_unique = Guid.NewGuid().ToString("N").Substring(0, 8);
 
-        public Jobs17JobTests(StartedProgram program)
+        public LocationsAndRackEquipmentJobTests(StartedProgram program)
         {
             m_program = program;
             Assert.Equal("true", m_program.Send("POST", m_program.Https("api/Authentication/login?loginName=admin&password=admin"), m_session).Item2);

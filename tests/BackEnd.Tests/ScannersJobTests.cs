@@ -16,7 +16,7 @@ namespace BackEnd.Tests
     /// the service answers every scanner as unknown (-1 or null).
     /// </summary>
     [Collection("Started program")]
-    public class Jobs18JobTests
+    public class ScannersJobTests
     {
         private static readonly XNamespace Soap = "http://schemas.xmlsoap.org/soap/envelope/";
         private static readonly XNamespace Xsi = "http://www.w3.org/2001/XMLSchema-instance";
@@ -24,7 +24,7 @@ namespace BackEnd.Tests
         private static readonly Random s_random = new Random();
         private readonly StartedProgram m_program;
 
-        public Jobs18JobTests(StartedProgram program)
+        public ScannersJobTests(StartedProgram program)
         {
             m_program = program;
         }
