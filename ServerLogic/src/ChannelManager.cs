@@ -250,7 +250,7 @@ namespace ServerLogic
                 // Every CopperPort in the channel is treated as a scanner-monitored port.
                 var smartPorts = channelData.OrderedPorts.OfType<CopperPort>().ToList();
                 var patchCord = channelData.Connections.OfType<PatchCord>().FirstOrDefault();
-                bool oneOfSmartPortMissing = false;
+                bool anySmartPortReported = false;
 
                 foreach (var smartPort in smartPorts)
                 {
@@ -265,14 +265,14 @@ namespace ServerLogic
                     // Any reported status other than Undefined means the scanner has an opinion
                     // about the channel.
                     if (smartPort.ScannerStatus != null && smartPort.ScannerStatus != (int)OutletStatus.Undefined)  
-                        oneOfSmartPortMissing = true;
+                        anySmartPortReported = true;
                 }
 
                 // If no smart port reported a usable status, the user-recorded server status
                 // stands alone.
-                if (!oneOfSmartPortMissing)
+                if (!anySmartPortReported)
                     channel.ChannelState = channelData.ServerStatus;
-                channel.OnlineChannel = oneOfSmartPortMissing;
+                channel.OnlineChannel = anySmartPortReported;
 
                 // Each smart port runs its own handler, in the order the ports appear in the
                 // channel. A later handler sees the errors and states set by an earlier one.
@@ -298,7 +298,7 @@ namespace ServerLogic
 
                 // The flag passed here is true when at least one smart port reported a status.
                 // AddPortsAlerts only uses it for full channels.
-                AddPortsAlerts(channel, oneOfSmartPortMissing);
+                AddPortsAlerts(channel, anySmartPortReported);
             }
             catch (Exception)
             {

@@ -315,8 +315,8 @@ namespace ServerLogic
         /// </summary>
         public void UpdateServerMemory()
         {
-            DataInstaller p_dataInst = new DataInstaller();
-            p_dataInst.ExecuteSql(DbName,"EXEC sp_configure 'max server memory', 600; RECONFIGURE;");
+            DataInstaller installer = new DataInstaller();
+            installer.ExecuteSql(DbName,"EXEC sp_configure 'max server memory', 600; RECONFIGURE;");
             
         }
 

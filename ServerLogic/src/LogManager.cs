@@ -103,13 +103,13 @@ namespace ServerLogic
         /// </summary>
         private static void AddLogToDb(LogEntry le)
         {
-            SqlConnection cNorthwind = new SqlConnection(
+            SqlConnection connection = new SqlConnection(
                 "Data Source=.\\SQLEXPRESS;" +
                 "Initial Catalog=" + ConfigurationManager.Instance.DbName + ";Integrated Security=True");
 
             try
             {
-                SqlCommand cmd = new SqlCommand("WriteLog", cNorthwind);
+                SqlCommand cmd = new SqlCommand("WriteLog", connection);
                 cmd.CommandType = CommandType.StoredProcedure;
                 // An EventId of 0 means no user, so @eventID is left without a value.
                 if (le.EventId == 0)
@@ -138,7 +138,7 @@ namespace ServerLogic
                 p.Direction = ParameterDirection.Output;
                 cmd.Parameters.Add(p);
 
-                cNorthwind.Open();
+                connection.Open();
                 cmd.ExecuteNonQuery();
             }
             catch (Exception ex)
@@ -149,7 +149,7 @@ namespace ServerLogic
             {
                 // Close runs even when Open or the command throws, and closing a connection that
                 // never opened does nothing.
-                cNorthwind.Close();
+                connection.Close();
             }
         }
 

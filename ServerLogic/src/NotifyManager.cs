@@ -892,9 +892,9 @@ namespace ServerLogic
 
         public void RaiseScannerAlarm(int scannerId, ScannerState state)
         {
-            using (WebEntityWrapper wventity = new WebEntityWrapper())
+            using (WebEntityWrapper wrapper = new WebEntityWrapper())
             {
-                WebEntities context = wventity.Context;
+                WebEntities context = wrapper.Context;
                 Alarm alarm = new Alarm();
                 alarm.Scanner = context.RackEquipment.OfType<Scanner>().FirstOrDefault(s => s.EquipID == scannerId);
                 alarm.CategoryID = (int)AlarmsCategory.Scanner;
@@ -934,9 +934,9 @@ namespace ServerLogic
 
         public void RaiseScannerConflictAlarm(int scannerEquipId)
         {
-            using (WebEntityWrapper wventity = new WebEntityWrapper())
+            using (WebEntityWrapper wrapper = new WebEntityWrapper())
             {
-                WebEntities context = wventity.Context;
+                WebEntities context = wrapper.Context;
                 DateTime recentTime = DateTime.Now.AddHours(-1);
 
                 Scanner scanner = context.RackEquipment.OfType<Scanner>().FirstOrDefault(s => s.EquipID == scannerEquipId);
@@ -989,9 +989,9 @@ namespace ServerLogic
 
         public void RaiseScannerOperationFailed(int scannerEquipId, string value)
         {
-            using (WebEntityWrapper wventity = new WebEntityWrapper())
+            using (WebEntityWrapper wrapper = new WebEntityWrapper())
             {
-                WebEntities context = wventity.Context;
+                WebEntities context = wrapper.Context;
                 Alarm alarm = new Alarm();
                 alarm.Scanner = context.RackEquipment.OfType<Scanner>().FirstOrDefault(s => s.EquipID == scannerEquipId);
                 alarm.Details = value;
@@ -1015,9 +1015,9 @@ namespace ServerLogic
 
         public void RaiseDiscoveryAlarm(Switch sw, bool isIpChanged)
         {
-            using (WebEntityWrapper wventity = new WebEntityWrapper())
+            using (WebEntityWrapper wrapper = new WebEntityWrapper())
             {
-                WebEntities context = wventity.Context;
+                WebEntities context = wrapper.Context;
                 Alarm alarm = new Alarm();
                 alarm.RackEquipment = sw;
                 alarm.CategoryID = (int)AlarmsCategory.Discovery;
@@ -1040,9 +1040,9 @@ namespace ServerLogic
 
         public void RaiseDiscoveryAlarm(Port lastChannelPort, ITerminalEquip termEquip, MacIp macip, string alarmType)
         {
-            using (WebEntityWrapper wventity = new WebEntityWrapper())
+            using (WebEntityWrapper wrapper = new WebEntityWrapper())
             {
-                WebEntities context = wventity.Context;
+                WebEntities context = wrapper.Context;
                 if (lastChannelPort == null || macip == null)
                 {
                     return;
@@ -1077,9 +1077,9 @@ namespace ServerLogic
 
         public void RaiseDiscoverySwitchAlarm(string value, Switch sw)
         {
-            using (WebEntityWrapper wventity = new WebEntityWrapper())
+            using (WebEntityWrapper wrapper = new WebEntityWrapper())
             {
-                WebEntities context = wventity.Context;
+                WebEntities context = wrapper.Context;
                 Alarm alarm = new Alarm();
                 alarm.CategoryID = (int)AlarmsCategory.Discovery;
                 alarm.Message = value;
@@ -1090,9 +1090,9 @@ namespace ServerLogic
 
         public void RaiseLicensingAlarm(string value)
         {
-            using (WebEntityWrapper wventity = new WebEntityWrapper())
+            using (WebEntityWrapper wrapper = new WebEntityWrapper())
             {
-                WebEntities context = wventity.Context;
+                WebEntities context = wrapper.Context;
 
                 // Looks for an alarm with the same message raised on today's date. If one exists,
                 // its timestamp is moved to now, the change is announced again and a trap is
@@ -1122,9 +1122,9 @@ namespace ServerLogic
 
         public void RaiseLicensingAlarm(LicenseResponseResult result)
         {
-            using (WebEntityWrapper wventity = new WebEntityWrapper())
+            using (WebEntityWrapper wrapper = new WebEntityWrapper())
             {
-                WebEntities context = wventity.Context;
+                WebEntities context = wrapper.Context;
 
                 switch (result)
                 {
@@ -1165,9 +1165,9 @@ namespace ServerLogic
 
         public void RaiseGeneralAlarm(string value, DateTime date, string details = null, string userLogin = null)
         {
-            using (WebEntityWrapper wventity = new WebEntityWrapper())
+            using (WebEntityWrapper wrapper = new WebEntityWrapper())
             {
-                WebEntities context = wventity.Context;
+                WebEntities context = wrapper.Context;
                 Alarm alarm = new Alarm();
                 alarm.CategoryID = (int)AlarmsCategory.General;
                 alarm.Message = value;
@@ -1207,9 +1207,9 @@ namespace ServerLogic
 
         public void RaiseADAlarm(string value, string details = null)
         {
-            using (WebEntityWrapper wventity = new WebEntityWrapper())
+            using (WebEntityWrapper wrapper = new WebEntityWrapper())
             {
-                WebEntities context = wventity.Context;
+                WebEntities context = wrapper.Context;
                 Alarm alarm = new Alarm();
                 alarm.CategoryID = (int)AlarmsCategory.ActiveDirectory;
                 alarm.Message = value;
@@ -1222,9 +1222,9 @@ namespace ServerLogic
 
         public static Alarm UpdateAlarm(Alarm alarm, int assignedUserId)
         {
-            using (WebEntityWrapper wventity = new WebEntityWrapper())
+            using (WebEntityWrapper wrapper = new WebEntityWrapper())
             {
-                WebEntities context = wventity.Context;
+                WebEntities context = wrapper.Context;
 
                 // This check runs only after the context has been opened. If the alarm id or user
                 // id is not found, dbAlarm or dbUser is null. A missing alarm throws at the next
@@ -1271,9 +1271,9 @@ namespace ServerLogic
 
         public static AlarmsData GetAlarms(int startId, int count)
         {
-            using (WebEntityWrapper wventity = new WebEntityWrapper())
+            using (WebEntityWrapper wrapper = new WebEntityWrapper())
             {
-                WebEntities context = wventity.Context;
+                WebEntities context = wrapper.Context;
                 List<Alarm> alarms = new List<Alarm>();
                 // A startId of 0 means the first page. Otherwise the next page holds the alarms
                 // with ids below startId, newest first. The page size is read from config on every
@@ -1665,9 +1665,9 @@ namespace ServerLogic
 
         public static void DeleteAlarms(int scannerId)
         {
-            using (WebEntityWrapper wventity = new WebEntityWrapper())
+            using (WebEntityWrapper wrapper = new WebEntityWrapper())
             {
-                WebEntities context = wventity.Context;
+                WebEntities context = wrapper.Context;
                 // Deleting by scanner goes through a stored procedure and can run long, so the
                 // command timeout is raised to 180 seconds.
                 context.CommandTimeout = 180;
@@ -1677,9 +1677,9 @@ namespace ServerLogic
 
         public static void DeleteLocationAlarms(int[] locationsId)
         {
-            using (WebEntityWrapper wventity = new WebEntityWrapper())
+            using (WebEntityWrapper wrapper = new WebEntityWrapper())
             {
-                WebEntities context = wventity.Context;
+                WebEntities context = wrapper.Context;
                 // The deletion is recorded only through ChangeMonitor, one Delete entry per alarm,
                 // all saved together.
                 foreach (Alarm alarm in context.Alarms.Where(WebEntities.BuildContainsExpression<Alarm, int>(a => a.Location.LocationID, locationsId)))
@@ -1693,12 +1693,12 @@ namespace ServerLogic
 
         public static void DeleteAllAlarms()
         {
-            using (WebEntityWrapper wventity = new WebEntityWrapper())
+            using (WebEntityWrapper wrapper = new WebEntityWrapper())
             {
-                WebEntities context = wventity.Context;
+                WebEntities context = wrapper.Context;
                 // The first alarm is read before the table is cleared, only so that DeleteAll can
                 // be recorded against an entity. It is null when the table is already empty.
-                Alarm alarm = wventity.Context.Alarms.FirstOrDefault();
+                Alarm alarm = wrapper.Context.Alarms.FirstOrDefault();
                 ConfigurationManager.Instance.DeleteAllFromTable("Alarm");
                 ChangeMonitor.Instance.SetChange(context, alarm, ChangeStatus.DeleteAll);
                 context.SaveChanges();
@@ -1707,9 +1707,9 @@ namespace ServerLogic
 
         public static void DeleteAlarm(int alarmId)
         {
-            using (WebEntityWrapper wventity = new WebEntityWrapper())
+            using (WebEntityWrapper wrapper = new WebEntityWrapper())
             {
-                WebEntities context = wventity.Context;
+                WebEntities context = wrapper.Context;
                 Alarm alarm = context.Alarms.FirstOrDefault(a => a.AlarmID == alarmId);
                 if (alarm != null)
                 {
@@ -1722,9 +1722,9 @@ namespace ServerLogic
 
         public static void DeleteWoAlarms(List<int> woIds)
         {
-            using (WebEntityWrapper wventity = new WebEntityWrapper())
+            using (WebEntityWrapper wrapper = new WebEntityWrapper())
             {
-                WebEntities context = wventity.Context;
+                WebEntities context = wrapper.Context;
                 foreach (Alarm alarm in context.Alarms.Where(WebEntities.BuildContainsExpression<Alarm, int>(wo => wo.WorkOrder.WoID, woIds)).ToList())
                 {
                     context.DeleteObject(alarm);

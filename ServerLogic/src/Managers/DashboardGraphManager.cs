@@ -516,9 +516,9 @@ namespace ServerLogic.Managers
             using (WebEntityWrapper wrapper = new WebEntityWrapper())
             {
                 WebEntities context = wrapper.Context;
-                var clients = context.DashboardTemplates.Include("GraphConfigurationTemplates").Include("LocationDashboardTemplates");
+                var templates = context.DashboardTemplates.Include("GraphConfigurationTemplates").Include("LocationDashboardTemplates");
 
-                return clients.ToList();
+                return templates.ToList();
             }
         }
 

@@ -443,9 +443,9 @@ namespace ServerLogic.Models
             // The query is deferred. It runs once for ToDictionary and again for the foreach
             // below, and both runs resolve to the same tracked instances.
             IQueryable<Location> locations = Locations.Include("Address").Include("Ports").Where(BuildContainsExpression<Location, int>(loc => loc.LocationID, locationIds));
-            Dictionary<int, Location> loccList = locations.ToDictionary<Location, int>(l => l.LocationID);
+            Dictionary<int, Location> locationsById = locations.ToDictionary<Location, int>(l => l.LocationID);
             // The location manager is updated before the port states are refreshed below.
-            LocationManager.Instance.ReplaceLocationClasses(this, loccList, true);
+            LocationManager.Instance.ReplaceLocationClasses(this, locationsById, true);
             foreach (Location loc in locations)
             {
                 

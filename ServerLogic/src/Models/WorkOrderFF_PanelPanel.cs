@@ -264,15 +264,15 @@ namespace ServerLogic.Models
                 // either LED command succeeds.
                 if (this.GetPPPort() != null && (this.GetPPPort() is ContactPanelPort))
                 {
-                    ContactPanelPort pmteport = (this.GetPPPort() as ContactPanelPort);
-                    WebEntities.LoadReference(pmteport.RackEquipmentReference);
-                    if (pmteport.SendLedCommand(true, true)) this.StatusInScanner = (int)WoInScanner.InScanner;
+                    ContactPanelPort ppContactPort = (this.GetPPPort() as ContactPanelPort);
+                    WebEntities.LoadReference(ppContactPort.RackEquipmentReference);
+                    if (ppContactPort.SendLedCommand(true, true)) this.StatusInScanner = (int)WoInScanner.InScanner;
                 }
                 if (this.GetCCPort() != null && (this.GetCCPort() is ContactPanelPort))
                 {
-                    ContactPanelPort pmtept = (this.GetCCPort() as ContactPanelPort);
-                    WebEntities.LoadReference(pmtept.RackEquipmentReference);
-                    if (pmtept.SendLedCommand(true, true)) this.StatusInScanner = (int)WoInScanner.InScanner;
+                    ContactPanelPort ccContactPort = (this.GetCCPort() as ContactPanelPort);
+                    WebEntities.LoadReference(ccContactPort.RackEquipmentReference);
+                    if (ccContactPort.SendLedCommand(true, true)) this.StatusInScanner = (int)WoInScanner.InScanner;
                 }
             }
         }

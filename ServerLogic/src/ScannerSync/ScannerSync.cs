@@ -510,13 +510,13 @@ namespace ServerLogic.ScannerSync
                     }
 
                     //filling workorder's info
-                    var wo_Od_sportPanel = db.WorkOrders.OfType<ScannerPortPanelWorkOrder>()
+                    var pendingScannerPortWorkOrders = db.WorkOrders.OfType<ScannerPortPanelWorkOrder>()
                                                         .Include("ScannerPort")
                                                         .Where(wo => (wo.Scanner.EquipID == scannerID) && (wo.Status == (int)WoStatus.Current) && (wo.StatusInScanner == 1));
 
                     // Only the first pending scanner-port work order is sent; the loop stops after
                     // one row.
-                    foreach (ScannerPortPanelWorkOrder o in wo_Od_sportPanel)
+                    foreach (ScannerPortPanelWorkOrder o in pendingScannerPortWorkOrders)
                     {
                         DataRow row = scannerPortScan.NewRow();
                         row[0] = o.ScannerPort.Type;
