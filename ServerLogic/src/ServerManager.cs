@@ -85,7 +85,7 @@ namespace ServerLogic
                 }
 
                 // The ports are read into a list here, before they are detached and deleted.
-                List<Port> tmp = serverToDelete.Ports.CreateSourceQuery().ToList();
+                serverToDelete.Ports.CreateSourceQuery().ToList();
 
                 var rackEquipment = context.RackEquipment.FirstOrDefault(eq => eq.EquipID == serverId);
                 var workOrders = WorkOrdersManager.Instance.DeleteWorkOrdersByRackEquipment(rackEquipment, context);

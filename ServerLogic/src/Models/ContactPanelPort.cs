@@ -179,7 +179,7 @@ namespace ServerLogic.Models
 
                 var contactPanel = (result == null) ? null : result.GetContactPanel();
                 if (contactPanel != null) {
-                    var tmp = contactPanel.ScannerPortReference.CreateSourceQuery().ToList();
+                    contactPanel.ScannerPortReference.CreateSourceQuery().ToList();
                 }
                 return result;
             }
@@ -264,7 +264,7 @@ namespace ServerLogic.Models
                     sPort.LoadParent();
                     if (sPort.GetSmartPanel() != null)
                     {
-                        var tmp = sPort.GetSmartPanel().ScannerPortReference.CreateSourceQuery().Include("Scanner").ToList();
+                        sPort.GetSmartPanel().ScannerPortReference.CreateSourceQuery().Include("Scanner").ToList();
                     }
 
                     if (sPort.GetSmartPanel() != null && sPort.GetSmartPanel().ScannerPort != null)

@@ -171,7 +171,7 @@ namespace ServerLogic.Models
                     // Get source smart panel port if all done at once - parent loaded with panel
                     sPort.LoadParent();
                     if (sPort.GetSmartPanel() != null) {
-                        var tmp = sPort.GetSmartPanel().ScannerPortReference.CreateSourceQuery().Include("Scanner").ToList();
+                        sPort.GetSmartPanel().ScannerPortReference.CreateSourceQuery().Include("Scanner").ToList();
                     }
 
                     if (sPort.GetSmartPanel() != null && sPort.GetSmartPanel().ScannerPort != null) {

@@ -954,7 +954,7 @@ namespace ServerLogic.Models
             if (panelPort is ContactPanelPort || panelPort is SmartPanelPort)
             {
                 // ToList runs the include query so the ScannerPort reference is loaded.
-                var temp = panelPort.RackEquipmentReference.CreateSourceQuery().OfType<BasePanel>().Include(@"ScannerPort").ToList();
+                panelPort.RackEquipmentReference.CreateSourceQuery().OfType<BasePanel>().Include(@"ScannerPort").ToList();
             }
         }
 

@@ -611,7 +611,7 @@ namespace ServerLogic.Models
             }
             // Loads the scanner port together with its scanner so ledScanner.Scanner below is
             // populated.
-            IEnumerable<ScannerPort> c1 = GetSmartPanel().ScannerPortReference.CreateSourceQuery().Include("Scanner").ToList();
+            GetSmartPanel().ScannerPortReference.CreateSourceQuery().Include("Scanner").ToList();
 
             ScannerPort ledScanner = GetSmartPanel().ScannerPort;
             // At most one LED per panel may be on; turning one on is refused while any port
@@ -642,12 +642,12 @@ namespace ServerLogic.Models
             {
                 // These source queries only bring related entities into the context so the
                 // navigation properties read next are populated.
-                IEnumerable<RackEquipment> c1 = this.RackEquipmentReference.CreateSourceQuery().ToList();
+                this.RackEquipmentReference.CreateSourceQuery().ToList();
             }
 
             if (GetSmartPanel() != null && GetSmartPanel().ScannerPort == null)
             {
-                IEnumerable<ScannerPort> c2 = GetSmartPanel().ScannerPortReference.CreateSourceQuery().Include("Scanner").ToList();
+                GetSmartPanel().ScannerPortReference.CreateSourceQuery().Include("Scanner").ToList();
             }
 
             ScannerPort portUseScanner = GetSmartPanel().ScannerPort;
@@ -659,7 +659,7 @@ namespace ServerLogic.Models
 
                 if (portUseScanner.Scanner == null)
                 {
-                    IEnumerable<Scanner> c3 = portUseScanner.ScannerReference.CreateSourceQuery().ToList();
+                    portUseScanner.ScannerReference.CreateSourceQuery().ToList();
                 }
 
                 ScannerManager.Instance.AddCommand(newCommand, portUseScanner.Scanner.EquipID);
@@ -763,7 +763,7 @@ namespace ServerLogic.Models
                 // leaves scanner null; true loads the scanner port and its scanner and returns it.
                 if(isGetScanner)
                 {
-                    var c2 = GetSmartPanel().ScannerPortReference.CreateSourceQuery().Include("Scanner").ToList();
+                    GetSmartPanel().ScannerPortReference.CreateSourceQuery().Include("Scanner").ToList();
                     if (GetSmartPanel().ScannerPort == null)
                     {
                         return false;
