@@ -330,10 +330,7 @@ public class ScannerService : WebService
 				// The pending set-state command is dropped before the configuration is rebuilt for
 				// the scanner.
 				s.RemoveSetScannerStateCommand();
-				// The cast assumes every Scanner is a RackEquipment; otherwise an
-				// InvalidCastException is logged and null returned.
-				DataSet dsConfig = ServerLogic.ScannerSync.ScannerSync.GenerateDataSet(((RackEquipment)s).EquipID);
-				return dsConfig;
+				return ServerLogic.ScannerSync.ScannerSync.GenerateDataSet(s.EquipID);
 			}
 		
 		}

@@ -206,14 +206,14 @@ namespace ServerLogic.Models
             
             if (floor.X != null)
             {
-                pictureWidth = Width.GetValueOrDefault() / (double)floor.X.Value;
+                pictureWidth = Width.GetValueOrDefault() / floor.X.Value;
                 // When only X is known, the width ratio is used for both axes.
-                pictureHeight = floor.Y != null ? Height.GetValueOrDefault() / (double)floor.Y.Value : pictureWidth;
+                pictureHeight = floor.Y != null ? Height.GetValueOrDefault() / floor.Y.Value : pictureWidth;
 
             }
             else if (floor.Y != null)
             {
-                pictureHeight = Height.GetValueOrDefault() / (double)floor.Y.Value;
+                pictureHeight = Height.GetValueOrDefault() / floor.Y.Value;
                 // When only Y is known, the height ratio is used for both axes. If neither is
                 // known, both stay 1 and the result is 1.
                 pictureWidth = pictureHeight;

@@ -606,14 +606,14 @@ namespace ServerLogic.Models
         public string GetScannerPortTrapDetails()
         {
             string scannerPortTrapDetails = "";
-            if (this.BasePanel != null && ((object)this.BasePanel) is SmartPanel)
+            if (this.BasePanel != null && this.BasePanel is SmartPanel)
             {
-                SmartPanel smartPanel = ((object)this.BasePanel) as SmartPanel;
+                SmartPanel smartPanel = this.BasePanel as SmartPanel;
                 scannerPortTrapDetails = String.Format("{0} {1} '{2}'", ((ScannerPortType)Type).GetEnumValueName(), EquipmentType.SmartPanel.GetEnumValueName().ToLower(), smartPanel.EquipName);
             }
-            else if (this.BasePanel != null && ((object)this.BasePanel) is ContactPanel)
+            else if (this.BasePanel != null && this.BasePanel is ContactPanel)
             {
-                ContactPanel contactPanel = ((object)this.BasePanel) as ContactPanel;
+                ContactPanel contactPanel = this.BasePanel as ContactPanel;
                 scannerPortTrapDetails = String.Format("{0} {1} '{2}'", ((ScannerPortType)Type).GetEnumValueName(), EquipmentType.ContactPanel.GetEnumValueName().ToLower(), contactPanel.EquipName);
             }
             else
@@ -669,7 +669,7 @@ namespace ServerLogic.Models
             }
             // The port type and the panel type must be the same enum value before anything else
             // about the panel is checked.
-            if (Type != (int)panel.PanelType)
+            if (Type != panel.PanelType)
             {
                 throw new InvalidOperationException(String.Format(TranslationManager.GetException("Panel_CannotAttachInvalidTypes"), ((ScannerPortType)Type).ToString(), ((ScannerPortType)panel.PanelType).ToString()));
             }

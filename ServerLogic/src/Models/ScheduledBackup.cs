@@ -278,7 +278,7 @@ namespace ServerLogic.Models
                     // Days until the target weekday, counting Sunday as 0. A negative value, or
                     // today with the hour gone, adds Frequency weeks. With target Monday, today
                     // Wednesday and Frequency 1: 1 - 3 + 7 = 5 days.
-                    int remainDays = (int)DayOfWeek.Value - (int)(now.DayOfWeek);
+                    int remainDays = DayOfWeek.Value - (int)(now.DayOfWeek);
                     if (remainDays < 0 ||
                         (remainDays == 0 && now > new DateTime(now.Year, now.Month, now.Day, Hour, 0, 0)))
                     {

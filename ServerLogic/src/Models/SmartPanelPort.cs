@@ -627,7 +627,7 @@ namespace ServerLogic.Models
                 return false;   // Can not send LED command to panel with no attached scanners.
             }
                 
-            var newCommand = new SetPortLedCommand(ledScanner.PortNum, (ScannerPortType)ledScanner.Type, (int)PortNum, isLedOn);
+            var newCommand = new SetPortLedCommand(ledScanner.PortNum, (ScannerPortType)ledScanner.Type, PortNum, isLedOn);
             ScannerManager.Instance.AddCommand(newCommand, ledScanner.Scanner.EquipID);
             return true;
         }

@@ -482,8 +482,8 @@ namespace ServerLogic.ScannerSync
 
                         // Hardware and firmware are written last. All the panel-specific tables
                         // for this port are filled before its scanner_port row is added.
-                        newRow[7] = (int)port.PanelHW.Value;
-                        newRow[8] = (int)port.PanelFW.Value;
+                        newRow[7] = port.PanelHW.Value;
+                        newRow[8] = port.PanelFW.Value;
                         newRow[9] = port.PanelHWType;
                         newRow[10] = port.BoxType;
                         newRow[11] = port.PanelNumOfPort;
