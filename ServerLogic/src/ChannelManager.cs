@@ -580,7 +580,7 @@ namespace ServerLogic
         /// the far end. A port id equal to DefaultEntityId marks a dummy slot that the user never
         /// recorded.
         /// </summary>
-        public static void CalculateB_Sfull_Upartial(ChannelData channelData, Channel channel, CopperPort smartPanel)
+        public static void CalculateB_Sfull_Upartial(ChannelData channelData, Channel channel, CopperPort smartPort)
         {
             var brushP = channel.Ports[0];
             var pPort = channel.Ports[1];
@@ -620,7 +620,7 @@ namespace ServerLogic
             CheckCompatibilityOfDetectedPort(ref fPort);
         }
 
-        public static void CalculateB_Sfull_Ufull(ChannelData channelData, Channel channel, CopperPort smartPanel)
+        public static void CalculateB_Sfull_Ufull(ChannelData channelData, Channel channel, CopperPort smartPort)
         {
             var brushP = channel.Ports[0];
             var pPort = channel.Ports[1];
@@ -630,7 +630,7 @@ namespace ServerLogic
             CheckCompatibilityOfDetectedPort(ref fPort);
         }
 
-        public static void CalculateB_Spartial_Upartial(ChannelData channelData, Channel channel, CopperPort smartPanel)
+        public static void CalculateB_Spartial_Upartial(ChannelData channelData, Channel channel, CopperPort smartPort)
         {
             var brushP = channel.Ports[0];
             var pPort = channel.Ports[1];
@@ -681,7 +681,7 @@ namespace ServerLogic
             }
         }
 
-        public static void CalculateB_Spartial_Ufull(ChannelData channelData, Channel channel, CopperPort smartPanel)
+        public static void CalculateB_Spartial_Ufull(ChannelData channelData, Channel channel, CopperPort smartPort)
         {
 
             var brushP = channel.Ports[0];
@@ -755,7 +755,7 @@ namespace ServerLogic
         /// A real end port recorded by the user but not seen by the scanner is marked missing. The
         /// patch cord decides whether the F-F or the F-B rule is used.
         /// </summary>
-        public static void CalculateB_Sopen_Upartial(ChannelData channelData, Channel channel, CopperPort smartPanel)
+        public static void CalculateB_Sopen_Upartial(ChannelData channelData, Channel channel, CopperPort smartPort)
         {
             var brushP = channel.Ports[0];
             var pPort = channel.Ports[1];
@@ -790,7 +790,7 @@ namespace ServerLogic
 
         }
 
-        public static void CalculateB_Sopen_Ufull(ChannelData channelData, Channel channel, CopperPort smartPanel)
+        public static void CalculateB_Sopen_Ufull(ChannelData channelData, Channel channel, CopperPort smartPort)
         {
             var brushP = channel.Ports[0];
             var pPort = channel.Ports[1];
@@ -816,7 +816,7 @@ namespace ServerLogic
         /// C channels have four slots: the two ends at 0 and 3 and two panel ports at 1 and 2. Each
         /// end pairs with its neighbouring panel port.
         /// </summary>
-        public static void CalculateC_Sopen_Upartial(ChannelData channelData, Channel channel, CopperPort smartPanel)
+        public static void CalculateC_Sopen_Upartial(ChannelData channelData, Channel channel, CopperPort smartPort)
         {
             var brushP11 = channel.Ports[0];
             var pPort12 = channel.Ports[1];
@@ -836,7 +836,7 @@ namespace ServerLogic
                 
         }
 
-        public static void CalculateC_Sopen_Ufull(ChannelData channelData, Channel channel, CopperPort smartPanel)
+        public static void CalculateC_Sopen_Ufull(ChannelData channelData, Channel channel, CopperPort smartPort)
         {
             var brushP11 = channel.Ports[0];
             var pPort12 = channel.Ports[1];
@@ -848,12 +848,12 @@ namespace ServerLogic
             MarkMissingFFConnection(ref pPort22, ref fPort21, ref channel);
         }
 
-        public static void CalculateC_Sopen_Uopen(ChannelData channelData, Channel channel, CopperPort smartPanel)
+        public static void CalculateC_Sopen_Uopen(ChannelData channelData, Channel channel, CopperPort smartPort)
         {
             //do nothing
         }
 
-        public static void CalculateC_Sfull_Upartial(ChannelData channelData, Channel channel, CopperPort smartPanel)
+        public static void CalculateC_Sfull_Upartial(ChannelData channelData, Channel channel, CopperPort smartPort)
         {
             var brushP11 = channel.Ports[0];
             var pPort12 = channel.Ports[1];
@@ -878,7 +878,7 @@ namespace ServerLogic
                 
         }
 
-        public static void CalculateC_Sfull_Ufull(ChannelData channelData, Channel channel, CopperPort smartPanel)
+        public static void CalculateC_Sfull_Ufull(ChannelData channelData, Channel channel, CopperPort smartPort)
         {
             //miss nothing
             var brushP11 = channel.Ports[0];
@@ -890,7 +890,7 @@ namespace ServerLogic
             CheckCompatibilityOfDetectedPort(ref fPort21);
         }
 
-        public static void CalculateC_Sfull_Uopen(ChannelData channelData, Channel channel, CopperPort smartPanel)
+        public static void CalculateC_Sfull_Uopen(ChannelData channelData, Channel channel, CopperPort smartPort)
         {
             //missing all
             var brushP11 = channel.Ports[0];
@@ -902,7 +902,7 @@ namespace ServerLogic
             MarkDetectedFFConnection(ref pPort22, ref fPort21);
         }
 
-        public static void CalculateC_Spartial_Upartial(ChannelData channelData, Channel channel, CopperPort smartPanel)
+        public static void CalculateC_Spartial_Upartial(ChannelData channelData, Channel channel, CopperPort smartPort)
         {
             var brushP11 = channel.Ports[0];
             var pPort12 = channel.Ports[1];
@@ -933,7 +933,7 @@ namespace ServerLogic
             }
         }
 
-        public static void CalculateC_Spartial_Ufull(ChannelData channelData, Channel channel, CopperPort smartPanel)
+        public static void CalculateC_Spartial_Ufull(ChannelData channelData, Channel channel, CopperPort smartPort)
         {
             var brushP11 = channel.Ports[0];
             var pPort12 = channel.Ports[1];
@@ -1024,7 +1024,7 @@ namespace ServerLogic
             }
         }
 
-        public static void CalculateC_Spartial_Uopen(ChannelData channelData, Channel channel, CopperPort smartPanel)
+        public static void CalculateC_Spartial_Uopen(ChannelData channelData, Channel channel, CopperPort smartPort)
         {
             var brushP11 = channel.Ports[0];
             var pPort12 = channel.Ports[1];
@@ -1055,7 +1055,7 @@ namespace ServerLogic
         /// D channels have four slots with a patch cord expected between the panel ports at 1 and
         /// 2. That cord's state chooses the branch.
         /// </summary>
-        public static void CalculateD_Sfull_Upartial(ChannelData channelData, Channel channel, CopperPort smartPanel)
+        public static void CalculateD_Sfull_Upartial(ChannelData channelData, Channel channel, CopperPort smartPort)
         {
 
             var brushP11 = channel.Ports[0];
@@ -1066,7 +1066,7 @@ namespace ServerLogic
 
             var pcToP = channelData.FindPatchcord(pPort12.Port, pPort22.Port);
 
-            if (IgnoreSmartPortScannerStatus(smartPanel, pcToP))
+            if (IgnoreSmartPortScannerStatus(smartPort, pcToP))
                 return;
 
             //Other ports are different devices
@@ -1089,14 +1089,14 @@ namespace ServerLogic
             {
                 // A missing cord can only be explained by a known smart port, so a null smart port
                 // ends the calculation with an exception.
-                if (smartPanel == null)
+                if (smartPort == null)
                 {
                     throw new InvalidOperationException("CHANNEL ERROR");
                 }
 
-                if (pPort12.Port.PortId == smartPanel.PortId)
+                if (pPort12.Port.PortId == smartPort.PortId)
                     pPort12.Error = ErrorCode.EndDeviceWasDetected;
-                else if (pPort22.Port.PortId == smartPanel.PortId)
+                else if (pPort22.Port.PortId == smartPort.PortId)
                     pPort22.Error = ErrorCode.EndDeviceWasDetected;
             }
             else
@@ -1119,7 +1119,7 @@ namespace ServerLogic
             bool Check11 = true, Check21 = true;
             if (pcToP != null && pcToP.Missing)
             {
-                if (smartPanel.PortId == pPort12.Port.PortId)
+                if (smartPort.PortId == pPort12.Port.PortId)
                     Check21 = false;
                 else
                     Check11 = false;
@@ -1135,7 +1135,7 @@ namespace ServerLogic
 
         }
 
-        public static void CalculateD_Sfull_Ufull(ChannelData channelData, Channel channel, CopperPort smartPanel)
+        public static void CalculateD_Sfull_Ufull(ChannelData channelData, Channel channel, CopperPort smartPort)
         {
             var brushP11 = channel.Ports[0];
             //smart port - dont interested about status
@@ -1145,7 +1145,7 @@ namespace ServerLogic
 
             var pcToP = channelData.FindPatchcord(pPort12.Port, pPort22.Port);
 
-            if (IgnoreSmartPortScannerStatus(smartPanel, pcToP))
+            if (IgnoreSmartPortScannerStatus(smartPort, pcToP))
                 return;
             
             // Without a patched or detected cord the user's full record cannot be confirmed, so
@@ -1153,7 +1153,7 @@ namespace ServerLogic
             if (pcToP == null || (!pcToP.Patched && !pcToP.Detected))
             {
                 //not interested - dont know
-                CalculateD_Sfull_Upartial(channelData, channel, smartPanel);
+                CalculateD_Sfull_Upartial(channelData, channel, smartPort);
                 return;
             }
 
@@ -1161,7 +1161,7 @@ namespace ServerLogic
             bool Check11 = true, Check21 = true;
             if (pcToP != null && pcToP.Missing)
             {
-                if (smartPanel.PortId == pPort12.Port.PortId)
+                if (smartPort.PortId == pPort12.Port.PortId)
                     Check21 = false;
                 else
                     Check11 = false;
@@ -1173,7 +1173,7 @@ namespace ServerLogic
                 CheckCompatibilityOfDetectedPort(ref fPort21);
         }
 
-        public static void CalculateD_Spartial_Upartial(ChannelData channelData, Channel channel, CopperPort smartPanel)
+        public static void CalculateD_Spartial_Upartial(ChannelData channelData, Channel channel, CopperPort smartPort)
         {
             var brushP11 = channel.Ports[0];
             // smart port - dont interested about status
@@ -1187,7 +1187,7 @@ namespace ServerLogic
             // scanner status and the panel is Smart, since each port reports for itself.
             if (pcToP != null && (pcToP.Patched || pcToP.Detected))
             {
-                if (smartPanel.GetSmartPanel().PanelType == (int)ScannerPortType.CC 
+                if (smartPort.GetSmartPanel().PanelType == (int)ScannerPortType.CC 
                     && ((pPort12.Port as CopperPort).ScannerStatus != null) 
                     && ((pPort22.Port as CopperPort).ScannerStatus != null))
                         return;
@@ -1197,7 +1197,7 @@ namespace ServerLogic
             bool Check11 = true, Check21 = true;
             if (pcToP != null && pcToP.Missing)
             {
-                if (smartPanel.PortId == pPort12.Port.PortId)
+                if (smartPort.PortId == pPort12.Port.PortId)
                     Check21 = false;
                 else
                     Check11 = false;
@@ -1209,7 +1209,7 @@ namespace ServerLogic
                 CheckCompatibilityOfDetectedPort(ref fPort21);
         }
 
-        public static void CalculateD_Spartial_Ufull(ChannelData channelData, Channel channel, CopperPort smartPanel)
+        public static void CalculateD_Spartial_Ufull(ChannelData channelData, Channel channel, CopperPort smartPort)
         {
             var brushP11 = channel.Ports[0];
             // smart port - dont interested about status
@@ -1219,13 +1219,13 @@ namespace ServerLogic
 
             var pcToP = channelData.FindPatchcord(pPort12.Port, pPort22.Port);
 
-            if (IgnoreSmartPortScannerStatus(smartPanel, pcToP))
+            if (IgnoreSmartPortScannerStatus(smartPort, pcToP))
                 return;
 
             if (pcToP == null || (!pcToP.Patched && !pcToP.Detected))
             {
                 //not interested - dont know
-                CalculateD_Spartial_Upartial(channelData, channel, smartPanel);
+                CalculateD_Spartial_Upartial(channelData, channel, smartPort);
                 return;
             }
 
@@ -1258,7 +1258,7 @@ namespace ServerLogic
             return;
         }
 
-        public static void CalculateD_Sopen_Upartial(ChannelData channelData, Channel channel, CopperPort smartPanel)
+        public static void CalculateD_Sopen_Upartial(ChannelData channelData, Channel channel, CopperPort smartPort)
         {
             var brushP11 = channel.Ports[0];
             // smart port - dont interested about status
@@ -1268,7 +1268,7 @@ namespace ServerLogic
 
             var pcToP = channelData.FindPatchcord(pPort12.Port, pPort22.Port);
 
-            if (IgnoreSmartPortScannerStatus(smartPanel, pcToP))
+            if (IgnoreSmartPortScannerStatus(smartPort, pcToP))
                 return;
 
             // ((if port has patchchord and is not missing OR port is missing, and smart panel is port12 - pPort12) AND if port has no error)
@@ -1278,9 +1278,9 @@ namespace ServerLogic
             CopperPort smartPortInMissingPc = null;
             if (pcToP != null && pcToP.Missing)
             {
-                smartPortInMissingPc = smartPanel;
+                smartPortInMissingPc = smartPort;
 
-                if (smartPanel.PortId == pPort12.Port.PortId)
+                if (smartPort.PortId == pPort12.Port.PortId)
                     Check21 = false;
                 else
                     Check11 = false;
@@ -1304,7 +1304,7 @@ namespace ServerLogic
 
         }
 
-        public static void CalculateD_Sopen_Ufull(ChannelData channelData, Channel channel, CopperPort smartPanel)
+        public static void CalculateD_Sopen_Ufull(ChannelData channelData, Channel channel, CopperPort smartPort)
         {
 
             var brushP11 = channel.Ports[0];
@@ -1316,13 +1316,13 @@ namespace ServerLogic
             var pcToP = channelData.FindPatchcord(pPort12.Port, pPort22.Port);
 
             //smart not interested
-            if (IgnoreSmartPortScannerStatus(smartPanel, pcToP))
+            if (IgnoreSmartPortScannerStatus(smartPort, pcToP))
                 return;
 
             if (pcToP == null || (!pcToP.Patched && !pcToP.Detected))
             {
                 //not interested - unknown
-                CalculateD_Sopen_Upartial(channelData, channel, smartPanel);
+                CalculateD_Sopen_Upartial(channelData, channel, smartPort);
                 return;
             }
 
@@ -1336,7 +1336,7 @@ namespace ServerLogic
         /// F channels have five slots: an end at 0, panel ports at 1, 2 and 3, and an end at 4. The
         /// cord between slots 1 and 2 is the one examined.
         /// </summary>
-        public static void CalculateF_Sfull_Uopen(ChannelData channelData, Channel channel, CopperPort smartPanel)
+        public static void CalculateF_Sfull_Uopen(ChannelData channelData, Channel channel, CopperPort smartPort)
         {
             var brushP11 = channel.Ports[0];
             //smart port - dont interested about status.
@@ -1347,7 +1347,7 @@ namespace ServerLogic
 
             var pcToP = channelData.FindPatchcord(pPort12.Port, pPort22.Port);
 
-            if (IgnoreSmartPortScannerStatus(smartPanel, pcToP))
+            if (IgnoreSmartPortScannerStatus(smartPort, pcToP))
                 return;
 
             //Other ports are unknown devices - haldled by different scanner port
@@ -1362,18 +1362,18 @@ namespace ServerLogic
             //only smart port can be connected and is not connected
             else if (pcToP.Missing)
             {
-                if (smartPanel == null)
+                if (smartPort == null)
                 {
                     throw new InvalidOperationException("CHANNEL ERROR");
                 }
 
-                if (pPort12.Port.PortId == smartPanel.PortId)
+                if (pPort12.Port.PortId == smartPort.PortId)
                 {
                     pPort12.Error = ErrorCode.EndDeviceWasDetected;
                     return;
                 }
 
-                if (pPort22.Port.PortId == smartPanel.PortId)
+                if (pPort22.Port.PortId == smartPort.PortId)
                 {
                     pPort22.Error = ErrorCode.EndDeviceWasDetected;
                     return;
@@ -1388,7 +1388,7 @@ namespace ServerLogic
             }
         }
 
-        public static void CalculateF_Spartial_Upartial(ChannelData channelData, Channel channel, CopperPort smartPanel)
+        public static void CalculateF_Spartial_Upartial(ChannelData channelData, Channel channel, CopperPort smartPort)
         {
             var brushP11 = channel.Ports[0];
             //first end device, smart panel - dont interested about status
@@ -1399,20 +1399,20 @@ namespace ServerLogic
 
             var pcToP = channelData.FindPatchcord(pPort12.Port, pPort22.Port);
 
-            if (IgnoreSmartPortScannerStatus(smartPanel, pcToP))
+            if (IgnoreSmartPortScannerStatus(smartPort, pcToP))
                 return;
 
             // With a missing cord, only the side that holds the smart port is evaluated. That side
             // returns at once.
             if (pcToP != null && pcToP.Missing) //middle is missing
             {
-                if (pPort12.Port.PortId == smartPanel.PortId)
+                if (pPort12.Port.PortId == smartPort.PortId)
                 {
                     CheckCompatibilityOfDetectedPort(ref brushP11);
                     return;
                 }
 
-                if (pPort22.Port.PortId == smartPanel.PortId)
+                if (pPort22.Port.PortId == smartPort.PortId)
                 {
                     if (fPort22.Port.PortId == WebEntities.DefaultEntityId)
                     {
@@ -1465,7 +1465,7 @@ namespace ServerLogic
             }
         }
 
-        public static void CalculateF_Spartial_Ufull(ChannelData channelData, Channel channel, CopperPort smartPanel)
+        public static void CalculateF_Spartial_Ufull(ChannelData channelData, Channel channel, CopperPort smartPort)
         {
             var brushP11 = channel.Ports[0];
             //first end device, smart panel - dont interested about status
@@ -1476,13 +1476,13 @@ namespace ServerLogic
 
             var pcToP = channelData.FindPatchcord(pPort12.Port, pPort22.Port);
             
-            if (IgnoreSmartPortScannerStatus(smartPanel, pcToP))
+            if (IgnoreSmartPortScannerStatus(smartPort, pcToP))
                 return;
 
             if (pcToP == null || (!pcToP.Patched && !pcToP.Detected))
             {
                 //not interested - dont know
-                CalculateF_Spartial_Upartial(channelData, channel, smartPanel);
+                CalculateF_Spartial_Upartial(channelData, channel, smartPort);
                 return;
             }
                 
@@ -1536,7 +1536,7 @@ namespace ServerLogic
                 return;
             }
         }
-        public static void CalculateF_Spartial_Uopen(ChannelData channelData, Channel channel, CopperPort smartPanel)
+        public static void CalculateF_Spartial_Uopen(ChannelData channelData, Channel channel, CopperPort smartPort)
         {
             var brushP11 = channel.Ports[0];
             //first end device, smart panel - dont interested about status
@@ -1547,7 +1547,7 @@ namespace ServerLogic
 
             var pcToP = channelData.FindPatchcord(pPort12.Port, pPort22.Port);
 
-            if (IgnoreSmartPortScannerStatus(smartPanel, pcToP))
+            if (IgnoreSmartPortScannerStatus(smartPort, pcToP))
                 return;
 
             // A cord that is absent, unattached or missing cannot carry the reading, so only the
@@ -1567,11 +1567,11 @@ namespace ServerLogic
             }
         }
 
-        public static void CalculateF_Sopen_Uopen(ChannelData channelData, Channel channel, CopperPort smartPanel)
+        public static void CalculateF_Sopen_Uopen(ChannelData channelData, Channel channel, CopperPort smartPort)
         {
             //do nothing
         }
-        public static void CalculateF_Sopen_Ufull(ChannelData channelData, Channel channel, CopperPort smartPanel)
+        public static void CalculateF_Sopen_Ufull(ChannelData channelData, Channel channel, CopperPort smartPort)
         {
             var brushP11 = channel.Ports[0];
             //smart port - dont interested about status
@@ -1582,13 +1582,13 @@ namespace ServerLogic
 
             var pcToP = channelData.FindPatchcord(pPort12.Port, pPort22.Port);
 
-            if (IgnoreSmartPortScannerStatus(smartPanel, pcToP))
+            if (IgnoreSmartPortScannerStatus(smartPort, pcToP))
                 return;
 
             if (pcToP == null || (!pcToP.Patched && !pcToP.Detected))
             {
                 //not interested - dont know
-                CalculateF_Sopen_Upartial(channelData, channel, smartPanel);
+                CalculateF_Sopen_Upartial(channelData, channel, smartPort);
                 return;
             }
 
@@ -1597,7 +1597,7 @@ namespace ServerLogic
             MarkMissingFFConnection(ref fPort22, ref pPort23, ref channel);
         }
 
-        public static void CalculateF_Sopen_Upartial(ChannelData channelData, Channel channel, CopperPort smartPanel)
+        public static void CalculateF_Sopen_Upartial(ChannelData channelData, Channel channel, CopperPort smartPort)
         {
             var brushP11 = channel.Ports[0];
             //smart port - dont interested about status
@@ -1608,7 +1608,7 @@ namespace ServerLogic
 
             var pcToP = channelData.FindPatchcord(pPort12.Port, pPort22.Port);
 
-            if (IgnoreSmartPortScannerStatus(smartPanel, pcToP))
+            if (IgnoreSmartPortScannerStatus(smartPort, pcToP))
                 return;
 
             if (pcToP == null || !pcToP.Attached)
@@ -1622,16 +1622,16 @@ namespace ServerLogic
                 //connected
                 if (pcToP != null && pcToP.Missing)
                 {
-                    if (smartPanel.PortId == pPort12.Port.PortId)
+                    if (smartPort.PortId == pPort12.Port.PortId)
                     {
-                        MarkMissingFBConnection(ref brushP11, ref pPort12, ref channel, smartPanel);
+                        MarkMissingFBConnection(ref brushP11, ref pPort12, ref channel, smartPort);
                         return;
                     }
 
                     // Ids above zero are real ports, so a dummy far end is never marked missing.
-                    if (smartPanel.PortId == pPort22.Port.PortId && fPort22.Port.PortId > 0)
+                    if (smartPort.PortId == pPort22.Port.PortId && fPort22.Port.PortId > 0)
                     {
-                        MarkMissingFFConnection(ref fPort22, ref pPort23, ref channel, smartPanel);
+                        MarkMissingFFConnection(ref fPort22, ref pPort23, ref channel, smartPort);
                         return;
                     }
                 }
@@ -1652,7 +1652,7 @@ namespace ServerLogic
             }
         }
 
-        public static void CalculateF_Sfull_Upartial(ChannelData channelData, Channel channel, CopperPort smartPanel)
+        public static void CalculateF_Sfull_Upartial(ChannelData channelData, Channel channel, CopperPort smartPort)
         {
 
             var brushP11 = channel.Ports[0];
@@ -1664,7 +1664,7 @@ namespace ServerLogic
 
             var pcToP = channelData.FindPatchcord(pPort12.Port, pPort22.Port);
 
-            if (IgnoreSmartPortScannerStatus(smartPanel, pcToP))
+            if (IgnoreSmartPortScannerStatus(smartPort, pcToP))
                 return;
 
             // Without an attached cord, the first end is reached indirectly through both panel
@@ -1680,18 +1680,18 @@ namespace ServerLogic
             }
             else if (pcToP.Missing)
             {
-                if (smartPanel == null)
+                if (smartPort == null)
                 {
                     throw new InvalidOperationException("CHANNEL ERROR");
                 }
 
-                if (pPort12.Port.PortId == smartPanel.PortId)
+                if (pPort12.Port.PortId == smartPort.PortId)
                 {
                     pPort12.Error = ErrorCode.EndDeviceWasDetected;
                     CheckCompatibilityOfDetectedPort(ref brushP11);
                     return;
                 }
-                else if (pPort22.Port.PortId == smartPanel.PortId)
+                else if (pPort22.Port.PortId == smartPort.PortId)
                 {
                     // A dummy far end is marked as detected before the error on the smart port is
                     // set.
@@ -1721,7 +1721,7 @@ namespace ServerLogic
             }
         }
 
-        public static void CalculateF_Sfull_Ufull(ChannelData channelData, Channel channel, CopperPort smartPanel)
+        public static void CalculateF_Sfull_Ufull(ChannelData channelData, Channel channel, CopperPort smartPort)
         {
 
             var brushP11 = channel.Ports[0];
@@ -1733,12 +1733,12 @@ namespace ServerLogic
 
             var pcToP = channelData.FindPatchcord(pPort12.Port, pPort22.Port);
 
-            if (IgnoreSmartPortScannerStatus(smartPanel, pcToP))
+            if (IgnoreSmartPortScannerStatus(smartPort, pcToP))
                 return;
 
             if (pcToP == null || (!pcToP.Patched && !pcToP.Detected)) //missing or unknown connection
             {
-                CalculateF_Sfull_Upartial(channelData, channel, smartPanel);
+                CalculateF_Sfull_Upartial(channelData, channel, smartPort);
                 return;
             }
 
@@ -1747,7 +1747,7 @@ namespace ServerLogic
             bool Check11 = true, Check21 = true;
             if (pcToP != null && pcToP.Missing)
             {
-                if (smartPanel.PortId == pPort12.Port.PortId)
+                if (smartPort.PortId == pPort12.Port.PortId)
                     Check21 = false;
                 else
                     Check11 = false;
@@ -1763,7 +1763,7 @@ namespace ServerLogic
         /// H channels vary in length, so only the first two and last three slots are used. For 6
         /// ports these are indices 0, 1, 3, 4 and 5.
         /// </summary>
-        public static void CalculateH_Sopen_Upartial(ChannelData channelData, Channel channel, CopperPort smartPanel)
+        public static void CalculateH_Sopen_Upartial(ChannelData channelData, Channel channel, CopperPort smartPort)
         {
             var cntPorts = channel.Ports.Count;
             var brushP11 = channel.Ports[0];
@@ -1785,7 +1785,7 @@ namespace ServerLogic
             }
         }
 
-        public static void CalculateH_Sopen_Ufull(ChannelData channelData, Channel channel, CopperPort smartPanel)
+        public static void CalculateH_Sopen_Ufull(ChannelData channelData, Channel channel, CopperPort smartPort)
         {
             var cntPorts = channel.Ports.Count;
             var brushP11 = channel.Ports[0];
@@ -1799,12 +1799,12 @@ namespace ServerLogic
             MarkMissingFBConnection(ref pPort22, ref fPort21, ref channel);
         }
 
-        public static void CalculateH_Sopen_Uopen(ChannelData channelData, Channel channel, CopperPort smartPanel)
+        public static void CalculateH_Sopen_Uopen(ChannelData channelData, Channel channel, CopperPort smartPort)
         {
             //do nothing
         }
 
-        public static void CalculateH_Sfull_Upartial(ChannelData channelData, Channel channel, CopperPort smartPanel)
+        public static void CalculateH_Sfull_Upartial(ChannelData channelData, Channel channel, CopperPort smartPort)
         {
             var cntPorts = channel.Ports.Count;
             var brushP11 = channel.Ports[0];
@@ -1840,7 +1840,7 @@ namespace ServerLogic
 
         }
 
-        public static void CalculateH_Sfull_Ufull(ChannelData channelData, Channel channel, CopperPort smartPanel)
+        public static void CalculateH_Sfull_Ufull(ChannelData channelData, Channel channel, CopperPort smartPort)
         {
             //miss nothing
             var cntPorts = channel.Ports.Count;
@@ -1854,7 +1854,7 @@ namespace ServerLogic
             CheckCompatibilityOfDetectedPort(ref fPort21);
         }
 
-        public static void CalculateH_Sfull_Uopen(ChannelData channelData, Channel channel, CopperPort smartPanel)
+        public static void CalculateH_Sfull_Uopen(ChannelData channelData, Channel channel, CopperPort smartPort)
         {
             //nothing missing
             var cntPorts = channel.Ports.Count;
@@ -1875,7 +1875,7 @@ namespace ServerLogic
             }
         }
 
-        public static void CalculateH_Spartial_Upartial(ChannelData channelData, Channel channel, CopperPort smartPanel)
+        public static void CalculateH_Spartial_Upartial(ChannelData channelData, Channel channel, CopperPort smartPort)
         {
 
             var cntPorts = channel.Ports.Count;
@@ -1915,7 +1915,7 @@ namespace ServerLogic
 
         }
 
-        public static void CalculateH_Spartial_Ufull(ChannelData channelData, Channel channel, CopperPort smartPanel)
+        public static void CalculateH_Spartial_Ufull(ChannelData channelData, Channel channel, CopperPort smartPort)
         {
             var cntPorts = channel.Ports.Count;
             var brushP11 = channel.Ports[0];
@@ -1957,7 +1957,7 @@ namespace ServerLogic
             
         }
 
-        public static void CalculateH_Spartial_Uopen(ChannelData channelData, Channel channel, CopperPort smartPanel)
+        public static void CalculateH_Spartial_Uopen(ChannelData channelData, Channel channel, CopperPort smartPort)
         {
             var cntPorts = channel.Ports.Count;
             var brushP11 = channel.Ports[0];
@@ -1994,7 +1994,7 @@ namespace ServerLogic
         /// K channels use the first three slots and the last three. The cord examined joins slots 1
         /// and 2, and for 6 ports the tail is indices 3, 4 and 5.
         /// </summary>
-        public static void CalculateK_Sfull_Uopen(ChannelData channelData, Channel channel, CopperPort smartPanel)
+        public static void CalculateK_Sfull_Uopen(ChannelData channelData, Channel channel, CopperPort smartPort)
         {
             //Ports didnt have connection
             var cntPorts = channel.Ports.Count;
@@ -2008,7 +2008,7 @@ namespace ServerLogic
 
             var pcToP = channelData.FindPatchcord(pPort12.Port, pPort21.Port);
 
-            if (IgnoreSmartPortScannerStatus(smartPanel, pcToP))
+            if (IgnoreSmartPortScannerStatus(smartPort, pcToP))
                 return;
 
             //only B-F
@@ -2031,14 +2031,14 @@ namespace ServerLogic
             //only smart port can be connected - not detected
             else if (pcToP.Missing)
             {
-                if (smartPanel == null)
+                if (smartPort == null)
                 {
                     throw new InvalidOperationException("CHANNEL ERROR");
                 }
 
-                if (pPort12.Port.PortId == smartPanel.PortId)
+                if (pPort12.Port.PortId == smartPort.PortId)
                     pPort12.Error = ErrorCode.EndDeviceWasDetected;
-                else if (pPort21.Port.PortId == smartPanel.PortId)
+                else if (pPort21.Port.PortId == smartPort.PortId)
                     pPort21.Error = ErrorCode.EndDeviceWasDetected;
             }
             else
@@ -2050,7 +2050,7 @@ namespace ServerLogic
 
         }
 
-        public static void CalculateK_Spartial_Upartial(ChannelData channelData, Channel channel, CopperPort smartPanel)
+        public static void CalculateK_Spartial_Upartial(ChannelData channelData, Channel channel, CopperPort smartPort)
         {
             var cntPorts = channel.Ports.Count;
             var brushP11 = channel.Ports[0];
@@ -2063,13 +2063,13 @@ namespace ServerLogic
             
             var pcToP = channelData.FindPatchcord(pPort12.Port, pPort21.Port);
 
-            if (IgnoreSmartPortScannerStatus(smartPanel, pcToP))
+            if (IgnoreSmartPortScannerStatus(smartPort, pcToP))
                 return;
 
 
             // The far end is marked only when the smart port is at slot 2, its cord is missing and
             // the far end is a dummy with id 0.
-            if (pcToP != null && pcToP.Missing && pPort21.Port.PortId == smartPanel.PortId && fPort22.Port.PortId == 0)
+            if (pcToP != null && pcToP.Missing && pPort21.Port.PortId == smartPort.PortId && fPort22.Port.PortId == 0)
             {
                 //F - B
                 if (pPort23.Port.PortId > 0)
@@ -2087,7 +2087,7 @@ namespace ServerLogic
                 bool Check11 = true, Check21 = true;
                 if (pcToP != null && pcToP.Missing)
                 {
-                    if (smartPanel.PortId == pPort12.Port.PortId)
+                    if (smartPort.PortId == pPort12.Port.PortId)
                         Check21 = false;
                     else
                         Check11 = false;
@@ -2100,7 +2100,7 @@ namespace ServerLogic
             }
         }
 
-        public static void CalculateK_Spartial_Ufull(ChannelData channelData, Channel channel, CopperPort smartPanel)
+        public static void CalculateK_Spartial_Ufull(ChannelData channelData, Channel channel, CopperPort smartPort)
         {
 
             var cntPorts = channel.Ports.Count;
@@ -2114,13 +2114,13 @@ namespace ServerLogic
 
             var pcToP = channelData.FindPatchcord(pPort12.Port, pPort21.Port);
 
-            if (IgnoreSmartPortScannerStatus(smartPanel, pcToP))
+            if (IgnoreSmartPortScannerStatus(smartPort, pcToP))
                 return;
 
             if (pcToP == null || (!pcToP.Patched && !pcToP.Detected))
             {
                 //not interested - unknown
-                CalculateK_Spartial_Upartial(channelData, channel, smartPanel);
+                CalculateK_Spartial_Upartial(channelData, channel, smartPort);
                 return;
             }
 
@@ -2147,7 +2147,7 @@ namespace ServerLogic
             return;
         }
 
-        public static void CalculateK_Spartial_Uopen(ChannelData channelData, Channel channel, CopperPort smartPanel)
+        public static void CalculateK_Spartial_Uopen(ChannelData channelData, Channel channel, CopperPort smartPort)
         {
             var cntPorts = channel.Ports.Count;
             //interested only about geting full channel state
@@ -2160,7 +2160,7 @@ namespace ServerLogic
 
             var pcToP = channelData.FindPatchcord(pPort12.Port, pPort21.Port);
 
-            if (IgnoreSmartPortScannerStatus(smartPanel, pcToP))
+            if (IgnoreSmartPortScannerStatus(smartPort, pcToP))
                 return;
             
             //scanner detected unknown device
@@ -2174,12 +2174,12 @@ namespace ServerLogic
             }
         }
 
-        public static void CalculateK_Sopen_Uopen(ChannelData channelData, Channel channel, CopperPort smartPanel)
+        public static void CalculateK_Sopen_Uopen(ChannelData channelData, Channel channel, CopperPort smartPort)
         {
             //do nothing
         }
 
-        public static void CalculateK_Sopen_Ufull(ChannelData channelData, Channel channel, CopperPort smartPanel)
+        public static void CalculateK_Sopen_Ufull(ChannelData channelData, Channel channel, CopperPort smartPort)
         {
             var cntPorts = channel.Ports.Count;
             var brushP11 = channel.Ports[0];
@@ -2192,13 +2192,13 @@ namespace ServerLogic
 
             var pcToP = channelData.FindPatchcord(pPort12.Port, pPort21.Port);
 
-            if (IgnoreSmartPortScannerStatus(smartPanel, pcToP))
+            if (IgnoreSmartPortScannerStatus(smartPort, pcToP))
                 return;
 
             if (pcToP == null || (!pcToP.Patched && !pcToP.Detected))
             {
                 //not interested - unknown
-                CalculateK_Sopen_Upartial(channelData, channel, smartPanel);
+                CalculateK_Sopen_Upartial(channelData, channel, smartPort);
                 return;
             }
 
@@ -2207,7 +2207,7 @@ namespace ServerLogic
             MarkMissingFBConnection(ref fPort22, ref pPort23, ref channel);
         }
 
-        public static void CalculateK_Sopen_Upartial(ChannelData channelData, Channel channel, CopperPort smartPanel)
+        public static void CalculateK_Sopen_Upartial(ChannelData channelData, Channel channel, CopperPort smartPort)
         {
             var cntPorts = channel.Ports.Count;
             var brushP11 = channel.Ports[0];
@@ -2220,7 +2220,7 @@ namespace ServerLogic
 
             var pcToP = channelData.FindPatchcord(pPort12.Port, pPort21.Port);
 
-            if (IgnoreSmartPortScannerStatus(smartPanel, pcToP))
+            if (IgnoreSmartPortScannerStatus(smartPort, pcToP))
                 return;
 
             // With a missing cord, the side of the smart port decides which end is marked missing.
@@ -2228,15 +2228,15 @@ namespace ServerLogic
             if (pcToP != null && pcToP.Missing)
             {
                 //only F - B
-                if (pPort12.Port.PortId == smartPanel.PortId)
+                if (pPort12.Port.PortId == smartPort.PortId)
                 {
-                    MarkMissingFBConnection(ref brushP11, ref pPort12, ref channel, smartPanel);
+                    MarkMissingFBConnection(ref brushP11, ref pPort12, ref channel, smartPort);
                     return;
                 }
 
-                if (pPort21.Port.PortId == smartPanel.PortId && fPort22.Port.PortId != 0)
+                if (pPort21.Port.PortId == smartPort.PortId && fPort22.Port.PortId != 0)
                 {
-                    MarkMissingFBConnection(ref fPort22, ref pPort23, ref channel, smartPanel);
+                    MarkMissingFBConnection(ref fPort22, ref pPort23, ref channel, smartPort);
                     return;
                 }
             }
@@ -2255,7 +2255,7 @@ namespace ServerLogic
             }
         }
 
-        public static void CalculateK_Sfull_Upartial(ChannelData channelData, Channel channel, CopperPort smartPanel)
+        public static void CalculateK_Sfull_Upartial(ChannelData channelData, Channel channel, CopperPort smartPort)
         {
 
             var cntPorts = channel.Ports.Count;
@@ -2270,7 +2270,7 @@ namespace ServerLogic
 
             var pcToP = channelData.FindPatchcord(pPort12.Port, pPort21.Port);
 
-            if (IgnoreSmartPortScannerStatus(smartPanel, pcToP))
+            if (IgnoreSmartPortScannerStatus(smartPort, pcToP))
                 return;
 
             if (pcToP == null || !pcToP.Attached)
@@ -2280,16 +2280,16 @@ namespace ServerLogic
             }
             else if (pcToP.Missing)
             {
-                if (smartPanel == null)
+                if (smartPort == null)
                 {
                     throw new InvalidOperationException("CHANNEL ERROR");
                 }
 
-                if (pPort12.Port.PortId == smartPanel.PortId)
+                if (pPort12.Port.PortId == smartPort.PortId)
                 {
                     pPort12.Error = ErrorCode.EndDeviceWasDetected;
                 }
-                else if (pPort21.Port.PortId == smartPanel.PortId)
+                else if (pPort21.Port.PortId == smartPort.PortId)
                 {
                     if (fPort22.Port.PortId == WebEntities.DefaultEntityId)
                     {
@@ -2330,7 +2330,7 @@ namespace ServerLogic
             bool Check11 = true, Check21 = true;
             if (pcToP != null && pcToP.Missing)
             {
-                if (smartPanel.PortId == pPort12.Port.PortId)
+                if (smartPort.PortId == pPort12.Port.PortId)
                     Check21 = false;
                 else
                     Check11 = false;
@@ -2342,7 +2342,7 @@ namespace ServerLogic
                 CheckCompatibilityOfDetectedPort(ref fPort22);
         }
 
-        public static void CalculateK_Sfull_Ufull(ChannelData channelData, Channel channel, CopperPort smartPanel)
+        public static void CalculateK_Sfull_Ufull(ChannelData channelData, Channel channel, CopperPort smartPort)
         {
             //nothing missing
             var cntPorts = channel.Ports.Count;
@@ -2356,13 +2356,13 @@ namespace ServerLogic
 
             var pcToP = channelData.FindPatchcord(pPort12.Port, pPort21.Port);
 
-            if (IgnoreSmartPortScannerStatus(smartPanel, pcToP))
+            if (IgnoreSmartPortScannerStatus(smartPort, pcToP))
                 return;
 
             if (pcToP == null || (!pcToP.Patched && !pcToP.Detected))
             {
                 //not interested - dont know
-                CalculateK_Sfull_Upartial(channelData, channel, smartPanel);
+                CalculateK_Sfull_Upartial(channelData, channel, smartPort);
                 return;
             }
 
@@ -2372,7 +2372,7 @@ namespace ServerLogic
             // ((if port has patchchord and is not missing OR port is missing, and smart panel is port12 - pPort12) AND if port has no error)
             if (pcToP != null && pcToP.Missing)
             {
-                if (smartPanel.PortId == pPort12.Port.PortId)
+                if (smartPort.PortId == pPort12.Port.PortId)
                     Check21 = false;
                 else
                     Check11 = false;
@@ -2425,66 +2425,66 @@ namespace ServerLogic
 
         }
 
-        public static void CalculateL_Sopen_Upartial(ChannelData channelData, Channel channel, CopperPort smartPanel)
+        public static void CalculateL_Sopen_Upartial(ChannelData channelData, Channel channel, CopperPort smartPort)
         {
             var channelC = ConvertLtoC(channel);
-            CalculateC_Sopen_Upartial(channelData, channelC, smartPanel);
+            CalculateC_Sopen_Upartial(channelData, channelC, smartPort);
             ConvertCtoL(channelC, ref channel);
         }
 
-        public static void CalculateL_Sopen_Ufull(ChannelData channelData, Channel channel, CopperPort smartPanel)
+        public static void CalculateL_Sopen_Ufull(ChannelData channelData, Channel channel, CopperPort smartPort)
         {
             var channelC = ConvertLtoC(channel);
-            CalculateC_Sopen_Ufull(channelData, channelC, smartPanel);
+            CalculateC_Sopen_Ufull(channelData, channelC, smartPort);
             ConvertCtoL(channelC, ref channel);
         }
 
-        public static void CalculateL_Sopen_Uopen(ChannelData channelData, Channel channel, CopperPort smartPanel)
+        public static void CalculateL_Sopen_Uopen(ChannelData channelData, Channel channel, CopperPort smartPort)
         {
             var channelC = ConvertLtoC(channel);
-            CalculateC_Sopen_Uopen(channelData, channelC, smartPanel);
+            CalculateC_Sopen_Uopen(channelData, channelC, smartPort);
             ConvertCtoL(channelC, ref channel);
         }
 
-        public static void CalculateL_Sfull_Upartial(ChannelData channelData, Channel channel, CopperPort smartPanel)
+        public static void CalculateL_Sfull_Upartial(ChannelData channelData, Channel channel, CopperPort smartPort)
         {
             var channelC = ConvertLtoC(channel);
-            CalculateC_Sfull_Upartial(channelData, channelC, smartPanel);
+            CalculateC_Sfull_Upartial(channelData, channelC, smartPort);
             ConvertCtoL(channelC, ref channel);
         }
 
-        public static void CalculateL_Sfull_Ufull(ChannelData channelData, Channel channel, CopperPort smartPanel)
+        public static void CalculateL_Sfull_Ufull(ChannelData channelData, Channel channel, CopperPort smartPort)
         {
             var channelC = ConvertLtoC(channel);
-            CalculateC_Sfull_Ufull(channelData, channelC, smartPanel);
+            CalculateC_Sfull_Ufull(channelData, channelC, smartPort);
             ConvertCtoL(channelC, ref channel);
         }
 
-        public static void CalculateL_Sfull_Uopen(ChannelData channelData, Channel channel, CopperPort smartPanel)
+        public static void CalculateL_Sfull_Uopen(ChannelData channelData, Channel channel, CopperPort smartPort)
         {
             var channelC = ConvertLtoC(channel);
-            CalculateC_Sfull_Uopen(channelData, channelC, smartPanel);
+            CalculateC_Sfull_Uopen(channelData, channelC, smartPort);
             ConvertCtoL(channelC, ref channel);
         }
 
-        public static void CalculateL_Spartial_Upartial(ChannelData channelData, Channel channel, CopperPort smartPanel)
+        public static void CalculateL_Spartial_Upartial(ChannelData channelData, Channel channel, CopperPort smartPort)
         {
             var channelC = ConvertLtoC(channel);
-            CalculateC_Spartial_Upartial(channelData, channelC, smartPanel);
+            CalculateC_Spartial_Upartial(channelData, channelC, smartPort);
             ConvertCtoL(channelC, ref channel);
         }
 
-        public static void CalculateL_Spartial_Ufull(ChannelData channelData, Channel channel, CopperPort smartPanel)
+        public static void CalculateL_Spartial_Ufull(ChannelData channelData, Channel channel, CopperPort smartPort)
         {
             var channelC = ConvertLtoC(channel);
-            CalculateC_Spartial_Ufull(channelData, channelC, smartPanel);
+            CalculateC_Spartial_Ufull(channelData, channelC, smartPort);
             ConvertCtoL(channelC, ref channel);
         }
 
-        public static void CalculateL_Spartial_Uopen(ChannelData channelData, Channel channel, CopperPort smartPanel)
+        public static void CalculateL_Spartial_Uopen(ChannelData channelData, Channel channel, CopperPort smartPort)
         {
             var channelC = ConvertLtoC(channel);
-            CalculateC_Spartial_Uopen(channelData, channelC, smartPanel);
+            CalculateC_Spartial_Uopen(channelData, channelC, smartPort);
             ConvertCtoL(channelC, ref channel);
         }
 
