@@ -106,13 +106,13 @@ namespace ServerLogic.Models
                     _frontState = FrontState.Connected;
                 }
 
-                if (frontPc.Status == 2 /*Connect*/) {
+                if (frontPc.Status == (int)PortConnection.ConnectionStatus.AttachedWO) {
                     _frontState = FrontState.WoConnect;
                     if (frontPc.IsWoPastDue == true)
                         _frontState = FrontState.WoConnectPastDue;
                 }
 
-                if (frontPc.Status == 3 /*Disconnect*/) {
+                if (frontPc.Status == (int)PortConnection.ConnectionStatus.DetachedWO) {
                     _frontState = FrontState.WoDisconnect;
                     if (frontPc.IsWoPastDue == true)
                         _frontState = FrontState.WoDisconnectPastDue;

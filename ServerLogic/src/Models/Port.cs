@@ -802,9 +802,9 @@ namespace ServerLogic.Models
 
                 // Status 2 is a pending connect work order and 3 a pending disconnect; a null
                 // IsWoPastDue counts as not past due.
-                if (conn.Status == 2)
+                if (conn.Status == (int)PortConnection.ConnectionStatus.AttachedWO)
                     _frontState = conn.IsWoPastDue == true ? FrontState.WoConnectPastDue : FrontState.WoConnect;
-                else if (conn.Status == 3)
+                else if (conn.Status == (int)PortConnection.ConnectionStatus.DetachedWO)
                     _frontState = conn.IsWoPastDue == true ? FrontState.WoDisconnectPastDue : FrontState.WoDisconnect;
             }
         }
@@ -832,7 +832,7 @@ namespace ServerLogic.Models
 
             if (conn != null)
             {
-                if (conn.Status == 0 /*connected*/ || conn.Status == 2 /*wo connect*/)
+                if (conn.Status == (int)PortConnection.ConnectionStatus.Attached || conn.Status == (int)PortConnection.ConnectionStatus.AttachedWO)
                     _backState = BackState.Connected;
             }
         }
@@ -989,7 +989,7 @@ namespace ServerLogic.Models
                 return result;
 
             // Only status 0 or 3 counts here; a status 2 connect-pending cord is not returned.
-            result = GetPortConnections(Side.Front, isPreloaded).OfType<PatchCord>().FirstOrDefault(pc => pc.Status == 0 || pc.Status == 3);
+            result = GetPortConnections(Side.Front, isPreloaded).OfType<PatchCord>().FirstOrDefault(pc => pc.Status == (int)PortConnection.ConnectionStatus.Attached || pc.Status == (int)PortConnection.ConnectionStatus.DetachedWO);
             return result;
         }
 
@@ -1055,12 +1055,12 @@ namespace ServerLogic.Models
                     List<PortConnection> prefiltered = PortConnections1
                                            .Where(con => (con.Port1.PortId == PortId && con.Port1Side == (int)side
                                                || con.Port2.PortId == PortId && con.Port2Side == (int)side)
-                                               && con.Status != 1 /*not disconnected*/)
+                                               && con.Status != (int)PortConnection.ConnectionStatus.Detached)
                                            .ToList();
                     prefiltered.AddRange(PortConnections2
                                            .Where(con => (con.Port1.PortId == PortId && con.Port1Side == (int)side
                                                || con.Port2.PortId == PortId && con.Port2Side == (int)side)
-                                               && con.Status != 1 /*not disconnected*/)
+                                               && con.Status != (int)PortConnection.ConnectionStatus.Detached)
                                            .ToList());
                     return prefiltered;
                 }
@@ -1070,7 +1070,7 @@ namespace ServerLogic.Models
                                                  .Include("Port2")
                                                  .Where(con => (con.Port1.PortId == PortId && con.Port1Side == (int)side
                                                         || con.Port2.PortId == PortId && con.Port2Side == (int)side)
-                                                        && con.Status != 1 /*not disconnected*/)
+                                                        && con.Status != (int)PortConnection.ConnectionStatus.Detached)
                                                  .ToList();
             }
         }
