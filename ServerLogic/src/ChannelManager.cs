@@ -2838,12 +2838,12 @@ namespace ServerLogic
                 {
                     // Entering the full state asks for a manual switch scan. Leaving it pings
                     // every known address on the switch port.
-                    if (oldChannelState != OutletServerStatus.FullChannel && smartPort.ChannelState == 3)
+                    if (oldChannelState != OutletServerStatus.FullChannel && smartPort.ChannelState == (int)OutletServerStatus.FullChannel)
                     {
                         DiscoveryManager.Instance.AddSwitchRequest(swtichPort.GetSwitch(), RequestType.Manual);
                     }
                     else
-                        if (oldChannelState == OutletServerStatus.FullChannel && smartPort.ChannelState != 3)
+                        if (oldChannelState == OutletServerStatus.FullChannel && smartPort.ChannelState != (int)OutletServerStatus.FullChannel)
                     {
                         // MacIps may not be loaded when the port came from a context without that
                         // Include.

@@ -183,7 +183,7 @@ namespace ServerLogic
             foreach (SmartPanelPort port in panel.Ports)
             {
                 // -1 marks the channel state as unknown.
-                port.ChannelState = -1;
+                port.ChannelState = (int)OutletServerStatus.Unused;
 
                 if (port is CopperPort)
                 {

@@ -857,7 +857,7 @@ namespace ServerLogic.Models
                             {
                                 // A channel state of 255 together with a null scanner status
                                 // resets a copper port's scan state once it is detached.
-                                port.ChannelState = 255;
+                                port.ChannelState = (int)OutletServerStatus.Undefined;
                                 (port as CopperPort).ScannerStatus = null;
                             }
                             if (port is IScannedPort)

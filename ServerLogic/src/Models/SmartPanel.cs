@@ -85,7 +85,7 @@ namespace ServerLogic.Models
                     (port as CopperPort).EnableChannelScan = true;
                 // New ports start with channel state -1, while a reset through ClearChannelStates
                 // writes 255. Both are stored values that are distinct from each other.
-                port.ChannelState = -1;
+                port.ChannelState = (int)OutletServerStatus.Unused;
 
                 context.AddToPorts(port);
                 // Each port is saved as soon as it is added, so a failure partway leaves the
@@ -103,7 +103,7 @@ namespace ServerLogic.Models
                 // changes nothing. An empty list loads no ports, yet SaveChanges still runs.
                 foreach (var port in context.Ports.OfType<CopperPort>().Include("RackEquipment").Where(WebEntities.BuildContainsExpression<CopperPort, int>(x => x.RackEquipment.EquipID, panelIds)))
                 {
-                    port.ChannelState = 255;
+                    port.ChannelState = (int)OutletServerStatus.Undefined;
                     port.ScannerStatus = default(int?);
                 }
 
