@@ -1061,7 +1061,7 @@ namespace ServerLogic.Models
                                      (port.GetPortConnection(Port.Side.Back) != null))
                                 {
                                     dataTable.Rows[port.PortNum - 1][channelIndx] = (port as CopperPort).EnableChannelScan;
-                                    (port as CopperPort).ScannerStatus = 255;
+                                    (port as CopperPort).ScannerStatus = (int)OutletStatus.Undefined;
                                 }
                             }
                         }

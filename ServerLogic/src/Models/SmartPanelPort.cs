@@ -146,7 +146,7 @@ namespace ServerLogic.Models
                         Port attachedCopper = GetAttachedPort(Side.Back, false);
                         if(attachedCopper != null && attachedCopper is CopperPort)
                         {
-                            if ((attachedCopper as CopperPort).ScannerStatus == 3)
+                            if ((attachedCopper as CopperPort).ScannerStatus == (int)OutletStatus.DeviceAndSwitch)
                                _frontState = FrontState.Used;
                         }
                     }
@@ -227,7 +227,7 @@ namespace ServerLogic.Models
                         // own scanner status rather than an attached back port.
                         if(this is CopperPort)
                         {
-                            if ((this as CopperPort).ScannerStatus == 3)
+                            if ((this as CopperPort).ScannerStatus == (int)OutletStatus.DeviceAndSwitch)
                                 _frontState = FrontState.Used;
                         }
                     }
