@@ -661,7 +661,7 @@ namespace ServerLogic.Models
                 port.LoadParent();
                 // GetType() == type matches exactly, so subclasses of the requested type are not
                 // picked up.
-                wo = WorkOrdersManager.Instance.GetPortWorkOrders(port.PortId, context).FirstOrDefault(wo1 => (wo1.Status == 0 || wo1.Status == 1 || wo1.Status == 2) && wo1.GetType() == type && wo1.IsConnect == isConnect);
+                wo = WorkOrdersManager.Instance.GetPortWorkOrders(port.PortId, context).FirstOrDefault(wo1 => (wo1.Status == (int)WoStatus.Prospective || wo1.Status == (int)WoStatus.Current || wo1.Status == (int)WoStatus.PastDue) && wo1.GetType() == type && wo1.IsConnect == isConnect);
 
                 if (wo != null)
                 {
