@@ -168,7 +168,7 @@ namespace ServerLogic.Models
         {
             // LEDs are switched off only if they were lit (StatusInScanner 1) and the server is
             // online.
-            if (this.StatusInScanner == 1 && LicensingManager.Instance.IsServerOnlineMode())
+            if (this.StatusInScanner == (int)WoInScanner.InScanner && LicensingManager.Instance.IsServerOnlineMode())
             {
                 if (this.GetPPPort() is ContactPanelPort) (this.GetPPPort() as ContactPanelPort).SendLedCommand(false, true);
                 if (this.GetCCPort() is ContactPanelPort) (this.GetCCPort() as ContactPanelPort).SendLedCommand(false, true);
@@ -301,7 +301,7 @@ namespace ServerLogic.Models
             {
                 if (LicensingManager.Instance.IsServerOnlineMode())
                 {
-                    if (this.StatusInScanner == 1)
+                    if (this.StatusInScanner == (int)WoInScanner.InScanner)
                     {
                         if (GetPPPort() is ContactPanelPort) (this.GetPPPort() as ContactPanelPort).SendLedCommand(false, true);
                         if (GetCCPort() is ContactPanelPort) (this.GetCCPort() as ContactPanelPort).SendLedCommand(false, true);

@@ -145,7 +145,7 @@ namespace ServerLogic.Models
             }
             // StatusInScanner 0 means no LED or scanner command is outstanding; AddToScanner sets
             // it to 1.
-            StatusInScanner = 0;
+            StatusInScanner = (int)WoInScanner.NotInScanner;
             SetStatus(WoStatus.Prospective);
         }
 
@@ -203,7 +203,7 @@ namespace ServerLogic.Models
             }
             if (LicensingManager.Instance.IsServerOnlineMode())
             {
-                if (StatusInScanner == 1)
+                if (StatusInScanner == (int)WoInScanner.InScanner)
                 {
                     WebEntities.LoadReference(GetPPPort().RackEquipmentReference);
                     WebEntities.LoadReference(GetCCPort().RackEquipmentReference);
@@ -238,7 +238,7 @@ namespace ServerLogic.Models
                 }
 
             }
-            StatusInScanner = 0;
+            StatusInScanner = (int)WoInScanner.NotInScanner;
             SetStatus(WoStatus.Cancelled);
             CompletionDate = null;
             SetChanges(context, ChangeStatus.Update);

@@ -378,7 +378,7 @@ namespace ServerLogic.ScannerSync
                                     // panel.
                                     var smWO = db.WorkOrders.OfType<WorkOrderFF_SmartPatchCord>()
                                                        .Include("PortConnection")
-                                                       .FirstOrDefault(wo => (wo.Scanner.EquipID == scannerID) && ((wo.PortConnection.Port1.RackEquipment.EquipID == port.BasePanel.EquipID) || (wo.PortConnection.Port2.RackEquipment.EquipID == port.BasePanel.EquipID)) && (wo.Status == (int)WoStatus.Current) && (wo.StatusInScanner == 1));
+                                                       .FirstOrDefault(wo => (wo.Scanner.EquipID == scannerID) && ((wo.PortConnection.Port1.RackEquipment.EquipID == port.BasePanel.EquipID) || (wo.PortConnection.Port2.RackEquipment.EquipID == port.BasePanel.EquipID)) && (wo.Status == (int)WoStatus.Current) && (wo.StatusInScanner == (int)WoInScanner.InScanner));
 
                                     if (smWO != null)
                                     {
@@ -419,7 +419,7 @@ namespace ServerLogic.ScannerSync
                                     // work order.
                                     var smWO = db.WorkOrders.OfType<WorkOrderFF_SmartPatchCord>()
                                                        .Include("PortConnection")
-                                                       .FirstOrDefault(wo => (wo.Scanner.EquipID == scannerID) && ((wo.PortConnection.Port1.RackEquipment.EquipID == port.BasePanel.EquipID) || (wo.PortConnection.Port2.RackEquipment.EquipID == port.BasePanel.EquipID)) && (wo.Status == (int)WoStatus.Current) && (wo.StatusInScanner == 1));
+                                                       .FirstOrDefault(wo => (wo.Scanner.EquipID == scannerID) && ((wo.PortConnection.Port1.RackEquipment.EquipID == port.BasePanel.EquipID) || (wo.PortConnection.Port2.RackEquipment.EquipID == port.BasePanel.EquipID)) && (wo.Status == (int)WoStatus.Current) && (wo.StatusInScanner == (int)WoInScanner.InScanner));
 
                                     if (smWO != null)
                                     {
@@ -512,7 +512,7 @@ namespace ServerLogic.ScannerSync
                     //filling workorder's info
                     var pendingScannerPortWorkOrders = db.WorkOrders.OfType<ScannerPortPanelWorkOrder>()
                                                         .Include("ScannerPort")
-                                                        .Where(wo => (wo.Scanner.EquipID == scannerID) && (wo.Status == (int)WoStatus.Current) && (wo.StatusInScanner == 1));
+                                                        .Where(wo => (wo.Scanner.EquipID == scannerID) && (wo.Status == (int)WoStatus.Current) && (wo.StatusInScanner == (int)WoInScanner.InScanner));
 
                     // Only the first pending scanner-port work order is sent; the loop stops after
                     // one row.
