@@ -194,7 +194,7 @@ namespace ServerLogic.Models
 
             // On a panel with Architecture 0, a panel of type 1 refuses any change as well; only
             // type 0 panels with Architecture 0 reach the port checks below.
-            if (basePanel.Architecture == 0 && basePanel.PanelType == 1)
+            if (basePanel.Architecture == 0 && basePanel.PanelType == (int)ScannerPortType.CC)
             {
                 throw new InvalidOperationException(TranslationManager.GetException("PanelPort_CannotChangeCcToInterInCross"));
             }
@@ -213,12 +213,12 @@ namespace ServerLogic.Models
                     throw new InvalidOperationException(TranslationManager.GetException("Panel_UpdateFailed_DetachPorts"));
                 }
 
-                if (basePanel.PanelType == 1 && bPort != null)
+                if (basePanel.PanelType == (int)ScannerPortType.CC && bPort != null)
                 {
                     throw new InvalidOperationException(TranslationManager.GetException("Panel_UpdateFailed_DetachPorts"));
                 }
 
-                if (basePanel.PanelType == 0 && fPort != null)
+                if (basePanel.PanelType == (int)ScannerPortType.PP && fPort != null)
                 {
                     throw new InvalidOperationException(TranslationManager.GetException("Panel_UpdateFailed_DetachPorts"));
                 }
@@ -353,7 +353,7 @@ namespace ServerLogic.Models
                 // not take a switch port.
                 if (Architecture == 0)
                 {
-                    if ((RackEquipment as SmartPanel).PanelType == 1)
+                    if ((RackEquipment as SmartPanel).PanelType == (int)ScannerPortType.CC)
                     {
                         if (otherPort is OutletPort)
                         {
@@ -549,7 +549,7 @@ namespace ServerLogic.Models
             BasePanel conPp = null;
             BasePanel pPp = null;
 
-            if (GetPanel().PanelType == 1)
+            if (GetPanel().PanelType == (int)ScannerPortType.CC)
             {
                 conPort = this;
                 conPp = conPort.GetPanel();

@@ -163,11 +163,11 @@ namespace ServerLogic.Models
 				// Assumes both ends are SmartPanelPorts with a resolvable panel; any other port
 				// type makes GetSmartPanel throw on null.
 				SmartPanelPort smPort = Port1 as SmartPanelPort;
-				if (smPort.GetSmartPanel().PanelType == 0)
+				if (smPort.GetSmartPanel().PanelType == (int)ScannerPortType.PP)
 					return smPort;
 
 				smPort = Port2 as SmartPanelPort;
-				if (smPort.GetSmartPanel().PanelType == 0)
+				if (smPort.GetSmartPanel().PanelType == (int)ScannerPortType.PP)
 					return smPort;
 
 				return null;
@@ -187,11 +187,11 @@ namespace ServerLogic.Models
 					WebEntities.LoadReference(Port2Reference);
 
 				SmartPanelPort smPort = Port1 as SmartPanelPort;
-				if (smPort.GetSmartPanel().PanelType == 1)
+				if (smPort.GetSmartPanel().PanelType == (int)ScannerPortType.CC)
 					return smPort;
 
 				smPort = Port2 as SmartPanelPort;
-				if (smPort.GetSmartPanel().PanelType == 1)
+				if (smPort.GetSmartPanel().PanelType == (int)ScannerPortType.CC)
 					return smPort;
 
 				return null;

@@ -481,7 +481,7 @@ namespace ServerLogic.Models {
 				// The parent must be loaded before GetPanel is read.
 				Port1.LoadParent();
 				//Check if port has CC type
-				if ((Port1 as BasePanelPort).GetPanel().PanelType == 1) {
+				if ((Port1 as BasePanelPort).GetPanel().PanelType == (int)ScannerPortType.CC) {
 					ccPort = Port1 as BasePanelPort;
 				}
 				else {
@@ -493,7 +493,7 @@ namespace ServerLogic.Models {
 			if (Port2 is BasePanelPort && !(Port2 is SmartPanelPort)) {
 				Port2.LoadParent();
 				//Check if port has CC type
-				if ((Port2 as BasePanelPort).GetPanel().PanelType == 1) {
+				if ((Port2 as BasePanelPort).GetPanel().PanelType == (int)ScannerPortType.CC) {
 					ccPort = Port2 as BasePanelPort;
 				}
 				else {

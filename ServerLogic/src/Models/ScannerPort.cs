@@ -715,7 +715,7 @@ namespace ServerLogic.Models
             }
             if (this.Scanner.Architecture == (int)ConnectType.CrossConnect)
             {
-                if (panel.Architecture == (int)ConnectType.InterConnect && panel.PanelType == 1)
+                if (panel.Architecture == (int)ConnectType.InterConnect && panel.PanelType == (int)ScannerPortType.CC)
                 {
                     throw new InvalidOperationException(TranslationManager.GetException("Panel_CannotAttachInterCCtoCross"));
                 }
