@@ -46,7 +46,7 @@ namespace ServerLogic
         {
             if (attachedPanel.Architecture != panelToUpdate.Architecture)
             {
-                if (attachedPanel.Architecture == 1)
+                if (attachedPanel.Architecture == (int)ConnectType.InterConnect)
                 {
                     // check if ports attached on back and front of panel.
                     attachedPanel.Ports.CreateSourceQuery().Include("Location").ToList();

@@ -187,14 +187,14 @@ namespace ServerLogic.Models
 
             // Ports on a panel whose own Architecture is 1 can never be changed, whatever the
             // requested value.
-            if (basePanel.Architecture == 1)
+            if (basePanel.Architecture == (int)ConnectType.InterConnect)
             {
                 throw new InvalidOperationException(TranslationManager.GetException("PanelPort_CannotChangeToCrossInInter"));
             }
 
             // On a panel with Architecture 0, a panel of type 1 refuses any change as well; only
             // type 0 panels with Architecture 0 reach the port checks below.
-            if (basePanel.Architecture == 0 && basePanel.PanelType == (int)ScannerPortType.CC)
+            if (basePanel.Architecture == (int)ConnectType.CrossConnect && basePanel.PanelType == (int)ScannerPortType.CC)
             {
                 throw new InvalidOperationException(TranslationManager.GetException("PanelPort_CannotChangeCcToInterInCross"));
             }

@@ -192,7 +192,7 @@ namespace ServerLogic.Models
                 case ChannelType.G:
                     finalPort = lessConnectedPorts.OfType<RackEndDevicePort>().FirstOrDefault(p => Connections.Count(c => (c.Port1Side == 1 && c.Port2Side == 1) && (c.Port1.PortId == p.PortId || c.Port2.PortId == p.PortId) && (c.Port1 is BasePanelPort || c.Port2 is BasePanelPort)) > 0);
                     if (finalPort == null)
-                        finalPort = lessConnectedPorts.OfType<BasePanelPort>().FirstOrDefault(p => !(p is SmartPanelPort) && p.Architecture == 1);
+                        finalPort = lessConnectedPorts.OfType<BasePanelPort>().FirstOrDefault(p => !(p is SmartPanelPort) && p.Architecture == (int)ConnectType.InterConnect);
                     if (finalPort == null)
                         finalPort = lessConnectedPorts.OfType<OutletPort>().FirstOrDefault();
                     break;
@@ -202,7 +202,7 @@ namespace ServerLogic.Models
                     // the fallback panel must be a non-smart architecture 0 port.
                     finalPort = lessConnectedPorts.OfType<RackEndDevicePort>().FirstOrDefault(p => Connections.Count(c => (c.Port1Side == 0 || c.Port2Side == 0) && (c.Port1.PortId == p.PortId || c.Port2.PortId == p.PortId) && (c.Port1 is BasePanelPort || c.Port2 is BasePanelPort)) > 0);
                     if (finalPort == null)
-                        finalPort = lessConnectedPorts.OfType<BasePanelPort>().FirstOrDefault(p => !(p is SmartPanelPort) && p.Architecture == 0);
+                        finalPort = lessConnectedPorts.OfType<BasePanelPort>().FirstOrDefault(p => !(p is SmartPanelPort) && p.Architecture == (int)ConnectType.CrossConnect);
                     if (finalPort == null)
                         finalPort = lessConnectedPorts.OfType<OutletPort>().FirstOrDefault();
                     break;
@@ -221,8 +221,8 @@ namespace ServerLogic.Models
         /// </summary>
         private static ChannelType  GetChannelType(List<Port> ports, List<PortConnection> connections)
         {
-            List<BasePanelPort> panelsXc = ports.OfType<BasePanelPort>().Where(p=>p.Architecture == 0).ToList();
-            List <BasePanelPort> panelsCisco = ports.OfType<BasePanelPort>().Where(p => p.GetPanel().Architecture == 1).ToList();
+            List<BasePanelPort> panelsXc = ports.OfType<BasePanelPort>().Where(p=>p.Architecture == (int)ConnectType.CrossConnect).ToList();
+            List <BasePanelPort> panelsCisco = ports.OfType<BasePanelPort>().Where(p => p.GetPanel().Architecture == (int)ConnectType.InterConnect).ToList();
 
             int panelsXcCount = panelsXc.Count;
             int panelsXcSmartCount = panelsXc.OfType<SmartPanelPort>().Count();
@@ -680,7 +680,7 @@ namespace ServerLogic.Models
         public List<KeyValuePair<Port, Port>> GetPanelsPatchcords()
         {
             List<KeyValuePair<Port, Port>> res = new List<KeyValuePair<Port, Port>>();
-            List<BasePanelPort> panels = OrderedPorts.OfType<BasePanelPort>().Where(p => p.Architecture == 0 && !(p is SmartPanelPort)).ToList();
+            List<BasePanelPort> panels = OrderedPorts.OfType<BasePanelPort>().Where(p => p.Architecture == (int)ConnectType.CrossConnect && !(p is SmartPanelPort)).ToList();
             List<BasePanelPort> observedPorts = new List<BasePanelPort>();
             foreach (var port in panels)
             {

@@ -754,7 +754,7 @@ namespace ServerLogic.Models
 
             // The switch-port update runs only when both the version and the architecture cast to
             // byte equal 1.
-            if ((byte)panel.PanelVersion == 1 && (byte)panel.Architecture == 1)
+            if ((byte)panel.PanelVersion == 1 && (byte)panel.Architecture == (byte)ConnectType.InterConnect)
             {
                 context.UpdatePanelSwitchPortsChanges(panel.EquipID);
             }

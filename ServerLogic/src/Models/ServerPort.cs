@@ -242,7 +242,7 @@ namespace ServerLogic.Models
             // For work orders, the detach happens only toward a panel port whose Architecture is
             // 0. Otherwise the existing connection is returned unchanged.
             if (!isWo ||
-                (attachedPort is BasePanelPort && (attachedPort as BasePanelPort).Architecture == 0))
+                (attachedPort is BasePanelPort && (attachedPort as BasePanelPort).Architecture == (int)ConnectType.CrossConnect))
             {
                 Side attachedPortSide = (Side)(connection.Port1.PortId == PortId
                     ? connection.Port2Side

@@ -353,7 +353,7 @@ namespace ServerLogic.Models
             }
 
             var port = portConnection.Port1.PortId == this.PortId ? portConnection.Port2 : portConnection.Port1;
-            if (!isWo || (port is BasePanelPort && (port as BasePanelPort).Architecture == 0))
+            if (!isWo || (port is BasePanelPort && (port as BasePanelPort).Architecture == (int)ConnectType.CrossConnect))
             {
                 // Scanner PoE is reset to Default and saved before the ports are detached, because
                 // the scanner lookup walks the front connection that is about to be removed.

@@ -325,7 +325,7 @@ namespace ServerLogic.Reports
                     // Architecture 1 sets the used front count from attached front ports. Both
                     // branches below overwrite that value from the patch cord, so the displayed
                     // front usage comes from the patch cord.
-                    if (((SmartPanel)group.Key).Architecture == 1)
+                    if (((SmartPanel)group.Key).Architecture == (int)ConnectType.InterConnect)
                     {
                         //only front port of the panel can be attached to contact panels
                         panels[group.Key.EquipID].UsedFronPortCount = group.Where(port => port.GetAttachedPort(Models.Port.Side.Front) != null).Count();
