@@ -166,7 +166,7 @@ namespace ServerLogic.Models
                     // Side value 1 means front and 0 means back, as FindFrontConnection and
                     // FindBackConnection show. Here the preference is a device port that has a
                     // front-to-front link.
-                    finalPort = lessConnectedPorts.OfType<RackEndDevicePort>().FirstOrDefault(p => Connections.Count(c=> (c.Port1Side == 1 && c.Port2Side == 1) && (c.Port1.PortId == p.PortId || c.Port2.PortId == p.PortId)) > 0);
+                    finalPort = lessConnectedPorts.OfType<RackEndDevicePort>().FirstOrDefault(p => Connections.Count(c=> (c.Port1Side == (int)Port.Side.Front && c.Port2Side == (int)Port.Side.Front) && (c.Port1.PortId == p.PortId || c.Port2.PortId == p.PortId)) > 0);
                     if (finalPort == null)
                         finalPort = lessConnectedPorts.OfType<BasePanelPort>().FirstOrDefault();
                     break;
@@ -190,7 +190,7 @@ namespace ServerLogic.Models
                 case ChannelType.E:
                 case ChannelType.G1:
                 case ChannelType.G:
-                    finalPort = lessConnectedPorts.OfType<RackEndDevicePort>().FirstOrDefault(p => Connections.Count(c => (c.Port1Side == 1 && c.Port2Side == 1) && (c.Port1.PortId == p.PortId || c.Port2.PortId == p.PortId) && (c.Port1 is BasePanelPort || c.Port2 is BasePanelPort)) > 0);
+                    finalPort = lessConnectedPorts.OfType<RackEndDevicePort>().FirstOrDefault(p => Connections.Count(c => (c.Port1Side == (int)Port.Side.Front && c.Port2Side == (int)Port.Side.Front) && (c.Port1.PortId == p.PortId || c.Port2.PortId == p.PortId) && (c.Port1 is BasePanelPort || c.Port2 is BasePanelPort)) > 0);
                     if (finalPort == null)
                         finalPort = lessConnectedPorts.OfType<BasePanelPort>().FirstOrDefault(p => !(p is SmartPanelPort) && p.Architecture == (int)ConnectType.InterConnect);
                     if (finalPort == null)
@@ -200,7 +200,7 @@ namespace ServerLogic.Models
                 case ChannelType.K1:
                     // Here the preferred device port is one with a back link to a panel port, and
                     // the fallback panel must be a non-smart architecture 0 port.
-                    finalPort = lessConnectedPorts.OfType<RackEndDevicePort>().FirstOrDefault(p => Connections.Count(c => (c.Port1Side == 0 || c.Port2Side == 0) && (c.Port1.PortId == p.PortId || c.Port2.PortId == p.PortId) && (c.Port1 is BasePanelPort || c.Port2 is BasePanelPort)) > 0);
+                    finalPort = lessConnectedPorts.OfType<RackEndDevicePort>().FirstOrDefault(p => Connections.Count(c => (c.Port1Side == (int)Port.Side.Back || c.Port2Side == (int)Port.Side.Back) && (c.Port1.PortId == p.PortId || c.Port2.PortId == p.PortId) && (c.Port1 is BasePanelPort || c.Port2 is BasePanelPort)) > 0);
                     if (finalPort == null)
                         finalPort = lessConnectedPorts.OfType<BasePanelPort>().FirstOrDefault(p => !(p is SmartPanelPort) && p.Architecture == (int)ConnectType.CrossConnect);
                     if (finalPort == null)
@@ -265,7 +265,7 @@ namespace ServerLogic.Models
                 {
                     // This looks for a back-to-back link (both sides 0) between two architecture 0
                     // panel ports. Without one the type is D or D1, and with one it is K or K1.
-                    if (connections.FirstOrDefault(c => panelsXc.Contains(c.Port1) && panelsXc.Contains(c.Port2) && c.Port1Side == 0 && c.Port2Side == 0) == null)
+                    if (connections.FirstOrDefault(c => panelsXc.Contains(c.Port1) && panelsXc.Contains(c.Port2) && c.Port1Side == (int)Port.Side.Back && c.Port2Side == (int)Port.Side.Back) == null)
                     {
                         if (panelsXcSmartCount > 0)
                             return ChannelType.D;
@@ -334,14 +334,14 @@ namespace ServerLogic.Models
         /// </summary>
         public PortConnection FindFrontConnection(Port port)
         {
-            return Connections.FirstOrDefault(con => (con.Port1 == port && con.Port1Side == 1) || (con.Port2 == port && con.Port2Side == 1));
+            return Connections.FirstOrDefault(con => (con.Port1 == port && con.Port1Side == (int)Port.Side.Front) || (con.Port2 == port && con.Port2Side == (int)Port.Side.Front));
         }
         /// <summary>
         /// Same as the front lookup, but for the back side (side 0).
         /// </summary>
         public PortConnection FindBackConnection(Port port)
         {
-            return Connections.FirstOrDefault(con => (con.Port1 == port && con.Port1Side == 0) || (con.Port2 == port && con.Port2Side == 0));
+            return Connections.FirstOrDefault(con => (con.Port1 == port && con.Port1Side == (int)Port.Side.Back) || (con.Port2 == port && con.Port2Side == (int)Port.Side.Back));
         }
 
         /// <summary>
