@@ -295,7 +295,7 @@ namespace ServerLogic
                     // Each copied floor gets a position one higher than the previous one; for
                     // example, with a start position of 2, three copies get 2, 3 and 4.
                     if (f != null) f.Position = f.Position + i;
-                    if ((loc.Type == 3) || (loc.Type == 2))
+                    if ((loc.Type == (int)LocationType.Building) || (loc.Type == (int)LocationType.Site))
                     {
                         loc.Address = CloneManager.ShallowCopy(context, location.Address, false);
                         loc.Address.Latitude = location.Address.Latitude;
@@ -548,9 +548,9 @@ namespace ServerLogic
                         context.ApplyCurrentValues("Locations", location);
                         context.SaveChanges();
 
-                        // If the moved object is of type 5, 6 or 10,
+                        // If the moved object is a Room, NetworkRoom or DataCenterRoom,
                         // set new X,Y coordinates for each children object on the Floor map image based on the parent location
-                        if (location.Type == 5 || location.Type == 6 || location.Type == 10)
+                        if (location.Type == (int)LocationType.Room || location.Type == (int)LocationType.NetworkRoom || location.Type == (int)LocationType.DataCenterRoom)
                         {
                             for (int i = 0; i < location.Children.Count; i++)
                             {
@@ -999,7 +999,7 @@ namespace ServerLogic
         private static void CleanupIfOutlet(Location locationToDelete, WebEntities context)
         {
             // If it is outlet
-            if (locationToDelete.Type == 8)
+            if (locationToDelete.Type == (int)LocationType.Outlet)
             {
                 
                 // Every port of the outlet is detached from its connections; only the first one is
@@ -1023,7 +1023,7 @@ namespace ServerLogic
         // Called only by DeleteLocation method.
         private static void CleanupIfDevice(Location locationToDelete, WebEntities context)
         {
-            if (locationToDelete.Type == 9)
+            if (locationToDelete.Type == (int)LocationType.Device)
             {
                 // Every port of the device is detached from its connections before the first port
                 // is deleted.
@@ -1044,7 +1044,7 @@ namespace ServerLogic
         private static void CleanupIfRack(Location locationToDelete, WebEntities context)
         {
             // if Rack is deleted, move the rack equipment to be notrackequipment
-            if (locationToDelete.Type == 7)
+            if (locationToDelete.Type == (int)LocationType.Rack)
             {
                 // The base entity is detached so the rack can be loaded as a Rack, and it is
                 // attached again afterwards.

@@ -75,7 +75,7 @@ namespace ServerLogic.Models {
 		void OnDeserialized(StreamingContext context) {
 			// A rack arriving with LocationID 0 is given Type 7 on deserialization.
 			if(LocationID == 0)
-				this.Type = 7;
+				this.Type = (int)LocationType.Rack;
 		}
 
 		/// <summary>

@@ -146,7 +146,7 @@ namespace ServerLogic.Reports
 		{
 			// True for every parent type except 10. Such a parent is read as a room, and a type 10
 			// parent as a floor with no room. Only the site level may be missing above it.
-			if ((outletParent.Type == 5) || (outletParent.Type == 6) || (outletParent.Type != 10))
+			if ((outletParent.Type == (int)LocationType.Room) || (outletParent.Type == (int)LocationType.NetworkRoom) || (outletParent.Type != (int)LocationType.DataCenterRoom))
 			{
 				outletEntry.RoomName = outletParent.Name;
 				outletEntry.FloorName = outletParent.Parent.Name;

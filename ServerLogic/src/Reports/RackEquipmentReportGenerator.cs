@@ -106,7 +106,7 @@ namespace ServerLogic.Reports
                 return query.Where(eq => eq.EquipID == -1);
             }
             //get all racks, that are descendants of the chosen ancestor
-            if (_ancestor.Type == 7)
+            if (_ancestor.Type == (int)LocationType.Rack)
             {
                 query = query.Where(eq => eq.Rack.LocationID == _ancestor.LocationID);
             }
@@ -255,7 +255,7 @@ namespace ServerLogic.Reports
             // This condition is true for every type except 10. So only a rack directly under a
             // type 10 location takes the branch that has no room level and starts the path at the
             // floor.
-            if (rackParent.Type == 5 || rackParent.Type == 6 || rackParent.Type != 10)
+            if (rackParent.Type == (int)LocationType.Room || rackParent.Type == (int)LocationType.NetworkRoom || rackParent.Type != (int)LocationType.DataCenterRoom)
             {
                 equipEntry.RoomName = rackParent.Name;
                 equipEntry.FloorName = rackParent.Parent.Name;
