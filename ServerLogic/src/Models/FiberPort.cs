@@ -44,7 +44,7 @@ namespace ServerLogic.Models
         public FiberPort()
             : base()
         {
-            this.HwType = 1;
+            this.HwType = (int)PanelHWType.FiberOptics;
         }
     }
 }
