@@ -1256,7 +1256,7 @@ namespace ServerLogic.Models
                         sp.PanelHW = 0;
                         sp.PanelHWID = 0;
                         sp.PanelHWType = 0;
-                        sp.PanelVersion = 6;
+                        sp.PanelVersion = (byte)PanelVersion.Undefined;
                         sp.PanelNumOfPort = 0;
                         sp.BoxType = (byte)BoxType.Undefined;
                         ChangeMonitor.Instance.SetChange(context, sp, ChangeStatus.Update);
