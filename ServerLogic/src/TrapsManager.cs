@@ -145,16 +145,9 @@ namespace ServerLogic
                 {
                     foreach (var tc in trapClients)
                     {
-                        try
+                        if (tc.Filter.IsShouldSendOrLog(alarmFilter))
                         {
-                            if (tc.Filter.IsShouldSend(alarmFilter))
-                            {
-                                ips.Add(tc.Ip);
-                            }
-                        }
-                        catch (Exception ex)
-                        {
-                            LogDebug.Write(ConfigurationManager.Instance.IsDebugLogEnabled, ex);
+                            ips.Add(tc.Ip);
                         }
                     }
                 }

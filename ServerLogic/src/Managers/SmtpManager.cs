@@ -146,16 +146,8 @@ namespace ServerLogic.Managers
                         FormatMail(alarm, true);
                         foreach (User user in users)
                         {
-                            try
-                            {
-                                if (!user.Filter.IsShouldSend(alarmFilter))
-                                    continue;
-                            }
-                            catch (Exception ex)
-                            {
-                                LogDebug.Write(ConfigurationManager.Instance.IsDebugLogEnabled, ex);
+                            if (!user.Filter.IsShouldSendOrLog(alarmFilter))
                                 continue;
-                            }
                             if (!dictAlarms.ContainsKey(user))
                                 dictAlarms.Add(user, new List<Alarm> { alarm });
                             else

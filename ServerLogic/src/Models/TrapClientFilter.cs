@@ -89,6 +89,23 @@ namespace ServerLogic.Models
         }
 
         /// <summary>
+        /// IsShouldSend for a recipient's stored filter: a filter that fails the check is logged
+        /// and gets nothing, so the other recipients are still served.
+        /// </summary>
+        public bool IsShouldSendOrLog(TrapClientFilter filter)
+        {
+            try
+            {
+                return IsShouldSend(filter);
+            }
+            catch (Exception ex)
+            {
+                CommonServersLib.LogDebug.Write(ConfigurationManager.Instance.IsDebugLogEnabled, ex);
+                return false;
+            }
+        }
+
+        /// <summary>
         /// Check current trap with given client filter
         /// </summary>
         /// <param name="filter"></param>
