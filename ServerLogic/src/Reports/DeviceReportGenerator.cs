@@ -170,14 +170,7 @@ namespace ServerLogic.Reports
 
             // _areGraphsShown is set only by the chart methods; when neither chart is shown, the
             // whole statistics header is hidden.
-            if (!_areGraphsShown)
-            {
-                _deviceReportDocument.ReportHeaderStatisticsSection.SectionFormat.EnableSuppress = true;
-            }
-            else
-            {
-                _deviceReportDocument.ReportHeaderStatisticsSection.SectionFormat.EnableSuppress = false;
-            }
+            _deviceReportDocument.ReportHeaderStatisticsSection.SectionFormat.EnableSuppress = !_areGraphsShown;
         }
         
         private void SetDeviceLocationPath(DeviceReportEntry deviceEntry, Location deviceParent)

@@ -6,7 +6,7 @@ using System.Configuration;
 using System.Resources;
 using System.Collections;
 using System.Globalization;
-using System.Text;
+using Newtonsoft.Json;
 
 namespace ServerLogic.Utility
 {
@@ -80,33 +80,10 @@ namespace ServerLogic.Utility
             {
                 if (res != "")
                     res += ", ";
-                res += "\"" + JsonEscape(Convert.ToString(((DictionaryEntry)item).Key)) + "\": \"" + JsonEscape(Convert.ToString(((DictionaryEntry)item).Value)) + "\"";
+                res += JsonConvert.ToString(Convert.ToString(((DictionaryEntry)item).Key)) + ": " + JsonConvert.ToString(Convert.ToString(((DictionaryEntry)item).Value));
             }
 
             return "{ " + res + " }";
-        }
-
-        private static string JsonEscape(string s)
-        {
-            var sb = new StringBuilder();
-            foreach (char c in s)
-            {
-                switch (c)
-                {
-                    case '"': sb.Append("\\\""); break;
-                    case '\\': sb.Append("\\\\"); break;
-                    case '\n': sb.Append("\\n"); break;
-                    case '\r': sb.Append("\\r"); break;
-                    case '\t': sb.Append("\\t"); break;
-                    default:
-                        if (c < ' ')
-                            sb.Append("\\u").Append(((int)c).ToString("x4"));
-                        else
-                            sb.Append(c);
-                        break;
-                }
-            }
-            return sb.ToString();
         }
 
 		/// <summary>
