@@ -326,8 +326,8 @@ namespace ServerLogic
         /// <param name="dbName">New database name</param>
         public DbInfo CreateNewDatabase(string dbName)
         {
-            //use the script of create db and replace the ### with the db name and execute
-            string script = m_sqlInstall.GetSql("DbCreate.sql").Replace("###", dbName);
+            //use the script of create db and replace the ### with the db name (a quoted identifier, so its quotes are doubled) and execute
+            string script = m_sqlInstall.GetSql("DbCreate.sql").Replace("###", dbName.Replace("\"", "\"\""));
             m_sqlInstall.ExecuteSql("master", script);
 
             //create the tables in the database
