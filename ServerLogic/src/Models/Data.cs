@@ -945,7 +945,7 @@ namespace ServerLogic.Models
                 if (TerminalEquipmentDataReference.EntityKey != null)
                 {
                     WebEntities.LoadReference(TerminalEquipmentDataReference);
-                    return TerminalEquipmentData.SnmpContact;
+                    return TerminalEquipmentData.SnmpDesc;
                 }
                 else
                     return "";
@@ -953,7 +953,7 @@ namespace ServerLogic.Models
             set
             {
                 InitTerminalEquipmentData();
-                TerminalEquipmentData.SnmpContact = value;
+                TerminalEquipmentData.SnmpDesc = value;
             }
         }
     
