@@ -103,9 +103,8 @@ namespace ServerLogic.Models
         DateTime m_timestamp;
 
         /// <summary>
-        /// The getter always decodes Filtering again; the setter stores only m_filter, which the
-        /// getter never reads, so assigning Filter does not change what Filter returns or what is
-        /// saved.
+        /// The getter always decodes Filtering again; the setter serializes the filter into
+        /// Filtering, so what is assigned is what is read back and saved.
         /// </summary>
         [DataMember]
         public TrapClientFilter Filter
@@ -116,7 +115,7 @@ namespace ServerLogic.Models
             }
             set
             {
-                this.m_filter = value;
+                this.Filtering = value != null ? value.SerializeFilter() : null;
             }
         }
 

@@ -545,13 +545,12 @@ namespace ServerLogic.Models
         {
             get
             {
-                // The getter always decodes Filtering, so a value assigned through the setter is
-                // not returned by later reads and is not written back to Filtering.
+                // The getter always decodes Filtering, which the setter writes.
                 return TrapClientFilter.DeserializeFilter(Filtering);
             }
             set
             {
-                m_filter = value;
+                Filtering = value != null ? value.SerializeFilter() : null;
             }
         }
 
