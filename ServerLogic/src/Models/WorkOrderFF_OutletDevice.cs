@@ -231,13 +231,14 @@ namespace ServerLogic.Models
 
         public void MakePastDue(WebEntities context)
         {
-            // The overdue alarm is only raised online, but the status becomes PastDue either way.
+            // The overdue alarm is only raised online, but the status becomes PastDue either way,
+            // before the alarm, which reports the order's status.
+            this.SetStatus(WoStatus.PastDue);
             if (LicensingManager.Instance.IsServerOnlineMode())
             {
                 int? scannerId = ScannerReference.EntityKey != null ? (int?)int.Parse(this.ScannerReference.EntityKey.EntityKeyValues[0].Value.ToString()) : null;
                 NotifyManager.Instance.RaiseWoAlarm(scannerId, this, context);
             }
-            this.SetStatus(WoStatus.PastDue);
         }
 
         public void AddToScanner()
