@@ -120,9 +120,10 @@ namespace ServerLogic
                 // context, even if an entry exists.
                 if (!isPreloaded && cachedChannel != null)
                 {
-                    // The Contains query returns rows in database order, not channel order.
-                    // OrderedPorts here is therefore rebuilt from the cache id list only as a set.
-                    orderedPorts = context.Ports.Include("MacIps").Where(WebEntities.BuildContainsExpression<Port, int>(p => p.PortId, cachedChannel.OrderedPorts)).ToList();
+                    // The Contains query returns rows in database order, so they are put back
+                    // in the channel order of the cache id list.
+                    orderedPorts = context.Ports.Include("MacIps").Where(WebEntities.BuildContainsExpression<Port, int>(p => p.PortId, cachedChannel.OrderedPorts)).ToList()
+                        .OrderBy(p => cachedChannel.OrderedPorts.IndexOf(p.PortId)).ToList();
                     orderedPorts.ForEach(p => p.LoadParent());
                     channelConnections = context.PortConnections.Where(WebEntities.BuildContainsExpression<PortConnection, int>(c => c.Id, cachedChannel.Connections)).ToList();
                 }
@@ -300,8 +301,9 @@ namespace ServerLogic
                 // AddPortsAlerts only uses it for full channels.
                 AddPortsAlerts(channel, anySmartPortReported);
             }
-            catch (Exception)
+            catch (Exception e)
             {
+                LogDebug.Write(ConfigurationManager.Instance.IsDebugLogEnabled, e);
             }
         }
 
@@ -310,9 +312,10 @@ namespace ServerLogic
             //In case of smart panel, if panel is connected with patchcord
             //to another panel which is singpost, do not calculate
             //channel online state for considered smart port
+            CopperPort otherPort = pc == null ? null : (pc.Port1.PortId == smartPort.PortId ? pc.Port2 : pc.Port1) as CopperPort;
             if (pc != null && (pc.Patched || pc.Detected) &&
                 smartPort.GetSmartPanel().PanelType == (int)ScannerPortType.CC &&
-                ((pc.Port1 as CopperPort).ScannerStatus != null))
+                otherPort != null && otherPort.ScannerStatus != null)
                 return true;
             
             return false;
