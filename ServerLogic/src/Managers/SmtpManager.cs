@@ -142,8 +142,19 @@ namespace ServerLogic.Managers
                     var dictAlarms = new Dictionary<User, List<Alarm>>();
                     foreach (Alarm alarm in alarms)
                     {
-                        TrapClientFilter alarmFilter = alarm.BuildFilter();
-                        FormatMail(alarm, true);
+                        TrapClientFilter alarmFilter;
+                        try
+                        {
+                            alarmFilter = alarm.BuildFilter();
+                            FormatMail(alarm, true);
+                        }
+                        catch (Exception e)
+                        {
+                            // An alarm that cannot be filtered or formatted is logged and left
+                            // out, so the rest of the batch is still mailed.
+                            LogDebug.Write(ConfigurationManager.Instance.IsDebugLogEnabled, e);
+                            continue;
+                        }
                         foreach (User user in users)
                         {
                             if (!user.Filter.IsShouldSendOrLog(alarmFilter))
