@@ -49,9 +49,10 @@ namespace ServerLogic.Models
             }
             catch (Exception ex)
             {
-                // A failure is only logged, leaving Context null and the counter unchanged, so a
-                // later Dispose still decrements it.
+                // A failure is logged and passed on, so no wrapper with a null Context is handed
+                // out; the counter is left unchanged.
                 LogDebug.Write(ConfigurationManager.Instance.IsDebugLogEnabled, ex);
+                throw;
             }
         }
 
