@@ -103,9 +103,9 @@ namespace ObnoLix.Controllers
 
             result.Content = new ByteArrayContent(contents);
 
-            // Set the Response Content Type
+            // Set the Response Content Type from the file's extension
             result.Content.Headers.ContentType =
-                new MediaTypeHeaderValue("image/svg+xml");
+                new MediaTypeHeaderValue(MimeMapping.GetMimeMapping(path));
 
             return result;
         }

@@ -264,6 +264,7 @@ namespace BackEnd.Tests
             var logo = Send("GET", "files/logo/png", null, null);
             Assert.Equal(HttpStatusCode.OK, logo.Item1);
             Assert.NotEmpty(logo.Item2);
+            Assert.Equal("image/png", m_program.Send("GET", m_program.Https("files/logo/png")).Item3["Content-Type"]);
             Assert.Equal(HttpStatusCode.NotFound, Send("GET", "files/nothing" + Guid.NewGuid().ToString("N") + "/png", null, null).Item1);
 
             foreach (string lang in new[] { "en", "de" })
