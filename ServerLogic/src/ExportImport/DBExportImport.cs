@@ -216,8 +216,32 @@ namespace ServerLogic.ExportImport
                 r = 1;
 
                 //DEVICES                
-                dbContext.Locations.OfType<Device>().ToList();
-
+                var devices = dbContext.Locations.OfType<Device>().Include("Ports").ToList();
+                foreach (var device in devices)
+                {
+                    exportFile.Worksheets[DEVICE_WS].Rows[r].Cells[0].Value = locationIDMap[device.LocationID];
+                    exportFile.Worksheets[DEVICE_WS].Rows[r].Cells[1].Value = ((DeviceType)device.DeviceType).ToString();
+                    OutletPort outletPort = device.Port != null ? device.Port.GetOutletPort() : null;
+                    if (outletPort != null)
+                        exportFile.Worksheets[DEVICE_WS].Rows[r].Cells[2].Value = locationIDMap[outletPort.GetOutlet().LocationID];
+                    if (device.NumOfPorts != null)
+                        exportFile.Worksheets[DEVICE_WS].Rows[r].Cells[3].Value = device.NumOfPorts.Value;
+                    exportFile.Worksheets[DEVICE_WS].Rows[r].Cells[4].Value = device.Manufacturer;
+                    exportFile.Worksheets[DEVICE_WS].Rows[r].Cells[5].Value = device.ModelNumber;
+                    exportFile.Worksheets[DEVICE_WS].Rows[r].Cells[6].Value = device.SerialNumber;
+                    if (device.Port != null)
+                        exportFile.Worksheets[DEVICE_WS].Rows[r].Cells[7].Value = device.Port.MachineName;
+                    if (device.CableColor != null)
+                        exportFile.Worksheets[DEVICE_WS].Rows[r].Cells[8].Value = device.CableColor.Value;
+                    if (device.CableType != null)
+                        exportFile.Worksheets[DEVICE_WS].Rows[r].Cells[9].Value = ((CableType)device.CableType).ToString();
+                    if (device.CableLength != null)
+                        exportFile.Worksheets[DEVICE_WS].Rows[r].Cells[10].Value = device.CableLength.Value;
+                    exportFile.Worksheets[DEVICE_WS].Rows[r].Cells[11].Value = device.AssetTag;
+                    if (device.Port != null)
+                        exportFile.Worksheets[DEVICE_WS].Rows[r].Cells[12].Value = device.Port.IsCompatible;
+                    r++;
+                }
             
 
                 r = 1;
