@@ -53,14 +53,13 @@ namespace ServerLogic.Models
 				// e.g. 4 cassettes of the LC 6x6 kind give 4 * LC_TO_LC_6X6_NUM_OF_PORTS ports.
 				if (MaxNumOfCassettes > 0)
 				{
-					// Assumes at least one cassette exists when MaxNumOfCassettes is positive; an
-					// empty Cassettes set makes the next line throw.
+					// An empty Cassettes set falls through to the default below.
 					var cassette = Cassettes.FirstOrDefault();
 					// LC to LC 6x6
-					if (cassette.Type == (int)CassetteType.LCtoLC_6X6)
+					if (cassette != null && cassette.Type == (int)CassetteType.LCtoLC_6X6)
 						return MaxNumOfCassettes * Cassette.LC_TO_LC_6X6_NUM_OF_PORTS;
 					// LC to LC 12x12
-					if (cassette.Type == (int)CassetteType.LCtoLC_12X12)
+					if (cassette != null && cassette.Type == (int)CassetteType.LCtoLC_12X12)
 						return MaxNumOfCassettes * Cassette.LC_TO_LC_12X12_NUM_OF_PORTS;
 				}
 				// Used for non-cassette panels and for cassette types not matched above.
