@@ -1018,7 +1018,7 @@ namespace ServerLogic.Models
             m_state = state;
 
             // for switching to NI
-            if (!PreviousNewInstall && state == ScannerState.NewInstallation || state == ScannerState.QuickNewInstallation)
+            if (!PreviousNewInstall && (state == ScannerState.NewInstallation || state == ScannerState.QuickNewInstallation))
             {
                 ClearScannerImage(true);
             }
