@@ -40,9 +40,8 @@ namespace ServerLogic
             {
                 var context = wrapper.Context;
 
-                // The filter is kept both serialized, in Filtering, and as the object in Filter.
+                // The filter is kept serialized, in Filtering, which Filter reads back.
                 trap.Filtering = filter.SerializeFilter();
-                trap.Filter = filter;
                 context.AddToTrapClients(trap);
                 // Saved once before SetChange and again after, so what SetChange records is stored
                 // as well.
@@ -101,7 +100,6 @@ namespace ServerLogic
                 t.Ip = trap.Ip;
                 t.IsEnabled = trap.IsEnabled;
                 t.Filtering = filter.SerializeFilter();
-                t.Filter = filter;
 
                 ChangeMonitor.Instance.SetChange(context, t, ChangeStatus.Update);
                 context.SaveChanges();

@@ -119,8 +119,6 @@ namespace ServerLogic.Models
             }
         }
 
-        TrapClientFilter m_filter;
-
         #endregion
 
         /// <summary>

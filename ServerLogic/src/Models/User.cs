@@ -554,8 +554,6 @@ namespace ServerLogic.Models
             }
         }
 
-        private TrapClientFilter m_filter;
-
         /// <summary>
         /// Gets User given userId
         /// </summary>
