@@ -221,7 +221,8 @@ namespace ServerLogic.ExportImport
                 {
                     exportFile.Worksheets[DEVICE_WS].Rows[r].Cells[0].Value = locationIDMap[device.LocationID];
                     exportFile.Worksheets[DEVICE_WS].Rows[r].Cells[1].Value = ((DeviceType)device.DeviceType).ToString();
-                    OutletPort outletPort = device.Port != null ? device.Port.GetOutletPort() : null;
+                    DevicePort devicePort = device.Port;
+                    OutletPort outletPort = devicePort != null ? devicePort.GetOutletPort() : null;
                     if (outletPort != null)
                         exportFile.Worksheets[DEVICE_WS].Rows[r].Cells[2].Value = locationIDMap[outletPort.GetOutlet().LocationID];
                     if (device.NumOfPorts != null)
@@ -229,8 +230,8 @@ namespace ServerLogic.ExportImport
                     exportFile.Worksheets[DEVICE_WS].Rows[r].Cells[4].Value = device.Manufacturer;
                     exportFile.Worksheets[DEVICE_WS].Rows[r].Cells[5].Value = device.ModelNumber;
                     exportFile.Worksheets[DEVICE_WS].Rows[r].Cells[6].Value = device.SerialNumber;
-                    if (device.Port != null)
-                        exportFile.Worksheets[DEVICE_WS].Rows[r].Cells[7].Value = device.Port.MachineName;
+                    if (devicePort != null)
+                        exportFile.Worksheets[DEVICE_WS].Rows[r].Cells[7].Value = devicePort.MachineName;
                     if (device.CableColor != null)
                         exportFile.Worksheets[DEVICE_WS].Rows[r].Cells[8].Value = device.CableColor.Value;
                     if (device.CableType != null)
@@ -238,8 +239,8 @@ namespace ServerLogic.ExportImport
                     if (device.CableLength != null)
                         exportFile.Worksheets[DEVICE_WS].Rows[r].Cells[10].Value = device.CableLength.Value;
                     exportFile.Worksheets[DEVICE_WS].Rows[r].Cells[11].Value = device.AssetTag;
-                    if (device.Port != null)
-                        exportFile.Worksheets[DEVICE_WS].Rows[r].Cells[12].Value = device.Port.IsCompatible;
+                    if (devicePort != null)
+                        exportFile.Worksheets[DEVICE_WS].Rows[r].Cells[12].Value = devicePort.IsCompatible;
                     r++;
                 }
             
