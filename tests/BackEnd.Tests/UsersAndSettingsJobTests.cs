@@ -261,10 +261,10 @@ namespace BackEnd.Tests
             var files = JArray.Parse(Send("GET", "api/files", null, admin).Item2).Select(f => (string)f["FileName"]).ToList();
             Assert.Contains("logo.png", files);
 
-            var logo = Send("GET", "files/logo/png", null, null);
+            var logo = m_program.Send("GET", m_program.Https("files/logo/png"));
             Assert.Equal(HttpStatusCode.OK, logo.Item1);
             Assert.NotEmpty(logo.Item2);
-            Assert.Equal("image/png", m_program.Send("GET", m_program.Https("files/logo/png")).Item3["Content-Type"]);
+            Assert.Equal("image/png", logo.Item3["Content-Type"]);
             Assert.Equal(HttpStatusCode.NotFound, Send("GET", "files/nothing" + Guid.NewGuid().ToString("N") + "/png", null, null).Item1);
 
             foreach (string lang in new[] { "en", "de" })
